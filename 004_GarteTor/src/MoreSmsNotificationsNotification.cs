@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using EventNotifier;
+
+namespace GarteTor
+{
+    public class MoreSmsNotificationsNotification : MoreNotificationsNotification
+    {
+        public MoreSmsNotificationsNotification(List<Notification> notifications)
+            :base (notifications)
+        {
+            PriorityLevel = 2;
+            FormType = typeof (MoreSmsNotificationsForm);
+        }
+
+        public override bool NeedToCloseBeforeShowMore(Notification notification)
+        {
+            return notification is SmsNotification;
+        }
+    }
+}
