@@ -8,8 +8,6 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-using Commons.Utils;
-
 namespace Commons {
 	public class ApiClient {
 		string m_ApiUrl = null;
@@ -353,7 +351,7 @@ namespace Commons {
 		SmsMessage deserializeSMSMessage(XmlElement elem) {
 			return new SmsMessage() {
 				Id = XmlUtils.GetElementValue(elem, "id", ""),
-				Direction = XmlUtils.GetElementValue(elem, "direction", "") == "in" ? EDirection.In : EDirection.Out,
+				Direction = XmlUtils.GetElementValue(elem, "direction", "") == "in" ? EDirection.Incoming : EDirection.Outgoing,
 				SenderPhone = XmlUtils.GetElementValue(elem, "sender", ""),
 				ReceiverPhone = XmlUtils.GetElementValue(elem, "receiver", ""),
 				Timestamp = XmlUtils.GetElementValue<double>(elem, "time", 0),
