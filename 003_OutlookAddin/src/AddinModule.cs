@@ -605,7 +605,7 @@ namespace OutlookAddin
 					Contact contact = (m_Context.GetMapiHelper() as MapiHelper).CreateContactFromOutlookContact(outlookContact);
 					Task.Factory.StartNew(() =>
 					{
-						using (ErrorProcessor.ErrorMode mode = m_Context.GetErrorProcessor().EnterMode(Commons.ErrorProcessor.EMode.LogUIError, "Call to '" + contact.Name + " " + contact.Phones[phoneIdx] + "'"))
+						using (ErrorProcessor.ErrorMode mode = m_Context.GetErrorProcessor().EnterMode(Commons.ErrorProcessor.EMode.Operation, "Call to '" + contact.Name + " " + contact.Phones[phoneIdx] + "'"))
 						{
 							(new Commons.PhoneCallProcessor(m_Context)).PlaceCall(contact, contact.Phones[phoneIdx].Number);
 						}

@@ -361,7 +361,7 @@ namespace OutlookAddin {
 
                 Outlook.JournalItem journalItem = (Outlook.JournalItem)m_OutlookApp.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olJournalItem);
                 journalItem.Type = "Phone call";
-                if (callInfo.Direction == EDirection.Inbound) {
+                if (callInfo.Direction == EDirection.Incoming) {
                     journalItem.Subject = "Call from " + callInfo.PeerInfo;
                 }
                 else {

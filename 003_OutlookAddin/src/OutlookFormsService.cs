@@ -98,7 +98,7 @@ namespace OutlookAddin
                     // The field is set before the modal call and cleared after it, so a second
                     // request while the dialog is open reaches the else branch and no second
                     // dialog is created.
-                    using (var hold = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.RETHROW))
+                    using (var hold = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                     {
                         m_SettingsForm = new SettingsForm(m_Service.GetContext(), errorMessage, openNotifications);
                         var res = m_SettingsForm.ShowDialog();
@@ -115,7 +115,7 @@ namespace OutlookAddin
                 }
             }
 
-            public bool OpenErrorForm(string errorMessage, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.OK)
+            public bool OpenErrorForm(string errorMessage, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.NoButtons)
             {
                 if (m_ErrorForm == null)
                 {
@@ -154,7 +154,7 @@ namespace OutlookAddin
                         // While the dialog is open, the error processor runs in RETHROW mode; the
                         // using block restores the earlier mode when the call returns, even on an
                         // exception.
-                        using (var draw = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.RETHROW))
+                        using (var draw = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                         {
                             // The dialog is built and shown on the main form's UI thread, so the
                             // form gets a message loop and owner thread instead of living on the
@@ -217,7 +217,7 @@ namespace OutlookAddin
                 m_Logger.Info("OpenSmsMessageForm");
                 if (m_SmsForm == null)
                 {
-                    using (var draw = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.RETHROW))
+                    using (var draw = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                     {
                         m_Service.GetMainForm().InvokeIfRequired(f =>
                         {

@@ -1,5 +1,5 @@
-using EventNotifier;
-using Commons.ErrorProcessor;
+using static GarteTor.EventNotifier;
+using static Commons.ErrorProcessor;
 
 namespace GarteTor
 {

@@ -1,7 +1,7 @@
-using EventNotifier;
+using static GarteTor.EventNotifier;
 using System;
 using System.Windows.Forms;
-using DorvilorAppContext;
+using Commons;
 using log4net;
 using System.Threading.Tasks;
 using Commons;
@@ -23,12 +23,12 @@ namespace GarteTor
             // access throw.
             ErrorNotification notification = Notification as ErrorNotification;
 
-            if (notification.Buttons == Commons.ErrorProcessor.Buttons.SendReport)
+            if (notification.Buttons == Commons.ErrorProcessor.Buttons.Report)
             {
                 m_ActionButton.Text = "Send Report";
                 m_ActionButton.Tag = "SendReport";
             }
-            else if (notification.Buttons == Commons.ErrorProcessor.Buttons.EditSettings)
+            else if (notification.Buttons == Commons.ErrorProcessor.Buttons.Settings)
             {
                 m_ActionButton.Text = "Edit Settings ...";
                 m_ActionButton.Tag = "EditSettings";

@@ -37,7 +37,7 @@ namespace GarteTor
       {
         // Error messages are suppressed while the modal dialog is up so they do not stack extra
         // windows on top of it.
-        using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.SuppressMessages))
+        using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
         {
           m_SettingsForm = new SettingsForm(m_Context, errorMessage, openNotifications);
           // ShowDialog blocks until the user closes the form; the field is cleared afterwards so
@@ -54,7 +54,7 @@ namespace GarteTor
       }
     }
 
-    public bool OpenErrorForm(string errorMessage, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.Ok)
+    public bool OpenErrorForm(string errorMessage, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.NoButtons)
     {
       // A second error while one is already shown is dropped and reported as not confirmed
       // (false).
@@ -152,7 +152,7 @@ namespace GarteTor
       }
       else if (m_CallSmsForm == null)
       {
-        using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.SuppressMessages))
+        using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
         {
           m_Logger.Info("Open local CallSmsForm");
           m_CallSmsForm = new CallSmsForm(m_Context, contact, phoneIdx, forSms);
@@ -205,7 +205,7 @@ namespace GarteTor
       {
         if (m_SmsForm == null)
         {
-          using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.SuppressMessages))
+          using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
           {
             m_SmsForm = new SmsForm(m_Context, message);
             m_Logger.Info("Open local SmsForm");

@@ -34,7 +34,7 @@ namespace GarteTor
         /// <returns>Internal</returns>
         public MapiType GetMapiType()
         {
-            return MapiType.INTERNAL;
+            return MapiType.Internal;
         }
 
         /// <summary>

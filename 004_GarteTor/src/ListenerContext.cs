@@ -14,7 +14,7 @@ namespace GarteTor
     public class ListenerContext : AppContext
     {
         private Form m_MainForm = null;
-        private MapiHelper m_MapiHelper = null;
+        private IMapiHelper m_MapiHelper = null;
         private IFormsUIProvider m_FormsProvider = null;
         private IRemoteOutlookService m_OutlookService = null;
 
@@ -42,7 +42,14 @@ namespace GarteTor
         {
             if (m_MapiHelper == null)
             {
+                // The mail client's address book through its helper where that is installed,
+                // else the internal contact book.
                 m_MapiHelper = new MapiHelper(this);
+                if (!m_MapiHelper.IsAvailable())
+                {
+                    m_MapiHelper = new InternalContactsProvider(this);
+                }
+                m_MapiHelper.Initialize();
             }
             return m_MapiHelper;
         }

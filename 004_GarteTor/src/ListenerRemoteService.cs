@@ -25,7 +25,7 @@ namespace GarteTor
         {
         }
 
-        public void NotifyError(string message, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.OK)
+        public void NotifyError(string message, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.NoButtons)
         {
             m_Context.NotifyError(message, buttons);
         }

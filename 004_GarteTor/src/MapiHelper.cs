@@ -18,6 +18,26 @@ namespace GarteTor
             m_Context = context;
         }
 
+        public MapiType GetMapiType()
+        {
+            return MapiType.Outlook;
+        }
+
+        /// <summary>
+        /// The helper program must be installed beside the application.
+        /// </summary>
+        public bool IsAvailable()
+        {
+            return File.Exists(m_Context.GetAppFolder() + "\\MapiUtils.exe");
+        }
+
+        /// <summary>
+        /// Nothing to prepare: every call starts the helper anew.
+        /// </summary>
+        public void Initialize()
+        {
+        }
+
         public List<Contact> LoadContacts(bool withPhones = true)
         {
             try

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using EventNotifier;
+using static GarteTor.EventNotifier;
 
 namespace GarteTor
 {

@@ -1,5 +1,5 @@
 using Commons;
-using EventNotifier;
+using static GarteTor.EventNotifier;
 using log4net;
 using System;
 using System.ComponentModel.Design;
@@ -10,7 +10,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
-using DorvilorAppContext;
+using Commons;
 using Transitions;
 
 namespace GarteTor

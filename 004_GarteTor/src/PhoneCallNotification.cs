@@ -2,11 +2,11 @@ using System.Windows.Forms;
 using System.Media;
 using Commons;
 using Transitions;
-using DorvilorAppContext;
+using Commons;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Activation;
 using System.Runtime.Remoting.Messaging;
-using EventNotifier;
+using static GarteTor.EventNotifier;
 
 namespace GarteTor
 {
@@ -20,7 +20,7 @@ namespace GarteTor
             PriorityLevel = 3;
             Call = call;
 
-            IconName = call.Direction == Commons.EDirection.Inbound ? "IncomingCallIcon" : "OutgoingCallIcon";
+            IconName = call.Direction == Commons.EDirection.Incoming ? "IncomingCallIcon" : "OutgoingCallIcon";
 
             FormType = typeof(PhoneCallNotificationForm);
             ControlType = typeof(PhoneCallNotificationControl);
@@ -32,7 +32,7 @@ namespace GarteTor
         {
             // Only inbound calls play a sound; outbound calls return null, so no file is played
             // for them.
-            return Call.Direction == Commons.EDirection.Inbound ? context.GetNewCallSoundFilePath() : null;
+            return Call.Direction == Commons.EDirection.Incoming ? context.GetNewCallSoundFilePath() : null;
         }
     }
 }

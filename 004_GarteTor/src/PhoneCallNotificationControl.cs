@@ -224,7 +224,7 @@ namespace GarteTor
                     CallCompleted.Invoke(this, null);
                     break;
 
-                case PhoneCall.EState.Ended:
+                case PhoneCall.EState.Missed:
                     drawBeginTime();
                     drawDuration("", FontStyle.Regular);
                     m_CallBackButton.Text = (m_Call.Direction == EDirection.Incoming) ? "Call Back" : "Call Again";

@@ -1,4 +1,4 @@
-using EventNotifier;
+using static GarteTor.EventNotifier;
 using Commons;
 
 namespace GarteTor

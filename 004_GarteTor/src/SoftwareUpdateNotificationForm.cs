@@ -2,11 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using DorvilorAppContext;
+using Commons;
 using System.Runtime.Remoting;
 using Commons;
 using log4net;
-using EventNotifier;
+using static GarteTor.EventNotifier;
 
 namespace GarteTor
 {
