@@ -24,7 +24,7 @@ namespace Commons
         }
 
         /// <summary>
-        /// Has the PBX ring the configured phone line and then the number. The placed call is
+        /// Has the PBX ring the configured phone line (its internal number) and then the number. The placed call is
         /// announced to the context, so the calls listener knows it as ours, and the number goes
         /// to the recent numbers. Returns null when the call was not placed.
         /// </summary>
@@ -33,7 +33,7 @@ namespace Commons
             PhoneCall call = wrapApiMethod(() =>
             {
                 PhoneLine line = getPhoneLine();
-                var ids = m_ApiClient.MakeCall(m_Context.GetUserName(), m_Context.GetPassword(), line.Name, number, number, line.CallerId, m_Context.GetPhoneAutoAnswer(), false);
+                var ids = m_ApiClient.MakeCall(m_Context.GetUserName(), m_Context.GetPassword(), line.CallerInternalId, number, number, line.CallerId, m_Context.GetPhoneAutoAnswer(), false);
                 return new PhoneCall()
                 {
                     CallId = ids.Item1,
@@ -71,7 +71,7 @@ namespace Commons
         {
             return wrapApiMethod(() =>
             {
-                m_ApiClient.PickUpCall(m_Context.GetUserName(), m_Context.GetPassword(), call.CallId, getPhoneLine().Name);
+                m_ApiClient.PickUpCall(m_Context.GetUserName(), m_Context.GetPassword(), call.CallId, getPhoneLine().CallerInternalId);
                 return true;
             });
         }
