@@ -1,0 +1,43 @@
+#!/usr/bin/env bash
+# Starts the product on this machine: the PBX stand-in, the machine-wide settings an installer would
+# write, and the listener (DorvilorNotifications.exe) under X with a tray host.
+#   ./start.sh         Settings opens first, then the tray icon
+#   ./start.sh run     straight to the tray
+# DISPLAY set: the listener uses that display; else Xvfb :99 is started with the trayer tray host.
+# PBX_PORT (8090) is the stand-in's port; DORVILOR_HOME (/var/lib/dorvilor) holds logs, temp and data.
+set -euo pipefail
+cd "$(dirname "$0")"
+root=$PWD
+port=${PBX_PORT:-8090}
+home=${DORVILOR_HOME:-/var/lib/dorvilor}
+app=$root/004_GarteTor/bin/Debug/net48/
+[ -f "$app/DorvilorNotifications.exe" ] && [ -f "$root/stubs/pbx/bin/Debug/net48/PbxStandIn.exe" ] || dotnet build Dorvilor.slnx
+mkdir -p "$home/log" "$home/tmp" "$home/data"
+
+# Machine-wide settings (HKLM\SOFTWARE\Dorvilor and its OutlookPlugin key), in Mono's registry files.
+regvalues() { # key dir, then name=value pairs
+  local dir=/etc/mono/registry/LocalMachine/$1; shift
+  mkdir -p "$dir"
+  { echo "<values>"; for kv in "$@"; do printf '<value name="%s"\ntype="string">%s</value>\n' "${kv%%=*}" "${kv#*=}"; done; echo "</values>"; } > "$dir/values.xml"
+}
+regvalues software/dorvilor "ApiUrl=http://127.0.0.1:$port/" "CompanyUrl=http://127.0.0.1:$port"
+regvalues software/dorvilor/outlookplugin "AppVersion=1.0.0" "InstallDir=$app" "LogDir=$home/log" "TmpDir=$home/tmp" "DataDir=$home/data" \
+  CheckNewCallsPeriodSecs=3 CheckNewSmsPeriodSecs=5 CheckSoftwareUpdatesPeriodSecs=60 \
+  NotifyOnIncomingCalls=1 NotifyOnOutlookOutgoingCalls=1 NotifyOnPhoneOutgoingCalls=1 NotifyOnSmsMessages=1 NotifyOnSoftwareUpdates=1 NotifyOnErrors=1
+
+# The PBX stand-in, unless it already listens.
+if ! curl -s -o /dev/null "http://127.0.0.1:$port/control/calls"; then
+  mono "$root/stubs/pbx/bin/Debug/net48/PbxStandIn.exe" "$port" > "$home/log/pbx.log" 2>&1 &
+  for _ in $(seq 50); do curl -s -o /dev/null "http://127.0.0.1:$port/control/calls" && break; sleep 0.2; done
+fi
+
+if [ -z "${DISPLAY:-}" ]; then
+  export DISPLAY=:99
+  Xvfb :99 -screen 0 1280x800x24 > /dev/null 2>&1 &
+  sleep 1
+  trayer --edge top --align right --widthtype request --height 24 > /dev/null 2>&1 &
+fi
+
+export MONO_IOMAP=all
+cd "$app"
+exec mono DorvilorNotifications.exe "$@"
