@@ -77,7 +77,7 @@ namespace Tests
         public void PhonesAreTrimmedFormattedAndVersionsCompared()
         {
             Assert.Equal("15555550100", "+1 (555) 555-0100".TrimPhone());
-            Assert.Equal("(555) 555-0100", StringUtils.FormatPhone("555.555.0100"));
+            Assert.Equal("1(555) 555-0100", StringUtils.FormatPhone("555.555.0100"));
             Assert.Equal("1(555) 555-0100", StringUtils.FormatPhone("15555550100"));
             Assert.Equal("+44 20 7946", StringUtils.FormatPhone("+44 20 7946"));
             Assert.True(StringUtils.CompareVersions("1.2", "1.10") < 0);

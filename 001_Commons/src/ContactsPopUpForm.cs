@@ -89,6 +89,8 @@ namespace Commons
         public ContactsPopUpForm(OpenMode openMode, Font font)
         {
             m_OpenMode = openMode;
+            // The list belongs to the form being typed in, and closes with it.
+            Owner = Form.ActiveForm;
             InitializeComponent();
             // The combo's icon font draws the row buttons; without it they show as text.
             if (font != null)
@@ -100,6 +102,27 @@ namespace Commons
         public OpenMode FormOpenMode { get { return m_OpenMode; } }
 
         protected override bool ShowWithoutActivation { get { return true; } }
+
+        /// <summary>
+        /// Typing goes on in the owner's focused control: where showing the list moved the focus
+        /// anyway, it is handed back once the showing is done.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            BeginInvoke((Action)(() =>
+            {
+                Control focused = Owner;
+                while (focused is ContainerControl && ((ContainerControl)focused).ActiveControl != null)
+                {
+                    focused = ((ContainerControl)focused).ActiveControl;
+                }
+                if (focused != null && !focused.Focused)
+                {
+                    focused.Focus();
+                }
+            }));
+        }
 
         public void SetData(List<ListItem> items)
         {
@@ -135,8 +158,10 @@ namespace Commons
             if (m_Grid.CurrentRow != null)
             {
                 var item = m_Items[m_Grid.CurrentRow.Index];
-                Close();
+                // Raised while the list is still open, so the text the pick writes refreshes this
+                // list instead of opening another one.
                 ItemSelected(this, new ItemSelectedEventArgs { SelectedItem = item });
+                Close();
             }
         }
 

@@ -12,9 +12,11 @@ namespace Commons {
     /// </summary>
     [Serializable]
     public class PhoneCall : IXmlSerializable {
+        /// <summary>
+        /// The ended states come first: default(EState) is never the first state of a new call, so
+        /// its pop-up lays out its buttons for that state (PhoneCallNotificationControl).
+        /// </summary>
         public enum EState {
-            Ringing,
-            InProgress,
             /// <summary>
             /// Ended after it was answered.
             /// </summary>
@@ -22,7 +24,9 @@ namespace Commons {
             /// <summary>
             /// Ended without being answered.
             /// </summary>
-            Missed
+            Missed,
+            Ringing,
+            InProgress
         }
 
         public event EventHandler ContactChanged = (object c, EventArgs e) => { };

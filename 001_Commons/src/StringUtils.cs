@@ -11,22 +11,19 @@ namespace Commons {
         }
 
         /// <summary>
-        /// Ten digits read "(555) 555-0100", eleven starting with 1 read "1(555) 555-0100" (the
-        /// index arithmetic of DataGridViewContactCell counts on that form); any other number is
+        /// A North American number, ten digits or eleven starting with 1, reads "1(555) 555-0100":
+        /// the index arithmetic of DataGridViewContactCell counts on that form. Any other number is
         /// returned as given.
         /// </summary>
         public static string FormatPhone(string number) {
             string digits = TrimPhone(number);
-            if (digits == null) {
+            if (digits != null && digits.Length == 11 && digits[0] == '1') {
+                digits = digits.Substring(1);
+            }
+            if (digits == null || digits.Length != 10) {
                 return number;
             }
-            if (digits.Length == 10) {
-                return "(" + digits.Substring(0, 3) + ") " + digits.Substring(3, 3) + "-" + digits.Substring(6);
-            }
-            if (digits.Length == 11 && digits[0] == '1') {
-                return "1" + FormatPhone(digits.Substring(1));
-            }
-            return number;
+            return "1(" + digits.Substring(0, 3) + ") " + digits.Substring(3, 3) + "-" + digits.Substring(6);
         }
 
         /// <summary>
