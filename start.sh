@@ -11,7 +11,7 @@ root=$PWD
 port=${PBX_PORT:-8090}
 home=${DORVILOR_HOME:-/var/lib/dorvilor}
 app=$root/004_GarteTor/bin/Debug/net48/
-[ -f "$app/DorvilorNotifications.exe" ] && [ -f "$root/stubs/pbx/bin/Debug/net48/PbxStandIn.exe" ] || dotnet build Dorvilor.slnx
+dotnet build Dorvilor.slnx -nologo -v q > /dev/null
 mkdir -p "$home/log" "$home/tmp" "$home/data"
 
 # Machine-wide settings (HKLM\SOFTWARE\Dorvilor and its OutlookPlugin key), in Mono's registry files.

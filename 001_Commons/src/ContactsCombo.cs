@@ -543,7 +543,8 @@ namespace Commons
                         pos.Y += this.Height;
                         m_PopUp.Location = pos;
                         m_PopUp.SetData(list);
-                        m_PopUp.Show();
+                        // Owned by the form typed in, so it closes with it.
+                        m_PopUp.Show(this.FindForm());
                     }
                 }
             }

@@ -89,8 +89,6 @@ namespace Commons
         public ContactsPopUpForm(OpenMode openMode, Font font)
         {
             m_OpenMode = openMode;
-            // The list belongs to the form being typed in, and closes with it.
-            Owner = Form.ActiveForm;
             InitializeComponent();
             // The combo's icon font draws the row buttons; without it they show as text.
             if (font != null)
@@ -104,24 +102,33 @@ namespace Commons
         protected override bool ShowWithoutActivation { get { return true; } }
 
         /// <summary>
-        /// Typing goes on in the owner's focused control: where showing the list moved the focus
-        /// anyway, it is handed back once the showing is done.
+        /// Typing goes on in the owner's focused control: where showing the list activated it
+        /// anyway, the focus is handed back.
         /// </summary>
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            BeginInvoke((Action)(() =>
+            BeginInvoke((Action)returnFocus);
+        }
+
+        protected override void OnActivated(EventArgs e)
+        {
+            base.OnActivated(e);
+            BeginInvoke((Action)returnFocus);
+        }
+
+        private void returnFocus()
+        {
+            Control focused = Owner;
+            while (focused is ContainerControl && ((ContainerControl)focused).ActiveControl != null)
             {
-                Control focused = Owner;
-                while (focused is ContainerControl && ((ContainerControl)focused).ActiveControl != null)
-                {
-                    focused = ((ContainerControl)focused).ActiveControl;
-                }
-                if (focused != null && !focused.Focused)
-                {
-                    focused.Focus();
-                }
-            }));
+                focused = ((ContainerControl)focused).ActiveControl;
+            }
+            if (focused != null && !focused.IsDisposed)
+            {
+                Owner.Activate();
+                focused.Focus();
+            }
         }
 
         public void SetData(List<ListItem> items)
