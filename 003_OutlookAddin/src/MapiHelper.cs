@@ -161,31 +161,31 @@ namespace OutlookAddin {
                 Outlook.ContactItem item = this.findOutlookContact(entryId);
                 if (item != null) {
                     switch (type) {
-                        case Contact.Phone.PhoneType.Business:
+                        case Contact.Phone.PhoneType.BUSINESS:
                             item.BusinessTelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.BusinessFax:
+                        case Contact.Phone.PhoneType.BUSINESS2:
                             item.Business2TelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.Home:
+                        case Contact.Phone.PhoneType.HOME:
                             item.HomeTelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.HomeFax:
+                        case Contact.Phone.PhoneType.HOME2:
                             item.Home2TelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.Mobile:
+                        case Contact.Phone.PhoneType.MOBILE:
                             item.MobileTelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.Company:
+                        case Contact.Phone.PhoneType.COMPANY:
                             item.CompanyMainTelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.CallBack:
+                        case Contact.Phone.PhoneType.CALLBACK:
                             item.CarTelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.Primary:
+                        case Contact.Phone.PhoneType.PRIMARY:
                             item.PrimaryTelephoneNumber = phone;
                             break;
-                        case Contact.Phone.PhoneType.Other:
+                        case Contact.Phone.PhoneType.OTHER:
                             item.OtherTelephoneNumber = phone;
                             break;
                         // Unmapped types return here, before Save, so nothing is written.
@@ -497,31 +497,31 @@ namespace OutlookAddin {
         private Contact createContactListItemFromContact(Outlook.ContactItem contact) {
             List<Contact.Phone> phones = new List<Contact.Phone>();
             if (!string.IsNullOrWhiteSpace(contact.BusinessTelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.Business, Number = contact.BusinessTelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.BUSINESS, Number = contact.BusinessTelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.Business2TelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.BusinessFax,Number = contact.Business2TelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.BUSINESS2,Number = contact.Business2TelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.HomeTelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.Home,Number = contact.HomeTelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.HOME,Number = contact.HomeTelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.Home2TelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.HomeFax,Number = contact.Home2TelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.HOME2,Number = contact.Home2TelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.MobileTelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.Mobile,Number = contact.MobileTelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.MOBILE,Number = contact.MobileTelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.CompanyMainTelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.Company,Number = contact.CompanyMainTelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.COMPANY,Number = contact.CompanyMainTelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.CarTelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.CallBack,Number = contact.CarTelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.CALLBACK,Number = contact.CarTelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.PrimaryTelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.Primary,Number = contact.PrimaryTelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.PRIMARY,Number = contact.PrimaryTelephoneNumber });
             }
             if (!string.IsNullOrWhiteSpace(contact.OtherTelephoneNumber)) {
-                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.Other,Number = contact.OtherTelephoneNumber });
+                phones.Add(new Contact.Phone() { Type = Contact.Phone.PhoneType.OTHER,Number = contact.OtherTelephoneNumber });
             }
             
             string name = contact.FullName;
