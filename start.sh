@@ -5,6 +5,8 @@
 #   ./start.sh run     straight to the tray
 # DISPLAY set: the listener uses that display; else Xvfb :99 is started with the trayer tray host.
 # PBX_PORT (8090) is the stand-in's port; DORVILOR_HOME (/var/lib/dorvilor) holds logs, temp and data.
+# MAPI=1 puts the MapiUtils.exe stand-in into the app folder, so the listener uses the mail client's
+# address book and journal through it; without it the listener keeps its internal contact book.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$PWD
@@ -13,6 +15,8 @@ home=${DORVILOR_HOME:-/var/lib/dorvilor}
 app=$root/004_GarteTor/bin/Debug/net48/
 dotnet build Dorvilor.slnx -nologo -v q > /dev/null
 mkdir -p "$home/log" "$home/tmp" "$home/data"
+cp "$root/stubs/SoftwareUpdater/bin/Debug/net48/SoftwareUpdater.exe" "$app"
+if [ "${MAPI:-0}" = 1 ]; then cp "$root/stubs/MapiUtils/bin/Debug/net48/MapiUtils.exe" "$app"; else rm -f "$app/MapiUtils.exe"; fi
 
 # Machine-wide settings (HKLM\SOFTWARE\Dorvilor and its OutlookPlugin key), in Mono's registry files.
 regvalues() { # key dir, then name=value pairs
