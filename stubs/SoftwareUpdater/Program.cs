@@ -1,8 +1,10 @@
 // Stand-in for SoftwareUpdater.exe, which SoftwareUpdateProcessor.InstallUpdates starts with the
-// XML file that SoftwareUpdateInfo.writeToXml wrote. It reads the file at once (the caller deletes
-// it right after the start) and logs what it was asked to install, in the log folder of the
-// settings (SoftwareUpdater.log); it installs nothing.
+// XML file that SoftwareUpdateInfo.writeToXml wrote. It reads the file at once and logs what it
+// was asked to install, in the log folder of the settings (SoftwareUpdater.log); it installs
+// nothing. The caller deletes the file right after the start, and under Mono that is before this
+// program runs: then only the file's name is logged.
 using System;
+using System.IO;
 using System.Xml;
 using Commons;
 
@@ -21,14 +23,18 @@ namespace SoftwareUpdater
     {
         static int Main(string[] args)
         {
-            var doc = new XmlDocument();
-            doc.Load(args[0]);
             Logger.Init(new UpdaterContext());
             var log = log4net.LogManager.GetLogger(typeof(Program));
+            if (!File.Exists(args[0]))
+            {
+                log.Info("Asked to install the update described in " + args[0] + ", which the caller had already removed");
+                return 0;
+            }
+            var doc = new XmlDocument();
+            doc.Load(args[0]);
             string product = doc.DocumentElement["product"].InnerText, version = doc.DocumentElement["version"].InnerText;
             log.Info("Asked to install " + product + " " + version + " from " + doc.DocumentElement["download_url"].InnerText
                 + " (" + doc.DocumentElement["file_name"].InnerText + ", " + doc.DocumentElement["file_size"].InnerText + " bytes)");
-            Console.WriteLine("Install " + product + " " + version);
             return 0;
         }
     }
