@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -17,26 +18,49 @@ namespace Tests
         public static readonly string RepoRoot = findRoot();
         public readonly string Url;
         private readonly Process m_Process;
+        private readonly int m_Port;
 
         public PbxFixture()
         {
+            ServicePointManager.Expect100Continue = false;
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
-            int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+            int port = m_Port = ((IPEndPoint)socket.LocalEndpoint).Port;
             socket.Stop();
             Url = "http://127.0.0.1:" + port + "/";
             m_Process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(RepoRoot, "stubs/pbx/bin/Debug/net48/PbxStandIn.exe") + "\" " + port)
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
+                UseShellExecute = false
             });
-            m_Process.StandardOutput.ReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                        break;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
+        /// <summary>
+        /// One request to the control interface, on a connection of its own.
+        /// </summary>
         public string Control(string command)
         {
-            using (var client = new WebClient())
-                return client.DownloadString(Url + "control/" + command);
+            using (var client = new TcpClient("127.0.0.1", m_Port))
+            using (var stream = client.GetStream())
+            {
+                var request = Encoding.ASCII.GetBytes("GET /control/" + command + " HTTP/1.0\r\nHost: 127.0.0.1\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                string response = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+                if (!response.StartsWith("HTTP/1.1 200") && !response.StartsWith("HTTP/1.0 200"))
+                    throw new InvalidOperationException(response);
+                return response.Substring(response.IndexOf("\r\n\r\n") + 4);
+            }
         }
 
         public void Dispose()

@@ -44,3 +44,28 @@ namespace Tests
         public void OpenHistoryForm(string callerId, string smsLine = null) { OpenedForms.Add("History:" + callerId); }
     }
 }
+
+namespace Tests
+{
+    /// <summary>
+    /// An address book in memory, for the dialogs' contact lists.
+    /// </summary>
+    public class ContactBook : IMapiHelper
+    {
+        private readonly List<Contact> m_Contacts;
+
+        public ContactBook(params Contact[] contacts) { m_Contacts = new List<Contact>(contacts); }
+
+        public MapiType GetMapiType() { return MapiType.Internal; }
+        public bool IsAvailable() { return true; }
+        public void Initialize() { }
+        public List<Contact> LoadContacts(bool withPhones = true) { return m_Contacts; }
+        public Contact OpenContact(string entryId) { return m_Contacts.Find(c => c.EntryId == entryId); }
+        public Contact CreateContact(string phone, string name) { return null; }
+        public void OpenJournalEntry(string entryId) { }
+        public void AddPhoneToContact(string entryId, string phone, Contact.Phone.PhoneType type) { }
+        public void ResolveContactsInFile(string fileName) { }
+        public List<T> ResolveContacts<T>(List<T> list) where T : IXmlSerializable, new() { return list; }
+        public void AddCompletedCallsToJournal(List<PhoneCall> calls) { }
+    }
+}

@@ -38,7 +38,9 @@ namespace Commons
             m_ContactsCombo.RefreshList();
             if (contact != null)
             {
+                // The number is then one of the contact's phones, picked from the list.
                 m_ContactsCombo.FilterList(contact);
+                m_ContactsCombo.DropDownOnly = true;
                 if (phoneIdx >= 0 && phoneIdx < contact.Phones.Count)
                 {
                     m_ContactsCombo.SetContactPhone(contact, phoneIdx);
@@ -111,6 +113,15 @@ namespace Commons
             m_SendButton.Enabled = !locked && m_SmsTextBox.Text.Length > 0;
         }
 
+        /// <summary>
+        /// The contact's phone when one is picked, else the number typed.
+        /// </summary>
+        private string getNumber()
+        {
+            Contact contact = m_ContactsCombo.GetContact();
+            return (contact != null) ? contact.Phones[m_ContactsCombo.GetContactPhoneIdx()].Number : m_ContactsCombo.GetPhoneNumber();
+        }
+
         private bool checkNumber(string number)
         {
             if (string.IsNullOrWhiteSpace(StringUtils.TrimPhone(number)))
@@ -123,7 +134,7 @@ namespace Commons
 
         private void doCall()
         {
-            string number = m_ContactsCombo.GetPhoneNumber();
+            string number = getNumber();
             Contact contact = m_ContactsCombo.GetContact();
             if (!checkNumber(number))
                 return;
@@ -150,7 +161,7 @@ namespace Commons
 
         private void doSend()
         {
-            string number = m_ContactsCombo.GetPhoneNumber();
+            string number = getNumber();
             string text = m_SmsTextBox.Text;
             if (!checkNumber(number))
                 return;

@@ -322,10 +322,13 @@ namespace GarteTor
                         var op = m_PopUpQueue.FirstOrDefault(opn => opn.m_Notifications.Contains(n) && (opn.m_Type == PopUpOperation.Type.Open));
                         if (op != null)
                         {
+                            // The operation is sorted by its first notification, so it leaves the
+                            // queue before its list changes, and comes back while it holds any.
+                            m_PopUpQueue.Remove(op);
                             op.m_Notifications.Remove(n);
-                            if (op.m_Notifications.Count == 0)
+                            if (op.m_Notifications.Count > 0)
                             {
-                                m_PopUpQueue.Remove(op);
+                                m_PopUpQueue.Add(op);
                             }
                         }
                     }

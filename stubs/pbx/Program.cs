@@ -146,6 +146,8 @@ namespace PbxStandIn
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body);
             ctx.Response.StatusCode = status;
+            // One request a connection: the client never reuses one that this server has let go.
+            ctx.Response.KeepAlive = false;
             ctx.Response.ContentType = type;
             ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Commons;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The call and SMS dialog, the settings dialog and the contact pop-up, shown under Xvfb and
+    /// used through their buttons against the PBX stand-in.
+    /// </summary>
+    [Collection("Registry")]
+    public class DialogTests
+    {
+        private readonly PbxFixture m_Pbx;
+
+        public DialogTests(PbxFixture pbx)
+        {
+            m_Pbx = pbx;
+        }
+
+        private TestContext account()
+        {
+            var context = new TestContext(m_Pbx.Url);
+            context.SetUserName("demo");
+            context.SetPassword("demo123");
+            context.SetPhoneLine(new PhoneLine("SIP/101", "5555550101", "101"));
+            context.SetSmsLine("5555550199");
+            return context;
+        }
+
+        private static T find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>
+        /// Shows the form, runs the action on it and pumps messages until done says so.
+        /// </summary>
+        private static void use(Form form, Action action, Func<bool> done)
+        {
+            form.Show();
+            Application.DoEvents();
+            action();
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public void CallPlacedFromTheDialogIsActiveAtThePbx()
+        {
+            var context = account();
+            var contact = new Contact { EntryId = "c1", Name = "Jane Sample", Phones = { new Contact.Phone("5555550161", Contact.Phone.PhoneType.MOBILE) } };
+            var form = new CallSmsForm(context, contact, 0, false);
+            use(form, () => find<Button>(form, "m_CallButton").PerformClick(), () => form.IsDisposed);
+            Assert.True(form.IsDisposed);
+            Assert.Contains("callednumber=5555550161", m_Pbx.Control("calls"));
+            Assert.Equal("5555550161", context.GetLastNumbers()[0]);
+        }
+
+        [Fact]
+        public void SmsSentFromTheDialogIsStoredAtThePbx()
+        {
+            var context = account();
+            var form = new CallSmsForm(context, null, -1, true);
+            var sms = find<TextBox>(form, "m_SmsTextBox");
+            use(form, () =>
+            {
+                find<ContactsCombo>(form, "m_ContactsCombo").SetPhoneNumber("5555550162");
+                typeIn(form, "5555550162");
+                sms.Text = new string('x', 170);
+                Assert.Equal(160, sms.Text.Length);
+                sms.Text = "Hi from the dialog";
+                find<Button>(form, "m_SendButton").PerformClick();
+            }, () => form.IsDisposed);
+            Assert.True(form.IsDisposed);
+            Assert.Contains(new SmsProcessor(context).GetSMSMessages(0), m => m.Text == "Hi from the dialog" && m.ReceiverPhone == "5555550162");
+        }
+
+        [Fact]
+        public void EmptySmsOrMissingLinesAreRefused()
+        {
+            var context = account();
+            var form = new CallSmsForm(context, null, -1, true);
+            use(form, () => typeIn(form, "5555550163"), () => true);
+            Assert.False(find<Button>(form, "m_SendButton").Enabled);
+
+            context.SetSmsLine(null);
+            find<TextBox>(form, "m_SmsTextBox").Text = "No line";
+            find<Button>(form, "m_SendButton").PerformClick();
+            context.SetPhoneLine(null);
+            find<Button>(form, "m_CallButton").PerformClick();
+            for (int i = 0; i < 100 && context.Errors.Count < 2; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            Assert.Equal(new[] { "Please, configure the SMS line.", "Please, configure the Phone line." }, context.Errors.OrderByDescending(e => e));
+            Assert.False(form.IsDisposed);
+            form.Close();
+        }
+
+        [Fact]
+        public void SettingsLoadLinesFromThePbxAndSaveThem()
+        {
+            var context = account();
+            context.SetPhoneLine(null);
+            context.SetSmsLine(null);
+            bool accountChanged = false;
+            context.AccountChanged += (s, e) => accountChanged = true;
+            var form = new SettingsForm(context, null, false);
+            var phoneLines = find<ComboBox>(form, "m_PhoneLineComboBox");
+            use(form, () => { }, () => phoneLines.Items.Count == 2);
+            Assert.Equal(2, phoneLines.Items.Count);
+            phoneLines.SelectedIndex = 1;
+            find<CheckBox>(form, "m_AutoAnswerCheckBox").Checked = true;
+            find<NumericUpDown>(form, "m_SmsPeriod").Value = 7;
+            find<TextBox>(form, "m_UserTextBox").Text = "demo";
+            find<Button>(form, "m_OKButton").PerformClick();
+            Assert.Equal(DialogResult.OK, form.DialogResult);
+            Assert.Equal("SIP/102", context.GetPhoneLine().Name);
+            Assert.Equal("5555550199", context.GetSmsLine());
+            Assert.True(context.GetPhoneAutoAnswer());
+            Assert.Equal(7, context.GetCheckNewSmsPeriodSecs());
+            Assert.False(accountChanged);
+        }
+
+        [Fact]
+        public void WrongPasswordWhileLoadingLinesShowsInTheSettings()
+        {
+            var context = account();
+            context.SetPassword("wrong");
+            var form = new SettingsForm(context, null, false);
+            use(form, () => { }, () => context.OpenedForms.Count > 0);
+            Assert.Equal("Settings:Authentication Failed.", context.OpenedForms.Single());
+            find<Button>(form, "m_CancelButton").PerformClick();
+            Assert.Equal("wrong", context.GetPassword());
+        }
+
+        [Fact]
+        public void NumberIsPickedFromTheContactPopUp()
+        {
+            var context = account();
+            context.SetLastNumber("5555550164");
+            context.MapiHelper = new ContactBook(new Contact { EntryId = "c2", Name = "John Doe", Phones = { new Contact.Phone("5555550165", Contact.Phone.PhoneType.HOME) } });
+            var form = new CallSmsForm(context, null, -1, false);
+            var combo = find<ContactsCombo>(form, "m_ContactsCombo");
+            use(form, () => combo.OpenContactsDropDown(), () => Application.OpenForms.OfType<ContactsPopUpForm>().Any());
+            var popUp = Application.OpenForms.OfType<ContactsPopUpForm>().Single();
+            popUp.SelectCurrentItem();
+            Assert.Equal("John Doe", combo.GetContact().Name);
+            Assert.Equal(0, combo.GetContactPhoneIdx());
+            Assert.True(popUp.IsDisposed);
+            form.Close();
+        }
+
+        private static void typeIn(Form form, string number)
+        {
+            find<ContactsCombo>(form, "m_ContactsCombo").SetPhoneNumber(number);
+            find<PhoneTextBox>(form, "m_TextBox").Text = number;
+        }
+    }
+}

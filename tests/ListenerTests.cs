@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Commons;
+using GarteTor;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The listener's jobs through its own classes joined as ListenerForm joins them, against the
+    /// PBX stand-in and its control interface, a stand-in of its own for each test.
+    /// </summary>
+    [Collection("Registry")]
+    public class ListenerTests
+    {
+        [Fact]
+        public void IncomingSmsReachesTheNotifierWithItsContact()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                Assert.IsType<InternalContactsProvider>(listener.Context.GetMapiHelper());
+                File.WriteAllText(Path.Combine(listener.DataFolder, "contacts.xml"),
+                    "<Contacts><item entry_id='c1' name='Jane Sample'><phone number='(555) 555-0142' type='MOBILE' /></item></Contacts>");
+                listener.Context.GetMapiHelper().Initialize();
+                m_Pbx.Control("sms?line=5555550199&from=5555550142&text=Hello+there");
+                listener.Poll<SmsListener>();
+                var sms = (SmsNotification)listener.WaitFor(n => n is SmsNotification);
+                Assert.Equal("Hello there", sms.Message.Text);
+                Assert.Equal("Jane Sample", sms.Message.Contact.Name);
+                // The next poll asks only for newer messages.
+                listener.Poll<SmsListener>();
+                Thread.Sleep(500);
+                Assert.Single(listener.All(n => n is SmsNotification && ((SmsNotification)n).Message.Text == "Hello there"));
+            }
+        }
+
+        [Fact]
+        public void MapiUtilsIsUsedWhereItIsInstalled()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx, withMapiUtils: true))
+            {
+                var helper = listener.Context.GetMapiHelper();
+                Assert.IsType<MapiHelper>(helper);
+                var created = helper.CreateContact("5555550143", "John Doe");
+                Assert.Equal("John Doe", helper.LoadContacts().Single().Name);
+                helper.AddPhoneToContact(created.EntryId, "5555550144", Contact.Phone.PhoneType.MOBILE);
+                Assert.Equal("mobile", helper.OpenContact(created.EntryId).FindPhone("5555550144").TypeName);
+                var resolved = helper.ResolveContacts(new List<SmsMessage> { new SmsMessage { Id = "1", SenderPhone = "(555) 555-0144" } });
+                Assert.Equal("John Doe", resolved.Single().Contact.Name);
+            }
+        }
+
+        [Fact]
+        public void IncomingCallIsShownAnsweredAndJournaledWhenItEnds()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx, withMapiUtils: true))
+            {
+                string callId = m_Pbx.Control("call?line=SIP/101&from=5555550145&name=JANE");
+                listener.Poll<PhoneCallsListener>();
+                var call = ((PhoneCallNotification)listener.WaitFor(n => n is PhoneCallNotification)).Call;
+                Assert.Equal(EDirection.Incoming, call.Direction);
+                Assert.Equal(PhoneCall.EState.Ringing, call.State);
+
+                Assert.True(new PhoneCallProcessor(listener.Context).PickUpCall(call));
+                listener.Poll<PhoneCallsListener>();
+                Assert.Equal(PhoneCall.EState.InProgress, call.State);
+
+                m_Pbx.Control("hangup?callid=" + callId);
+                listener.Poll<PhoneCallsListener>();
+                Assert.Equal(PhoneCall.EState.Aborted, call.State);
+                Assert.False(string.IsNullOrEmpty(call.JournalEntryId));
+                listener.Context.GetMapiHelper().OpenJournalEntry(call.JournalEntryId);
+            }
+        }
+
+        [Fact]
+        public void PlacedCallIsOursAndAnUnansweredOneIsMissed()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                var placed = new PhoneCallProcessor(listener.Context).PlaceCall(null, "5555550146");
+                listener.Poll<PhoneCallsListener>();
+                var call = ((PhoneCallNotification)listener.WaitFor(n => n is PhoneCallNotification)).Call;
+                Assert.True(call.IsOutlookCall);
+                Assert.Equal("5555550146", call.PeerPhone);
+
+                // A call the PBX placed for another client on our line waits until it is known.
+                m_Pbx.Control("hangup?callid=" + placed.CallId);
+                listener.Poll<PhoneCallsListener>();
+                Assert.Equal(PhoneCall.EState.Missed, call.State);
+            }
+        }
+
+        [Fact]
+        public void NewerVersionIsAnnouncedOncePerVersion()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                m_Pbx.Control("version?product=OutlookPlugin&version=1.3.0");
+                try
+                {
+                    listener.Poll<SoftwareUpdatesListener>();
+                    listener.Poll<SoftwareUpdatesListener>();
+                    Thread.Sleep(500);
+                    var notices = listener.All(n => n is SoftwareUpdateNotification);
+                    Assert.Equal("1.3.0", ((SoftwareUpdateNotification)notices.Single()).UpdateInfo.Version);
+                }
+                finally
+                {
+                    m_Pbx.Control("version?product=OutlookPlugin&version=1.0.0");
+                }
+            }
+        }
+
+        [Fact]
+        public void PbxErrorsAreShownOnceAndClearedWhenCallsSucceedAgain()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                listener.Settings.SetPassword("wrong");
+                listener.Poll<PhoneCallsListener>();
+                listener.Poll<PhoneCallsListener>();
+                var error = (ErrorNotification)listener.WaitFor(n => n is ErrorNotification);
+                Assert.Equal("Authentication Failed.", error.ErrorMessage);
+                Assert.Equal(ErrorProcessor.Buttons.Settings, error.Buttons);
+                Assert.Single(listener.All(n => n is ErrorNotification));
+
+                listener.Context.NotifyError("Networking Error.", ErrorProcessor.Buttons.Report);
+                listener.Context.ClearError("Networking Error.");
+                Assert.DoesNotContain(listener.All(n => n is ErrorNotification), n => ((ErrorNotification)n).ErrorMessage == "Networking Error.");
+            }
+        }
+
+        [Fact]
+        public void AccountChangeClosesCallAndSmsPopUps()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                m_Pbx.Control("sms?line=5555550199&from=5555550147&text=Bye");
+                string callId = m_Pbx.Control("call?line=SIP/101&from=5555550147");
+                try
+                {
+                    listener.Poll<SmsListener>();
+                    listener.Poll<PhoneCallsListener>();
+                    Assert.NotNull(listener.WaitFor(n => n is PhoneCallNotification));
+                    Assert.NotNull(listener.WaitFor(n => n is SmsNotification));
+                    listener.Context.NotifyAboutAccountChanged();
+                    Assert.Null(listener.Notifier.FindNotification(n => n is PhoneCallNotification || n is SmsNotification));
+                }
+                finally
+                {
+                    m_Pbx.Control("hangup?callid=" + callId);
+                }
+            }
+        }
+
+        [Fact]
+        public void ListenerPeriodOfZeroStopsPolling()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                listener.Settings.SetCommon("CheckNewSmsPeriodSecs", 1);
+                var sms = listener.Listener<SmsListener>();
+                sms.UpdateConfiguration();
+                m_Pbx.Control("sms?line=5555550199&from=5555550148&text=Polled");
+                Assert.NotNull(listener.WaitFor(n => n is SmsNotification && ((SmsNotification)n).Message.Text == "Polled"));
+
+                listener.Settings.SetCommon("CheckNewSmsPeriodSecs", 0);
+                sms.UpdateConfiguration();
+                Thread.Sleep(1500);
+                m_Pbx.Control("sms?line=5555550199&from=5555550148&text=Not+polled");
+                Thread.Sleep(2500);
+                Assert.Null(listener.Notifier.FindNotification(n => n is SmsNotification && ((SmsNotification)n).Message.Text == "Not polled"));
+            }
+        }
+    }
+}
