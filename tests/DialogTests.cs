@@ -93,13 +93,11 @@ namespace Tests
             context.SetSmsLine(null);
             find<TextBox>(form, "m_SmsTextBox").Text = "No line";
             find<Button>(form, "m_SendButton").PerformClick();
+            use(form, () => { }, () => context.Errors.Count == 1 && find<Button>(form, "m_CallButton").Enabled);
             context.SetPhoneLine(null);
+            find<Button>(form, "m_CallTabButton").PerformClick();
             find<Button>(form, "m_CallButton").PerformClick();
-            for (int i = 0; i < 100 && context.Errors.Count < 2; i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(50);
-            }
+            use(form, () => { }, () => context.Errors.Count == 2);
             Assert.Equal(new[] { "Please, configure the SMS line.", "Please, configure the Phone line." }, context.Errors.OrderByDescending(e => e));
             Assert.False(form.IsDisposed);
             form.Close();
@@ -136,7 +134,9 @@ namespace Tests
             var context = account();
             context.SetPassword("wrong");
             var form = new SettingsForm(context, null, false);
-            use(form, () => { }, () => context.OpenedForms.Count > 0);
+            // As the forms providers open it: errors go to the settings form.
+            using (context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
+                use(form, () => { }, () => context.OpenedForms.Count > 0);
             Assert.Equal("Settings:Authentication Failed.", context.OpenedForms.Single());
             find<Button>(form, "m_CancelButton").PerformClick();
             Assert.Equal("wrong", context.GetPassword());

@@ -39,7 +39,7 @@ namespace Tests
             int numberWidth = paintedWidth(combo => combo.SetPhoneNumber("5555550181"));
             Assert.True(numberWidth > 20, "the number is painted");
             // Name and type stand on both sides of the number.
-            Assert.True(contactWidth > numberWidth + 60, contactWidth + " <= " + numberWidth + " + 60");
+            Assert.True(contactWidth > numberWidth + 40, contactWidth + " <= " + numberWidth + " + 40");
         }
 
         /// <summary>

@@ -308,16 +308,22 @@ namespace Commons
             this.m_MessageLabel.Size = new System.Drawing.Size(385, 32);
             this.m_AccountPage.Controls.Add(this.m_MessageLabel);
             this.m_UserTextBox = addRow(m_AccountPage, "User:", new TextBox(), 40, 220);
+            this.m_UserTextBox.Name = "m_UserTextBox";
             this.m_PasswordTextBox = addRow(m_AccountPage, "Password:", new TextBox(), 70, 220);
+            this.m_PasswordTextBox.Name = "m_PasswordTextBox";
             this.m_PasswordTextBox.UseSystemPasswordChar = true;
             this.m_LoadButton = createButton("Load", "Load lines", 290, 100, 100);
             this.m_AccountPage.Controls.Add(this.m_LoadButton);
             this.m_PhoneLineComboBox = addRow(m_AccountPage, "Phone line:", new ComboBox(), 136, 220);
+            this.m_PhoneLineComboBox.Name = "m_PhoneLineComboBox";
             this.m_PhoneLineComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.m_SmsLineComboBox = addRow(m_AccountPage, "SMS line:", new ComboBox(), 166, 220);
+            this.m_SmsLineComboBox.Name = "m_SmsLineComboBox";
             this.m_SmsLineComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.m_AutoAnswerCheckBox = addCheckBox(m_AccountPage, "Answer my phone automatically when I place a call", 200);
+            this.m_AutoAnswerCheckBox.Name = "m_AutoAnswerCheckBox";
             this.m_CallMeSecondCheckBox = addCheckBox(m_AccountPage, "Call me second", 225);
+            this.m_CallMeSecondCheckBox.Name = "m_CallMeSecondCheckBox";
             // 
             // m_NotificationsPage
             // 
@@ -325,16 +331,27 @@ namespace Commons
             this.m_NotificationsPage.Name = "m_NotificationsPage";
             this.m_NotificationsPage.Text = "Notifications";
             this.m_IncomingCallsCheckBox = addCheckBox(m_NotificationsPage, "Incoming calls", 4);
+            this.m_IncomingCallsCheckBox.Name = "m_IncomingCallsCheckBox";
             this.m_OutlookOutgoingCallsCheckBox = addCheckBox(m_NotificationsPage, "Outgoing calls placed from this program", 26);
+            this.m_OutlookOutgoingCallsCheckBox.Name = "m_OutlookOutgoingCallsCheckBox";
             this.m_PhoneOutgoingCallsCheckBox = addCheckBox(m_NotificationsPage, "Outgoing calls placed from the phone", 48);
+            this.m_PhoneOutgoingCallsCheckBox.Name = "m_PhoneOutgoingCallsCheckBox";
             this.m_SmsMessagesCheckBox = addCheckBox(m_NotificationsPage, "SMS messages", 70);
+            this.m_SmsMessagesCheckBox.Name = "m_SmsMessagesCheckBox";
             this.m_SoftwareUpdatesCheckBox = addCheckBox(m_NotificationsPage, "Software updates", 92);
+            this.m_SoftwareUpdatesCheckBox.Name = "m_SoftwareUpdatesCheckBox";
             this.m_ErrorsCheckBox = addCheckBox(m_NotificationsPage, "Errors", 114);
+            this.m_ErrorsCheckBox.Name = "m_ErrorsCheckBox";
             this.m_CallsPeriod = addRow(m_NotificationsPage, "Check calls every (s):", createPeriod(), 140, 80);
+            this.m_CallsPeriod.Name = "m_CallsPeriod";
             this.m_SmsPeriod = addRow(m_NotificationsPage, "Check SMS every (s):", createPeriod(), 166, 80);
+            this.m_SmsPeriod.Name = "m_SmsPeriod";
             this.m_UpdatesPeriod = addRow(m_NotificationsPage, "Check updates every (s):", createPeriod(), 192, 80);
+            this.m_UpdatesPeriod.Name = "m_UpdatesPeriod";
             this.m_CallSoundTextBox = addRow(m_NotificationsPage, "New call sound file:", new TextBox(), 218, 220);
+            this.m_CallSoundTextBox.Name = "m_CallSoundTextBox";
             this.m_SmsSoundTextBox = addRow(m_NotificationsPage, "New SMS sound file:", new TextBox(), 244, 220);
+            this.m_SmsSoundTextBox.Name = "m_SmsSoundTextBox";
             // 
             // SettingsForm
             // 

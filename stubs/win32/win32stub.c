@@ -5,8 +5,10 @@
  *    named pipes (\\.\pipe\*). Mono's IPC channels are Unix sockets named after their port name in
  *    the temp folder ($TMPDIR or /tmp), so those sockets are listed as the pipes.
  *  - user32 GetWindowDC / ReleaseDC: the device context is a libgdiplus graphics on the control's
- *    X window (GdipCreateFromXDrawable_linux), which Graphics.FromHdc accepts.
+ *    X window (GdipCreateFromXDrawable_linux) over Mono's own X display, which Graphics.FromHdc
+ *    accepts.
  */
+#define _GNU_SOURCE
 #include <dirent.h>
 #include <stdio.h>
 #include <dlfcn.h>
@@ -88,6 +90,34 @@ static flush_fn x_flush;
 static create_graphics_fn create_graphics;
 static delete_graphics_fn delete_graphics;
 
+/*
+ * The X display of Mono's own windowing (System.Windows.Forms.XplatUIX11.DisplayHandle), read
+ * through the embedding API of the runtime this library is loaded into: drawing on the same
+ * connection keeps it in order after Mono's own painting of the window.
+ */
+static void *mono_display(void)
+{
+    typedef void *(*fn1)(const char *);
+    typedef void *(*fn3)(void *, const char *, const char *);
+    typedef void *(*fn2)(void *, const char *);
+    typedef void *(*fn0)(void);
+    typedef void *(*vtable_fn)(void *, void *);
+    typedef void (*get_fn)(void *, void *, void *);
+    void *image = ((fn1)dlsym(RTLD_DEFAULT, "mono_image_loaded"))("System.Windows.Forms");
+    void *klass, *field, *vtable, *value = NULL;
+    if (image == NULL)
+        return NULL;
+    klass = ((fn3)dlsym(RTLD_DEFAULT, "mono_class_from_name"))(image, "System.Windows.Forms", "XplatUIX11");
+    if (klass == NULL)
+        return NULL;
+    field = ((fn2)dlsym(RTLD_DEFAULT, "mono_class_get_field_from_name"))(klass, "DisplayHandle");
+    vtable = ((vtable_fn)dlsym(RTLD_DEFAULT, "mono_class_vtable"))(((fn0)dlsym(RTLD_DEFAULT, "mono_domain_get"))(), klass);
+    if (field == NULL || vtable == NULL)
+        return NULL;
+    ((get_fn)dlsym(RTLD_DEFAULT, "mono_field_static_get_value"))(vtable, field, &value);
+    return value;
+}
+
 static int load(void)
 {
     if (display == NULL) {
@@ -98,7 +128,9 @@ static int load(void)
         x_flush = (flush_fn)dlsym(x11, "XFlush");
         create_graphics = (create_graphics_fn)dlsym(gdiplus, "GdipCreateFromXDrawable_linux");
         delete_graphics = (delete_graphics_fn)dlsym(gdiplus, "GdipDeleteGraphics");
-        display = ((open_display_fn)dlsym(x11, "XOpenDisplay"))(NULL);
+        display = mono_display();
+        if (display == NULL)
+            display = ((open_display_fn)dlsym(x11, "XOpenDisplay"))(NULL);
     }
     return display != NULL && create_graphics != NULL;
 }
