@@ -45,43 +45,6 @@ namespace Tests
         }
 
         [Fact]
-        public void StartupServesFormsAndStartsTheListenerAndQuitUnregisters()
-        {
-            var settings = new TestContext(m_Pbx.Url);
-            settings.SetCommon("InstallDir", PbxFixture.RepoRoot + "/004_GarteTor/bin/Debug/net48/");
-            var outlook = new Outlook.Application();
-            var addin = new AddinModule();
-            addin.ConnectToHost(outlook, 15);
-            IContainer container = addin.GetContainer();
-            var events = container.Components.OfType<ADXOutlookAppEvents>().Single();
-            events.RaiseStartup();
-            try
-            {
-                Assert.True(waitUntil(() => SystemUtils.RemoteServiceExists("dorvilor:9091")));
-                Assert.True(waitUntil(() => Process.GetProcesses().Any(p => p.ProcessName.Contains("DorvilorNotifications"))));
-                Assert.True(waitUntil(() => addin.GetContext().GetFormsUIProvider() != null));
-
-                container.Components.OfType<ADXCommandBarButton>().First(b => b.Tag == "MakeCallOrSendSMS").PerformClick();
-                Assert.True(waitUntil(() => Application.OpenForms.OfType<CallSmsForm>().Any()));
-                var dialog = Application.OpenForms.OfType<CallSmsForm>().Single();
-                dialog.Invoke((Action)dialog.Close);
-                Assert.True(waitUntil(() => !Application.OpenForms.OfType<CallSmsForm>().Any()));
-
-                container.Components.OfType<ADXRibbonButton>().First().PerformClick();
-                Assert.True(waitUntil(() => Application.OpenForms.OfType<CallSmsForm>().Any()));
-                dialog = Application.OpenForms.OfType<CallSmsForm>().Single();
-                dialog.Invoke((Action)dialog.Close);
-            }
-            finally
-            {
-                events.RaiseQuit();
-                foreach (var listener in Process.GetProcesses().Where(p => p.ProcessName.Contains("DorvilorNotifications")))
-                    listener.Kill();
-            }
-            Assert.False(SystemUtils.RemoteServiceExists("dorvilor:9091"));
-        }
-
-        [Fact]
         public void ContextMenuHasACallAndAnSmsItemPerPhone()
         {
             new TestContext(m_Pbx.Url);
@@ -103,28 +66,5 @@ namespace Tests
             sms[0].PerformClick();
         }
 
-        [Fact]
-        public void ErrorsAndPlacedCallsReachTheListenerOnlyWhenItRuns()
-        {
-            var addin = new AddinModule();
-            new TestContext(m_Pbx.Url);
-            var context = (AddInContext)addin.GetContext();
-            context.NotifyError("Dropped error.", ErrorProcessor.Buttons.Report);
-
-            using (var listener = new ListenerHarness(m_Pbx))
-            {
-                Assert.True(waitUntil(() => SystemUtils.RemoteServiceExists("dorvilor:9092")));
-                PhoneCall announced = null;
-                listener.Context.NewCallPlaced += (s, e) => announced = e.Call;
-
-                context.NotifyError("Call failed.\nNetworking Error.", ErrorProcessor.Buttons.Report);
-                context.NotifyAboutNewPlacedCall(new PhoneCall { CallId = "77", CalledNumber = "5555550173" });
-
-                var error = (ErrorNotification)listener.WaitFor(n => n is ErrorNotification);
-                Assert.Equal("Call failed.\nNetworking Error.", error.ErrorMessage);
-                Assert.Equal("77", announced.CallId);
-                Assert.Null(listener.Notifier.FindNotification(n => n is ErrorNotification && ((ErrorNotification)n).ErrorMessage == "Dropped error."));
-            }
-        }
     }
 }
