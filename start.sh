@@ -5,6 +5,7 @@
 #   ./start.sh run     straight to the tray
 # DISPLAY set: the listener uses that display; else Xvfb :99 is started with the trayer tray host.
 # PBX_PORT (8090) is the stand-in's port; DORVILOR_HOME (/var/lib/dorvilor) holds logs, temp and data.
+# Error reports go to the local mail server that mailserver/start.sh sets up and starts (needs root).
 # MAPI=1 puts the MapiUtils.exe stand-in into the app folder, so the listener uses the mail client's
 # address book and journal through it; without it the listener keeps its internal contact book.
 set -euo pipefail
@@ -27,7 +28,11 @@ regvalues() { # key dir, then name=value pairs
 regvalues software/dorvilor "ApiUrl=http://127.0.0.1:$port/" "CompanyUrl=http://127.0.0.1:$port"
 regvalues software/dorvilor/outlookplugin "AppVersion=1.0.0" "InstallDir=$app" "LogDir=$home/log" "TmpDir=$home/tmp" "DataDir=$home/data" \
   CheckNewCallsPeriodSecs=3 CheckNewSmsPeriodSecs=5 CheckSoftwareUpdatesPeriodSecs=60 \
+  ReportSmtpServer=localhost ReportSmtpPort=587 ReportUser=reports ReportPassword=reports-secret ReportFrom=dorvilor@localhost ReportTo=reports@localhost \
   NotifyOnIncomingCalls=1 NotifyOnOutlookOutgoingCalls=1 NotifyOnPhoneOutgoingCalls=1 NotifyOnSmsMessages=1 NotifyOnSoftwareUpdates=1 NotifyOnErrors=1
+
+# The mail server that receives error reports (mailserver/start.sh).
+bash "$root/mailserver/start.sh"
 
 # The PBX stand-in, unless it already listens.
 if ! curl -s -o /dev/null "http://127.0.0.1:$port/control/calls"; then

@@ -59,7 +59,7 @@ namespace Tests
                 Context = field<ListenerContext>("m_Context");
                 Notifier = field<EventNotifier>("m_Notifier");
                 ready.Set();
-                Application.Run();
+                Application.Run(Form);
             });
             m_UiThread.SetApartmentState(ApartmentState.STA);
             m_UiThread.IsBackground = true;
@@ -73,11 +73,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// One poll of the listener of that type, as its timer would make.
+        /// One poll of the listener of that type, on a pool thread as its timer would make it.
         /// </summary>
         public void Poll<T>() where T : ApiListener
         {
-            Listener<T>().Invoke();
+            System.Threading.Tasks.Task.Run(() => Listener<T>().Invoke()).Wait();
         }
 
         /// <summary>
@@ -112,11 +112,7 @@ namespace Tests
 
         public void Dispose()
         {
-            Form.Invoke((Action)(() =>
-            {
-                Form.Close();
-                Application.ExitThread();
-            }));
+            Form.Invoke((Action)Form.Close);
             m_UiThread.Join(2000);
         }
     }

@@ -22,7 +22,6 @@ namespace Tests
 
         public PbxFixture()
         {
-            ServicePointManager.Expect100Continue = false;
             var socket = new TcpListener(IPAddress.Loopback, 0);
             socket.Start();
             int port = m_Port = ((IPEndPoint)socket.LocalEndpoint).Port;

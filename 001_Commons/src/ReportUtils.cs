@@ -32,6 +32,8 @@ namespace Commons
 
                     MailMessage message = new MailMessage(context.GetReportSmtpFrom(), context.GetReportSmtpTo());
                     message.Subject = "Outlook Plug-in Error Log from " + context.GetUserName();
+                    // An empty body, as .NET reads an unset one; Mono's SmtpClient refuses a null body.
+                    message.Body = string.Empty;
                     message.Attachments.Add(new Attachment(zipFileName, "application/zip"));
                     client.Send(message);
                 }

@@ -31,6 +31,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security;
 using System.Text;
 using System.Xml;
@@ -73,14 +74,15 @@ namespace PbxStandIn
             int port = int.Parse(args[0]);
             string dataFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pbx-data.xml");
             load(dataFile);
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            // A plain socket server, a thread a connection: Mono's HttpListener at times left a
+            // request that had fully arrived unanswered.
+            var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Console.WriteLine("PBX stand-in listening on http://127.0.0.1:" + port + "/");
             while (true)
             {
-                var ctx = listener.GetContext();
-                System.Threading.ThreadPool.QueueUserWorkItem(_ => serve(ctx));
+                var client = listener.AcceptTcpClient();
+                new System.Threading.Thread(() => serve(client)) { IsBackground = true }.Start();
             }
         }
 
@@ -106,17 +108,35 @@ namespace PbxStandIn
             return e.Attributes.Cast<XmlAttribute>().ToDictionary(at => at.Name, at => at.Value);
         }
 
-        static void serve(HttpListenerContext ctx)
+        static void serve(TcpClient client)
+        {
+            using (client)
+            using (var stream = client.GetStream())
+            {
+                string request, url;
+                try
+                {
+                    url = readRequest(stream, out request);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                respond(stream, url, request);
+            }
+        }
+
+        static void respond(Stream stream, string url, string request)
         {
             int status = 200;
             string body, type = "text/xml; charset=utf-8";
             try
             {
-                string path = ctx.Request.Url.AbsolutePath;
+                string path = Uri.UnescapeDataString(url.Split('?')[0]);
                 if (path.StartsWith("/control/"))
                 {
                     type = "text/plain; charset=utf-8";
-                    body = control(path.Substring(9), query(ctx.Request));
+                    body = control(path.Substring(9), query(url, request));
                 }
                 else if (path.StartsWith("/messages/index/"))
                 {
@@ -126,7 +146,6 @@ namespace PbxStandIn
                 }
                 else
                 {
-                    string request = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
                     try
                     {
                         body = soap(request);
@@ -145,27 +164,48 @@ namespace PbxStandIn
                 body = ex.Message;
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body);
-            ctx.Response.StatusCode = status;
             // One request a connection: the client never reuses one that this server has let go.
-            ctx.Response.KeepAlive = false;
-            ctx.Response.ContentType = type;
-            ctx.Response.ContentLength64 = bytes.Length;
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
+            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + (status == 200 ? " OK" : status == 500 ? " Internal Server Error" : " Bad Request") +
+                "\r\nContent-Type: " + type + "\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
+            stream.Write(head, 0, head.Length);
+            stream.Write(bytes, 0, bytes.Length);
         }
 
-        static Dictionary<string, string> query(HttpListenerRequest request)
+        static Dictionary<string, string> query(string url, string body)
         {
             var values = new Dictionary<string, string>();
-            foreach (string key in request.QueryString.AllKeys)
-                values[key] = request.QueryString[key];
-            if (request.HasEntityBody)
+            foreach (string part in new[] { url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "", body })
             {
-                var form = System.Web.HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
+                var form = System.Web.HttpUtility.ParseQueryString(part);
                 foreach (string key in form.AllKeys)
                     values[key] = form[key];
             }
             return values;
+        }
+
+        /// <summary>The request line's target and the body (its Content-Length) of one HTTP request.</summary>
+        static string readRequest(Stream stream, out string body)
+        {
+            var head = new StringBuilder();
+            while (!head.ToString().EndsWith("\r\n\r\n"))
+            {
+                int b = stream.ReadByte();
+                if (b < 0) throw new EndOfStreamException();
+                head.Append((char)b);
+            }
+            var lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None);
+            if (lines.Any(l => l.Equals("Expect: 100-continue", StringComparison.OrdinalIgnoreCase)))
+                stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
+            var length = lines.Where(l => l.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)).Select(l => int.Parse(l.Substring(15).Trim())).FirstOrDefault();
+            var bytes = new byte[length];
+            for (int read = 0; read < length; )
+            {
+                int n = stream.Read(bytes, read, length - read);
+                if (n <= 0) throw new EndOfStreamException();
+                read += n;
+            }
+            body = Encoding.UTF8.GetString(bytes);
+            return lines[0].Split(' ')[1];
         }
 
         class FaultException : Exception
