@@ -66,5 +66,31 @@ namespace Tests
             sms[0].PerformClick();
         }
 
+        [Fact]
+        public void ErrorsAndPlacedCallsReachTheListenerOnlyWhileItRuns()
+        {
+            AddInContext context;
+            using (var pbx = new PbxFixture())
+            {
+                using (var listener = new ListenerHarness(pbx))
+                {
+                    var addin = new AddinModule();
+                    addin.ConnectToHost(new Outlook.Application(), 15);
+                    context = (AddInContext)typeof(AddinModule).GetField("m_Context", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(addin);
+                    context.NotifyError("Add-in error.", ErrorProcessor.Buttons.Report);
+                    var error = (ErrorNotification)listener.WaitFor(n => n is ErrorNotification && ((ErrorNotification)n).ErrorMessage == "Add-in error.");
+                    Assert.Equal(ErrorProcessor.Buttons.Report, error.Buttons);
+
+                    new PhoneCallProcessor(context).PlaceCall(null, "5555550181");
+                    listener.Poll<PhoneCallsListener>();
+                    var call = ((PhoneCallNotification)listener.WaitFor(n => n is PhoneCallNotification)).Call;
+                    Assert.True(call.IsOutlookCall);
+                }
+                // The listener is gone: the add-in drops what it would forward.
+                context.NotifyError("Dropped error.");
+                Assert.Null(context.GetListenerService());
+            }
+        }
+
     }
 }

@@ -80,12 +80,7 @@ namespace Tests
             }, () => form.IsDisposed);
             Assert.True(form.IsDisposed);
             Assert.Contains(new SmsProcessor(context).GetSMSMessages(0), m => m.Text == "Hi from the dialog" && m.ReceiverPhone == "5555550162");
-            // The "sent" message box, shown from the sending thread, is closed as its user would.
-            Form sent = null;
-            for (int i = 0; i < 100 && sent == null; i++, Thread.Sleep(50))
-                sent = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
-            Assert.NotNull(sent);
-            sent.Invoke((Action)sent.Close);
+            ListenerHarness.CloseMessageBox();
         }
 
         [Fact]

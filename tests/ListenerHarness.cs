@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -103,6 +104,39 @@ namespace Tests
             var list = (List<EventNotifier.Notification>)typeof(EventNotifier).GetField("m_Notifications", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Notifier);
             lock (list)
                 return list.FindAll(match);
+        }
+
+        /// <summary>
+        /// The first open form that matches, waited for up to ten seconds.
+        /// </summary>
+        public static Form WaitForForm(Func<Form, bool> match)
+        {
+            for (int waited = 0; waited < 10000; waited += 50, Thread.Sleep(50))
+            {
+                try
+                {
+                    var found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !f.IsDisposed && match(f));
+                    if (found != null)
+                        return found;
+                }
+                catch (InvalidOperationException)
+                {
+                    // Another thread opened or closed a form meanwhile.
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Closes the message box that the code shows, as its user would.
+        /// </summary>
+        public static void CloseMessageBox(DialogResult answer = DialogResult.OK)
+        {
+            var box = WaitForForm(f => f.GetType().Name == "MessageBoxForm");
+            Xunit.Assert.NotNull(box);
+            box.Invoke((Action)(() => box.DialogResult = answer));
+            for (int waited = 0; waited < 5000 && !box.IsDisposed && box.Visible; waited += 50)
+                Thread.Sleep(50);
         }
 
         private T field<T>(string name)

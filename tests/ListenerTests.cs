@@ -165,6 +165,82 @@ namespace Tests
         }
 
         [Fact]
+        public void SmsFormRepliesToAndDeletesTheMessage()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                m_Pbx.Control("sms?line=5555550199&from=5555550149&text=Ping");
+                listener.Poll<SmsListener>();
+                var message = ((SmsNotification)listener.WaitFor(n => n is SmsNotification)).Message;
+                Thread shown = null;
+                Func<SmsForm> open = () =>
+                {
+                    // View Message: the form is modal on a thread of its own, as from the pop-up.
+                    if (shown != null)
+                        Assert.True(shown.Join(10000));
+                    shown = new Thread(() => listener.Context.GetFormsUIProvider().OpenSmsMessageForm(message));
+                    shown.SetApartmentState(ApartmentState.STA);
+                    shown.Start();
+                    return (SmsForm)ListenerHarness.WaitForForm(f => f is SmsForm && f.Visible);
+                };
+
+                var form = open();
+                form.Invoke((Action)(() =>
+                {
+                    form.Controls.Find("m_AnswerTextBox", true).Single().Text = "Pong";
+                    ((System.Windows.Forms.Button)form.Controls.Find("m_AnswerButton", true).Single()).PerformClick();
+                }));
+                ListenerHarness.CloseMessageBox();
+                Assert.Contains(new SmsProcessor(listener.Context).GetSMSMessages(0), m => m.Text == "Pong" && m.ReceiverPhone == "5555550149");
+
+                form = open();
+                form.BeginInvoke((Action)(() => ((System.Windows.Forms.Button)form.Controls.Find("m_DeleteButton", true).Single()).PerformClick()));
+                ListenerHarness.CloseMessageBox(System.Windows.Forms.DialogResult.Yes);
+                ListenerHarness.CloseMessageBox();
+                Assert.DoesNotContain(new SmsProcessor(listener.Context).GetSMSMessages(0), m => m.Id == message.Id);
+            }
+        }
+
+        [Fact]
+        public void MoreSmsThanFitGatherInTheMorePopUp()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                for (int i = 0; i < 12; i++)
+                    m_Pbx.Control("sms?line=5555550199&from=55555501" + (50 + i) + "&text=Batch+" + i);
+                listener.Poll<SmsListener>();
+                var more = (MoreSmsNotificationsNotification)listener.WaitFor(n => n is MoreSmsNotificationsNotification);
+                var own = listener.All(n => n is SmsNotification);
+                Assert.NotEmpty(own);
+                Assert.Equal(12, own.Count + more.Notifications.Count);
+            }
+        }
+
+        [Fact]
+        public void MissedCallPopUpCallsBack()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                string callId = m_Pbx.Control("call?line=SIP/101&from=5555550148");
+                listener.Poll<PhoneCallsListener>();
+                var notification = (PhoneCallNotification)listener.WaitFor(n => n is PhoneCallNotification);
+                m_Pbx.Control("hangup?callid=" + callId);
+                listener.Poll<PhoneCallsListener>();
+                Assert.Equal(PhoneCall.EState.Missed, notification.Call.State);
+
+                var callBack = (System.Windows.Forms.Button)notification.Form.Controls.Find("m_CallBackButton", true).Single();
+                notification.Form.Invoke((Action)(() => callBack.PerformClick()));
+                string calls = "";
+                for (int i = 0; i < 50 && !calls.Contains("callednumber=5555550148"); i++, Thread.Sleep(100))
+                    calls = m_Pbx.Control("calls");
+                Assert.Contains("callednumber=5555550148", calls);
+            }
+        }
+
+        [Fact]
         public void ListenerPeriodOfZeroStopsPolling()
         {
             using (var m_Pbx = new PbxFixture())

@@ -20,6 +20,15 @@ namespace Tests
         private readonly Process m_Process;
         private readonly int m_Port;
 
+        static PbxFixture()
+        {
+            // Mono's HttpWebRequest is asynchronous inside; on a thread where a control installed
+            // a WinForms synchronization context, its continuations wait for a message loop that
+            // is not running, and the request hangs until its timeout. The product itself never
+            // uses the context, so the tests' threads go without it.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+
         public PbxFixture()
         {
             var socket = new TcpListener(IPAddress.Loopback, 0);

@@ -29,8 +29,11 @@ namespace Commons {
             InProgress
         }
 
-        public event EventHandler ContactChanged = (object c, EventArgs e) => { };
-        public event EventHandler StateChanged = (object c, EventArgs e) => { };
+        // Handlers stay in their process: a call handed to the listener travels without them.
+        [field: NonSerialized]
+        public event EventHandler ContactChanged;
+        [field: NonSerialized]
+        public event EventHandler StateChanged;
 
         private string m_SType = "";
         private string m_Answered = "";
@@ -74,7 +77,7 @@ namespace Commons {
                 // Raised only when the contact really changes, as SmsMessage does.
                 if ((m_Contact != null || oldContact != null)
                     && (m_Contact == null || oldContact == null || m_Contact.EntryId != oldContact.EntryId))
-                    ContactChanged(this, null);
+                    ContactChanged?.Invoke(this, null);
             }
         }
 
@@ -152,7 +155,7 @@ namespace Commons {
             if (!string.IsNullOrWhiteSpace(call.CallerName))
                 CallerName = call.CallerName;
             if (oldState != State || oldDuration != Duration)
-                StateChanged(this, null);
+                StateChanged?.Invoke(this, null);
         }
 
         /// <summary>
@@ -160,7 +163,7 @@ namespace Commons {
         /// </summary>
         public void Complete() {
             State = (State == EState.InProgress) ? EState.Aborted : EState.Missed;
-            StateChanged(this, null);
+            StateChanged?.Invoke(this, null);
         }
 
         public void Serialize(XmlElement elem) {

@@ -55,7 +55,7 @@ namespace Transitions
         private readonly List<Animated> m_Properties = new List<Animated>();
         private System.Threading.Timer m_Timer;
         private DateTime m_StartTime;
-        private int m_Completed;
+        private int m_Completed, m_Busy;
 
         public Transition(ITransitionType type)
         {
@@ -84,8 +84,22 @@ namespace Transitions
 
         private void onTick(object state)
         {
-            if (m_Completed != 0)
+            // One tick at a time: a tick that waits for a busy UI thread holds a pool thread, and
+            // the ticks behind it are skipped instead of holding more.
+            if (m_Completed != 0 || Interlocked.Exchange(ref m_Busy, 1) != 0)
                 return;
+            try
+            {
+                tick();
+            }
+            finally
+            {
+                Interlocked.Exchange(ref m_Busy, 0);
+            }
+        }
+
+        private void tick()
+        {
             bool completed;
             double progress = m_Type.Progress((DateTime.Now - m_StartTime).TotalMilliseconds, out completed);
             if (completed && Interlocked.Exchange(ref m_Completed, 1) != 0)
