@@ -67,6 +67,44 @@ namespace Tests
         }
 
         [Fact]
+        public void StartupRegistersTheServiceAndStartsTheListenerAndQuitUnregistersIt()
+        {
+            // Mono names every managed process mono-sgen: the listener is told by its command line.
+            Func<Process[]> listeners = () => Process.GetProcesses().Where(p =>
+                System.IO.File.Exists("/proc/" + p.Id + "/cmdline") && System.IO.File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("DorvilorNotifications.exe")).ToArray();
+            var settings = new TestContext(m_Pbx.Url);
+            settings.SetCommon("InstallDir", System.IO.Path.Combine(PbxFixture.RepoRoot, "004_GarteTor/bin/Debug/net48") + "/");
+            var addin = new AddinModule();
+            addin.ConnectToHost(new Outlook.Application(), 15);
+            var container = addin.GetContainer();
+            var events = container.Components.OfType<ADXOutlookAppEvents>().Single();
+            events.RaiseStartup();
+            try
+            {
+                Assert.True(waitUntil(() => SystemUtils.RemoteServiceExists("dorvilor:9091")));
+                Assert.True(waitUntil(() => listeners().Length > 0 && SystemUtils.RemoteServiceExists("dorvilor:9092")));
+
+                container.Components.OfType<ADXCommandBarButton>().First(b => b.Tag == "MakeCallOrSendSMS").PerformClick();
+                var dialog = ListenerHarness.WaitForForm(f => f is CallSmsForm);
+                Assert.NotNull(dialog);
+                dialog.Invoke((Action)dialog.Close);
+
+                events.RaiseQuit();
+                Assert.False(SystemUtils.RemoteServiceExists("dorvilor:9091"));
+            }
+            finally
+            {
+                foreach (var listener in listeners())
+                {
+                    listener.Kill();
+                    listener.WaitForExit();
+                }
+                // A killed listener leaves its IPC socket behind.
+                System.IO.File.Delete(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dorvilor:9092"));
+            }
+        }
+
+        [Fact]
         public void ErrorsAndPlacedCallsReachTheListenerOnlyWhileItRuns()
         {
             AddInContext context;
