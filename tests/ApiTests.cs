@@ -19,16 +19,6 @@ namespace Tests
             m_Pbx = pbx;
         }
 
-        private TestContext account()
-        {
-            var context = new TestContext(m_Pbx.Url);
-            context.SetUserName("demo");
-            context.SetPassword("demo123");
-            context.SetPhoneLine(new PhoneLine("SIP/101", "5555550101", "101"));
-            context.SetSmsLine("5555550199");
-            return context;
-        }
-
         [Fact]
         public void LoginAndLinesOfTheAccount()
         {
@@ -57,7 +47,7 @@ namespace Tests
         [Fact]
         public void PlacedCallIsActivePickedUpAndHungUp()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             var processor = new PhoneCallProcessor(context);
             PhoneCall placed = null;
             context.NewCallPlaced += (s, e) => placed = e.Call;
@@ -80,7 +70,7 @@ namespace Tests
         [Fact]
         public void SmsSentIsReadBackAndDeleted()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             var processor = new SmsProcessor(context);
             double since = Math.Floor(DateTimeUtils.ToUnixTime(DateTime.Now)) - 2;
             Assert.True(processor.SendSMS("5555550199", "555-555-0100", "Hello <there> & bye"));
@@ -98,7 +88,7 @@ namespace Tests
         [Fact]
         public void ProcessorsReportMissingLinesAndBadAccounts()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             context.SetSmsLine(null);
             context.SetPhoneLine(null);
             Assert.Null(new SmsProcessor(context).GetSMSMessages(0));
@@ -111,7 +101,7 @@ namespace Tests
         [Fact]
         public void NewerVersionIsOfferedOnce()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             context.SetCommon("AppVersion", "1.0.0");
             var processor = new SoftwareUpdateProcessor(context);
             Assert.Null(processor.CheckForUpdates());

@@ -21,16 +21,6 @@ namespace Tests
             m_Pbx = pbx;
         }
 
-        private TestContext account()
-        {
-            var context = new TestContext(m_Pbx.Url);
-            context.SetUserName("demo");
-            context.SetPassword("demo123");
-            context.SetPhoneLine(new PhoneLine("SIP/101", "5555550101", "101"));
-            context.SetSmsLine("5555550199");
-            return context;
-        }
-
         private static T find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true).Single();
@@ -54,7 +44,7 @@ namespace Tests
         [Fact]
         public void CallPlacedFromTheDialogIsActiveAtThePbx()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             var contact = new Contact { EntryId = "c1", Name = "Jane Sample", Phones = { new Contact.Phone("5555550161", Contact.Phone.PhoneType.MOBILE) } };
             var form = new CallSmsForm(context, contact, 0, false);
             use(form, () => find<Button>(form, "m_CallButton").PerformClick(), () => form.IsDisposed);
@@ -66,7 +56,7 @@ namespace Tests
         [Fact]
         public void SmsSentFromTheDialogIsStoredAtThePbx()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             var form = new CallSmsForm(context, null, -1, true);
             var sms = find<TextBox>(form, "m_SmsTextBox");
             use(form, () =>
@@ -86,7 +76,7 @@ namespace Tests
         [Fact]
         public void EmptySmsOrMissingLinesAreRefused()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             var form = new CallSmsForm(context, null, -1, true);
             use(form, () => typeIn(form, "5555550163"), () => true);
             Assert.False(find<Button>(form, "m_SendButton").Enabled);
@@ -107,7 +97,7 @@ namespace Tests
         [Fact]
         public void SettingsLoadLinesFromThePbxAndSaveThem()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             context.SetPhoneLine(null);
             context.SetSmsLine(null);
             bool accountChanged = false;
@@ -132,7 +122,7 @@ namespace Tests
         [Fact]
         public void WrongPasswordWhileLoadingLinesShowsInTheSettings()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             context.SetPassword("wrong");
             var form = new SettingsForm(context, null, false);
             // As the forms providers open it: errors go to the settings form.
@@ -146,7 +136,7 @@ namespace Tests
         [Fact]
         public void NumberIsPickedFromTheContactPopUp()
         {
-            var context = account();
+            var context = TestContext.DemoAccount(m_Pbx.Url);
             context.SetLastNumber("5555550164");
             context.MapiHelper = new ContactBook(new Contact { EntryId = "c2", Name = "John Doe", Phones = { new Contact.Phone("5555550165", Contact.Phone.PhoneType.HOME) } });
             var form = new CallSmsForm(context, null, -1, false);

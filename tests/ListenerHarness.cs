@@ -38,11 +38,7 @@ namespace Tests
                 foreach (var file in Directory.GetFiles(Path.Combine(PbxFixture.RepoRoot, "stubs/MapiUtils/bin/Debug/net48")))
                     File.Copy(file, AppFolder + Path.GetFileName(file));
             }
-            Settings = new TestContext(pbx.Url);
-            Settings.SetUserName("demo");
-            Settings.SetPassword("demo123");
-            Settings.SetPhoneLine(new PhoneLine("SIP/101", "5555550101", "101"));
-            Settings.SetSmsLine("5555550199");
+            Settings = TestContext.DemoAccount(pbx.Url);
             foreach (var name in new[] { "InstallDir", "DataDir", "TmpDir", "LogDir" })
                 Settings.SetCommon(name, name == "InstallDir" ? AppFolder : Path.Combine(root, name == "DataDir" ? "data" : "tmp"));
             foreach (var name in new[] { "IncomingCalls", "OutlookOutgoingCalls", "PhoneOutgoingCalls", "SmsMessages", "SoftwareUpdates", "Errors" })

@@ -253,6 +253,31 @@ namespace Tests
         }
 
         [Fact]
+        public void TrayClickListsThePendingNotificationsAndDismissAllClearsThem()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                m_Pbx.Control("sms?line=5555550199&from=5555550165&text=Listed");
+                string callId = m_Pbx.Control("call?line=SIP/101&from=5555550166");
+                listener.Poll<SmsListener>();
+                listener.Poll<PhoneCallsListener>();
+                m_Pbx.Control("hangup?callid=" + callId);
+                listener.Poll<PhoneCallsListener>();
+                var pending = new[] { listener.WaitFor(n => n is SmsNotification), listener.WaitFor(n => n is PhoneCallNotification) };
+                Assert.DoesNotContain(null, pending);
+
+                var click = typeof(EventNotifier).GetMethod("onIconClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                listener.Form.Invoke((Action)(() => click.Invoke(listener.Notifier, new object[] { null, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 0, 0, 0) })));
+                var list = ListenerHarness.WaitForForm(f => f is NotificationsListForm);
+                Assert.NotNull(list);
+                var dismiss = (System.Windows.Forms.Button)list.Controls.Find("m_DismissAllButton", true).Single();
+                list.Invoke((Action)dismiss.PerformClick);
+                Assert.All(pending, n => Assert.True(n.IsProcessed));
+            }
+        }
+
+        [Fact]
         public void ListenerPeriodOfZeroStopsPolling()
         {
             using (var m_Pbx = new PbxFixture())

@@ -23,6 +23,17 @@ namespace Tests
             writeGlobalValue("Password", null);
         }
 
+        /// <summary>The PBX stand-in's demo account with its phone and SMS lines.</summary>
+        public static TestContext DemoAccount(string apiUrl)
+        {
+            var context = new TestContext(apiUrl);
+            context.SetUserName("demo");
+            context.SetPassword("demo123");
+            context.SetPhoneLine(new PhoneLine("SIP/101", "5555550101", "101"));
+            context.SetSmsLine("5555550199");
+            return context;
+        }
+
         public void SetGlobal(string name, object value) { writeGlobalValue(name, value); }
         public void SetCommon(string name, object value) { writeCommonValue(name, value); }
 
