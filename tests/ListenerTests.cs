@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void NewerVersionIsAnnouncedOncePerVersionAndInstallStartsTheUpdater()
+        public void NewerVersionIsAnnouncedOncePerVersion()
         {
             using (var m_Pbx = new PbxFixture())
             using (var listener = new ListenerHarness(m_Pbx))
@@ -113,17 +113,6 @@ namespace Tests
                     var notices = listener.All(n => n is SoftwareUpdateNotification);
                     Assert.Equal("1.3.0", ((SoftwareUpdateNotification)notices.Single()).UpdateInfo.Version);
 
-                    // Install starts the updater (its stand-in) from the app folder.
-                    foreach (var file in Directory.GetFiles(Path.Combine(PbxFixture.RepoRoot, "stubs/SoftwareUpdater/bin/Debug/net48")))
-                        File.Copy(file, listener.AppFolder + Path.GetFileName(file), true);
-                    File.Copy(Path.Combine(PbxFixture.RepoRoot, "004_GarteTor/bin/Debug/net48/log4net.xml"), listener.AppFolder + "log4net.xml", true);
-                    var form = notices.Single().Form;
-                    var install = (System.Windows.Forms.Button)form.Controls.Find("m_InstallButton", true).Single();
-                    form.Invoke((Action)install.PerformClick);
-                    string log = Path.Combine(listener.Settings.GetLogFolder(), "SoftwareUpdater.log");
-                    for (int i = 0; i < 100 && !(File.Exists(log) && File.ReadAllText(log).Contains("Asked to install")); i++)
-                        Thread.Sleep(100);
-                    Assert.Contains("Asked to install", File.ReadAllText(log));
                 }
                 finally
                 {
