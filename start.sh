@@ -31,9 +31,8 @@ regvalues software/dorvilor/outlookplugin "AppVersion=1.0.0" "InstallDir=$app" "
   ReportSmtpServer=localhost ReportSmtpPort=587 ReportUser=reports ReportPassword=reports-secret ReportFrom=dorvilor@localhost ReportTo=reports@localhost \
   NotifyOnIncomingCalls=1 NotifyOnOutlookOutgoingCalls=1 NotifyOnPhoneOutgoingCalls=1 NotifyOnSmsMessages=1 NotifyOnSoftwareUpdates=1 NotifyOnErrors=1
 
-# Mono names every IPC channel "unix", so the client channel that the listener and the add-in register
-# to call each other would clash with their own server channel: its machine-wide template gets a name.
-sed -i 's|<channel ref="ipc client" displayName|<channel ref="ipc client" name="ipc client" displayName|' /etc/mono/4.5/machine.config
+# The client IPC channel's name in Mono's machine.config (mono-ipc.sh).
+bash "$root/mono-ipc.sh"
 
 # The mail server that receives error reports (mailserver/start.sh).
 bash "$root/mailserver/start.sh"

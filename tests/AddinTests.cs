@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using AddinExpress.MSO;
 using Commons;
@@ -25,13 +24,6 @@ namespace Tests
         public AddinTests(PbxFixture pbx)
         {
             m_Pbx = pbx;
-        }
-
-        private static bool waitUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 150 && !condition(); i++)
-                Thread.Sleep(100);
-            return condition();
         }
 
         private static Outlook.ContactItem addContact(Outlook.Application outlook)
@@ -81,8 +73,8 @@ namespace Tests
             events.RaiseStartup();
             try
             {
-                Assert.True(waitUntil(() => SystemUtils.RemoteServiceExists("dorvilor:9091")));
-                Assert.True(waitUntil(() => listeners().Length > 0 && SystemUtils.RemoteServiceExists("dorvilor:9092")));
+                Assert.True(ListenerHarness.WaitUntil(() => SystemUtils.RemoteServiceExists("dorvilor:9091"), 15000));
+                Assert.True(ListenerHarness.WaitUntil(() => listeners().Length > 0 && SystemUtils.RemoteServiceExists("dorvilor:9092"), 15000));
 
                 container.Components.OfType<ADXCommandBarButton>().First(b => b.Tag == "MakeCallOrSendSMS").PerformClick();
                 var dialog = ListenerHarness.WaitForForm(f => f is CallSmsForm);

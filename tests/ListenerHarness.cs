@@ -78,18 +78,26 @@ namespace Tests
         }
 
         /// <summary>
+        /// Whether the condition came true within the time, checked every 50 ms.
+        /// </summary>
+        public static bool WaitUntil(Func<bool> condition, int timeoutMs = 10000)
+        {
+            for (int waited = 0; waited < timeoutMs; waited += 50, Thread.Sleep(50))
+            {
+                if (condition())
+                    return true;
+            }
+            return condition();
+        }
+
+        /// <summary>
         /// The first notification of the notifier that matches, waited for up to ten seconds.
         /// </summary>
         public EventNotifier.Notification WaitFor(Predicate<EventNotifier.Notification> match, int timeoutMs = 10000)
         {
-            for (int waited = 0; waited < timeoutMs; waited += 100)
-            {
-                var found = Notifier.FindNotification(match);
-                if (found != null)
-                    return found;
-                Thread.Sleep(100);
-            }
-            return null;
+            EventNotifier.Notification found = null;
+            WaitUntil(() => (found = Notifier.FindNotification(match)) != null, timeoutMs);
+            return found;
         }
 
         /// <summary>
@@ -107,20 +115,20 @@ namespace Tests
         /// </summary>
         public static Form WaitForForm(Func<Form, bool> match)
         {
-            for (int waited = 0; waited < 10000; waited += 50, Thread.Sleep(50))
+            Form found = null;
+            WaitUntil(() =>
             {
                 try
                 {
-                    var found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !f.IsDisposed && match(f));
-                    if (found != null)
-                        return found;
+                    found = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !f.IsDisposed && match(f));
                 }
                 catch (InvalidOperationException)
                 {
                     // Another thread opened or closed a form meanwhile.
                 }
-            }
-            return null;
+                return found != null;
+            });
+            return found;
         }
 
         /// <summary>
@@ -131,8 +139,7 @@ namespace Tests
             var box = WaitForForm(f => f.GetType().Name == "MessageBoxForm");
             Xunit.Assert.NotNull(box);
             box.Invoke((Action)(() => box.DialogResult = answer));
-            for (int waited = 0; waited < 5000 && !box.IsDisposed && box.Visible; waited += 50)
-                Thread.Sleep(50);
+            WaitUntil(() => box.IsDisposed || !box.Visible, 5000);
         }
 
         private T field<T>(string name)

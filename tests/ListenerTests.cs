@@ -234,10 +234,7 @@ namespace Tests
 
                 var callBack = (System.Windows.Forms.Button)notification.Form.Controls.Find("m_CallBackButton", true).Single();
                 notification.Form.Invoke((Action)(() => callBack.PerformClick()));
-                string calls = "";
-                for (int i = 0; i < 50 && !calls.Contains("callednumber=5555550148"); i++, Thread.Sleep(100))
-                    calls = m_Pbx.Control("calls");
-                Assert.Contains("callednumber=5555550148", calls);
+                Assert.True(ListenerHarness.WaitUntil(() => m_Pbx.Control("calls").Contains("callednumber=5555550148"), 5000));
             }
         }
 

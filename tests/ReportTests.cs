@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Commons;
 using Ionic.Zip;
 using log4net.Appender;
@@ -67,9 +66,7 @@ namespace Tests
 
             string subject = "Subject: Outlook Plug-in Error Log from " + context.GetUserName();
             string mail = null;
-            for (int i = 0; i < 100 && mail == null; i++, Thread.Sleep(100))
-                mail = Directory.GetFiles(Mailbox).Select(File.ReadAllText).FirstOrDefault(m => m.Contains(subject));
-            Assert.NotNull(mail);
+            Assert.True(ListenerHarness.WaitUntil(() => (mail = Directory.GetFiles(Mailbox).Select(File.ReadAllText).FirstOrDefault(m => m.Contains(subject))) != null));
             var attachment = Regex.Match(mail, @"Content-Type: application/zip[^\n]*\n(?:[^\n]+\n)*\r?\n([A-Za-z0-9+/=\r\n]+)", RegexOptions.IgnoreCase);
             Assert.True(attachment.Success);
             using (var zip = ZipFile.Read(new MemoryStream(Convert.FromBase64String(attachment.Groups[1].Value))))
