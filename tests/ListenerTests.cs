@@ -166,7 +166,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SmsFormRepliesToAndDeletesTheMessage()
+        public void SmsFormRepliesOpensTheConversationAndDeletesTheMessage()
         {
             using (var m_Pbx = new PbxFixture())
             using (var listener = new ListenerHarness(m_Pbx))
@@ -195,7 +195,16 @@ namespace Tests
                 ListenerHarness.CloseMessageBox();
                 Assert.Contains(new SmsProcessor(listener.Context).GetSMSMessages(0), m => m.Text == "Pong" && m.ReceiverPhone == "5555550149");
 
+                // View Conversation: the system's URL opener (xdg-open, which hands it to $BROWSER)
+                // gets the stand-in's page of this conversation.
+                string browser = Path.Combine(listener.DataFolder, "browser.sh"), opened = browser + ".url";
+                File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" > \"$0.url\"\n");
+                Environment.SetEnvironmentVariable("BROWSER", "sh " + browser);
                 form = open();
+                form.Invoke((Action)(() => ((System.Windows.Forms.Button)form.Controls.Find("m_OpenListButton", true).Single()).PerformClick()));
+                Assert.True(ListenerHarness.WaitUntil(() => File.Exists(opened)));
+                Assert.Equal(m_Pbx.Url + "messages/index/5555550199/5555550149", File.ReadAllText(opened).Trim());
+
                 form.BeginInvoke((Action)(() => ((System.Windows.Forms.Button)form.Controls.Find("m_DeleteButton", true).Single()).PerformClick()));
                 ListenerHarness.CloseMessageBox(System.Windows.Forms.DialogResult.Yes);
                 ListenerHarness.CloseMessageBox();
@@ -260,6 +269,46 @@ namespace Tests
                 var dismiss = (System.Windows.Forms.Button)list.Controls.Find("m_DismissAllButton", true).Single();
                 list.Invoke((Action)dismiss.PerformClick);
                 Assert.All(pending, n => Assert.True(n.IsProcessed));
+            }
+        }
+
+        [Fact]
+        public void InternalContactBookCreatesEditsAndDeletesThroughContactForm()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                var book = listener.Context.GetMapiHelper();
+                Func<Func<Contact>, string, string, Contact> edit = (open, number, button) =>
+                {
+                    var task = System.Threading.Tasks.Task.Run(open);
+                    var form = ListenerHarness.WaitForForm(f => f is ContactForm && f.Visible);
+                    form.BeginInvoke((Action)(() =>
+                    {
+                        var grid = (System.Windows.Forms.DataGridView)form.Controls.Find("m_PhonesDataGridView", true).Single();
+                        if (number != null)
+                        {
+                            grid.EditingControl.Focus();
+                            grid.EditingControl.Text = number;
+                        }
+                        var click = (System.Windows.Forms.Button)form.Controls.Find(button, true).Single();
+                        // Leaving the grid for the button ends its edit, as a click does.
+                        click.Focus();
+                        click.PerformClick();
+                    }));
+                    if (button == "m_DeleteButton")
+                        ListenerHarness.CloseMessageBox(System.Windows.Forms.DialogResult.Yes);
+                    Assert.True(task.Wait(10000));
+                    return task.Result;
+                };
+                string id = edit(() => book.CreateContact("5555550170", "Ann Example"), null, "m_SaveButton").EntryId;
+                Assert.Equal("5555550170", book.LoadContacts().Single(c => c.EntryId == id).Phones.Single().Number);
+
+                edit(() => book.OpenContact(id), "5555550171", "m_SaveButton");
+                Assert.Equal("5555550171", book.LoadContacts().Single(c => c.EntryId == id).Phones.Single().Number);
+
+                edit(() => book.OpenContact(id), null, "m_DeleteButton");
+                Assert.Empty(book.LoadContacts());
             }
         }
 

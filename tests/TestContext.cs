@@ -27,6 +27,7 @@ namespace Tests
         public static TestContext DemoAccount(string apiUrl)
         {
             var context = new TestContext(apiUrl);
+            context.SetGlobal("CompanyUrl", apiUrl.TrimEnd('/'));
             context.SetUserName("demo");
             context.SetPassword("demo123");
             context.SetPhoneLine(new PhoneLine("SIP/101", "5555550101", "101"));

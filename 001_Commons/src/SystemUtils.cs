@@ -36,5 +36,19 @@ namespace Commons
 
             return false;
         }
+
+        /// <summary>
+        /// Opens the URL with the system's URL opener.
+        /// </summary>
+        public static void OpenUrl(string url)
+        {
+            // Mono on Linux hands a URL given to Process.Start to no opener, so xdg-open, the
+            // system's opener there, is started with it.
+            if (Environment.OSVersion.Platform == PlatformID.Unix) {
+                System.Diagnostics.Process.Start("xdg-open", "\"" + url + "\"");
+            } else {
+                System.Diagnostics.Process.Start(url);
+            }
+        }
     }
 }

@@ -203,7 +203,7 @@ namespace OutlookAddin
                         // through TrimPhone.
                         var url = m_Service.GetContext().GetCompanyUrl() + "/messages/index/" +
                             StringUtils.TrimPhone(smsLine) + "/" + StringUtils.TrimPhone(callerId);
-                        Process.Start(url);
+                        SystemUtils.OpenUrl(url);
                     }
                     catch (Exception e)
                     {

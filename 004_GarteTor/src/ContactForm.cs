@@ -259,9 +259,15 @@ namespace GarteTor
             // Must be set before DataSource. Otherwise the grid adds a column for every public
             // property of Phone, beside the designer's Number and TypeName columns.
             m_PhonesDataGridView.AutoGenerateColumns = false;
+            // The grid's window is made before it is bound: Mono's grid, bound first, ends the
+            // edit that EditOnEnter began when its window is made, and writes an empty number.
+            IntPtr gridHandle = m_PhonesDataGridView.Handle;
             // A BindingList lets rows added or deleted in the grid go into the list that Save
             // copies.
             m_PhonesDataGridView.DataSource = new BindingList<Contact.Phone>(list);
+            // Mono's EditOnEnter begins the edit before the row holds its values; the edit box
+            // is given the number it shows and later writes back.
+            m_PhonesDataGridView.RefreshEdit();
         }
 
         /// <summary>

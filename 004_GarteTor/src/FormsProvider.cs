@@ -183,7 +183,7 @@ namespace GarteTor
             // Both numbers are trimmed before being appended as path segments to the company URL.
             var actionUrl = m_Context.GetCompanyUrl() + "/messages/index/" + smsLine.TrimPhone() + "/" +
                             callerId.TrimPhone();
-            System.Diagnostics.Process.Start(actionUrl);
+            SystemUtils.OpenUrl(actionUrl);
           }
           catch (ConfigurationError)
           {
