@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void NewerVersionIsAnnouncedOncePerVersion()
+        public void NewerVersionIsAnnouncedOncePerVersionAndInstallStartsTheUpdater()
         {
             using (var m_Pbx = new PbxFixture())
             using (var listener = new ListenerHarness(m_Pbx))
@@ -113,6 +113,18 @@ namespace Tests
                     var notices = listener.All(n => n is SoftwareUpdateNotification);
                     Assert.Equal("1.3.0", ((SoftwareUpdateNotification)notices.Single()).UpdateInfo.Version);
 
+                    // Install starts the updater (its stand-in) from the app folder. The updater,
+                    // another process, reads the settings from Mono's registry files, which Mono
+                    // writes a few seconds after a change.
+                    foreach (var file in Directory.GetFiles(Path.Combine(PbxFixture.RepoRoot, "stubs/SoftwareUpdater/bin/Debug/net48")))
+                        File.Copy(file, listener.AppFolder + Path.GetFileName(file), true);
+                    File.Copy(Path.Combine(PbxFixture.RepoRoot, "004_GarteTor/bin/Debug/net48/log4net.xml"), listener.AppFolder + "log4net.xml", true);
+                    string values = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/dorvilor/outlookplugin/values.xml");
+                    Assert.True(ListenerHarness.WaitUntil(() => File.ReadAllText(values).Contains(listener.AppFolder)));
+                    var form = notices.Single().Form;
+                    form.Invoke((Action)((System.Windows.Forms.Button)form.Controls.Find("m_InstallButton", true).Single()).PerformClick);
+                    string log = Path.Combine(listener.Settings.GetLogFolder(), "SoftwareUpdater.log");
+                    Assert.True(ListenerHarness.WaitUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("Asked to install")));
                 }
                 finally
                 {
