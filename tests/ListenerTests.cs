@@ -325,6 +325,39 @@ namespace Tests
         }
 
         [Fact]
+        public void SoundsOfNewCallsAndSmsFollowTheirSettings()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                var memory = new log4net.Appender.MemoryAppender();
+                var root = ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root;
+                root.AddAppender(memory);
+                root.Repository.Configured = true;
+                try
+                {
+                    Func<string, bool> logged = text => ListenerHarness.WaitUntil(() => memory.GetEvents().Any(e => e.RenderedMessage.Contains(text)), 5000);
+                    listener.Settings.SetNewCallSoundFilePath("/tmp/ring.ogg");
+                    listener.Settings.SetNewSmsSoundFilePath("/tmp/sms.mp3");
+                    m_Pbx.Control("sms?line=5555550199&from=5555550175&text=Beep");
+                    listener.Poll<SmsListener>();
+                    // No sound device or MCI here: the MP3 ends in the code's own logged failure.
+                    Assert.True(logged("mp3 error"));
+                    Assert.DoesNotContain(memory.GetEvents(), e => e.RenderedMessage.Contains("ring.ogg"));
+
+                    string callId = m_Pbx.Control("call?line=SIP/101&from=5555550175");
+                    listener.Poll<PhoneCallsListener>();
+                    Assert.True(logged("Unsupported sound file format /tmp/ring.ogg"));
+                    m_Pbx.Control("hangup?callid=" + callId);
+                }
+                finally
+                {
+                    root.RemoveAppender(memory);
+                }
+            }
+        }
+
+        [Fact]
         public void ListenerPeriodOfZeroStopsPolling()
         {
             using (var m_Pbx = new PbxFixture())
