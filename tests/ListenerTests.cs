@@ -225,18 +225,29 @@ namespace Tests
         }
 
         [Fact]
-        public void MoreSmsThanFitGatherInTheMorePopUp()
+        public void NewestTwoHundredSmsAreShownOrGatheredInTheMorePopUpAndShareASendersContact()
         {
             using (var m_Pbx = new PbxFixture())
             using (var listener = new ListenerHarness(m_Pbx))
             {
-                for (int i = 0; i < 12; i++)
-                    m_Pbx.Control("sms?line=5555550199&from=55555501" + (50 + i) + "&text=Batch+" + i);
-                listener.Poll<SmsListener>();
+                var processors = (List<ApiListenerEventProcessor>)typeof(ListenerForm).GetField("m_Processors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(listener.Form);
+                double now = DateTimeUtils.ToUnixTime(DateTime.Now);
+                var messages = Enumerable.Range(0, 250).Select(i => new SmsMessage
+                {
+                    Id = "m" + i, SenderPhone = i >= 248 ? "5555550177" : "5555551" + i.ToString("000"), ReceiverPhone = "5555550199", Text = "Message " + i, Timestamp = now - 250 + i
+                }).ToList();
+                processors.OfType<SmsEventProcessor>().Single().Process(new SmsListener.NewSmsEventArgs { Messages = messages });
+
                 var more = (MoreSmsNotificationsNotification)listener.WaitFor(n => n is MoreSmsNotificationsNotification);
-                var own = listener.All(n => n is SmsNotification);
-                Assert.NotEmpty(own);
-                Assert.Equal(12, own.Count + more.Notifications.Count);
+                var shown = listener.All(n => n is SmsNotification).Cast<SmsNotification>().ToList();
+                var kept = shown.Select(n => n.Message).Concat(more.Notifications.Cast<SmsNotification>().Select(n => n.Message)).ToList();
+                Assert.NotEmpty(shown);
+                Assert.Equal(200, kept.Count);
+                Assert.Equal(messages.Skip(50).OrderBy(m => m.Id), kept.OrderBy(m => m.Id));
+
+                messages[249].Contact = new Contact { EntryId = "c9", Name = "Shared Sender" };
+                Assert.Same(messages[249].Contact, messages[248].Contact);
+                Assert.Null(messages[247].Contact);
             }
         }
 
