@@ -47,7 +47,7 @@ if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=:99
   Xvfb :99 -screen 0 1280x800x24 > /dev/null 2>&1 &
   sleep 1
-  trayer --edge top --align right --widthtype request --height 24 > /dev/null 2>&1 &
+  trayer --edge bottom --align left --widthtype request --height 24 > /dev/null 2>&1 &
 fi
 
 export MONO_IOMAP=all

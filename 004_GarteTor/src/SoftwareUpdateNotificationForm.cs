@@ -68,6 +68,9 @@ namespace GarteTor
             this.m_Control.Location = new System.Drawing.Point(0, 0);
             this.m_Control.Name = "m_Control";
             this.m_Control.Size = new System.Drawing.Size(350, 75);
+            // Fills the form: Mono scales the form and this control's children to the font, but
+            // not this control itself.
+            this.m_Control.Dock = System.Windows.Forms.DockStyle.Fill;
             this.m_Control.TabIndex = 0;
             // 
             // SoftwareUpdateNotificationForm
