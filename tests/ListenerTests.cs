@@ -178,6 +178,38 @@ namespace Tests
         }
 
         [Fact]
+        public void PopUpsActedOnLeaveTheScreenWhileTheirDialogIsOpen()
+        {
+            using (var m_Pbx = new PbxFixture())
+            using (var listener = new ListenerHarness(m_Pbx))
+            {
+                // Presses the pop-up's button once its form is up, and returns that form.
+                Func<EventNotifier.Notification, string, NotificationForm> press = (notification, button) =>
+                {
+                    NotificationForm popUp = null;
+                    Assert.True(ListenerHarness.WaitUntil(() => (popUp = notification.Form) != null && popUp.Visible));
+                    popUp.Invoke((Action)(() => ((System.Windows.Forms.Button)popUp.Controls.Find(button, true).Single()).PerformClick()));
+                    return popUp;
+                };
+
+                m_Pbx.Control("sms?line=5555550199&from=5555550151&text=Look");
+                listener.Poll<SmsListener>();
+                var sms = listener.WaitFor(n => n is SmsNotification);
+                var form = press(sms, "m_ViewMessageButton");
+                var smsForm = ListenerHarness.WaitForForm(f => f is SmsForm && f.Visible);
+                Assert.True(ListenerHarness.WaitUntil(() => listener.Notifier.FindNotification(n => n == sms) == null));
+                smsForm.Invoke((Action)smsForm.Close);
+                Assert.True(ListenerHarness.WaitUntil(() => form.IsDisposed && !form.Visible, 3000));
+
+                listener.Context.NotifyError("Networking Error.", ErrorProcessor.Buttons.Settings);
+                form = press(listener.WaitFor(n => n is ErrorNotification), "m_ActionButton");
+                var settings = ListenerHarness.WaitForForm(f => f is SettingsForm && f.Visible);
+                Assert.True(ListenerHarness.WaitUntil(() => form.IsDisposed && !form.Visible));
+                settings.Invoke((Action)(() => settings.DialogResult = System.Windows.Forms.DialogResult.Cancel));
+            }
+        }
+
+        [Fact]
         public void SmsFormRepliesOpensTheConversationAndDeletesTheMessage()
         {
             using (var m_Pbx = new PbxFixture())

@@ -508,6 +508,8 @@ namespace ListenerCommons
 				{
 					m_MainForm.InvokeIfRequired(( Form mainForm ) =>
 					{
+						// Mono ignores Close on a form that a modal dialog has disabled.
+						form.Enabled = true;
 						form.Close();
 					});
 					m_OpenedForms.Remove(form);
@@ -737,6 +739,7 @@ namespace ListenerCommons
 						m_OpenedForms.ForEach(f => 
 						{ 
 							f.PrepareToClose();
+							f.Enabled = true;
 							f.Close();
 						});
 						m_OpenedForms.Clear();

@@ -571,7 +571,9 @@ namespace GarteTor
                 // delete closed forms
                 foreach (NotificationForm form in m_ProcessingForms)
                 {
-                    m_MainForm.InvokeIfRequired(mainForm => form.Close());
+                    // Mono disables every open form while a modal dialog runs, on any thread, and
+                    // ignores Close on a disabled form; enabling it first lets the form go.
+                    m_MainForm.InvokeIfRequired(mainForm => { form.Enabled = true; form.Close(); });
                     m_OpenedForms.Remove(form);
 
                     // also remove notification from the active notifications queue
@@ -815,7 +817,7 @@ namespace GarteTor
                     // close opened forms
                     if (m_OpenedForms.Count > 0)
                     {
-                        m_OpenedForms.ForEach(f => { f.PrepareToClose(); f.Close(); });
+                        m_OpenedForms.ForEach(f => { f.PrepareToClose(); f.Enabled = true; f.Close(); });
                         m_OpenedForms.Clear();
                     }
 
