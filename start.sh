@@ -44,6 +44,8 @@ if ! curl -s -o /dev/null "http://127.0.0.1:$port/control/calls"; then
 fi
 
 if [ -z "${DISPLAY:-}" ]; then
+  # The tray host, and xdotool for the README's clicks, installed when missing as .ci/run does.
+  dpkg -s trayer xdotool > /dev/null 2>&1 || { apt-get update -qq; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq --no-install-recommends trayer xdotool > /dev/null; }
   export DISPLAY=:99
   Xvfb :99 -screen 0 1280x800x24 > /dev/null 2>&1 &
   sleep 1
