@@ -35,7 +35,7 @@ namespace ListenerCommonsDemo
                 Console.WriteLine("Pop-up shown: " + (notification.Form != null && notification.Form.Visible));
                 ((DemoNotificationForm)notification.Form).CloseButton.PerformClick();
                 var done = new Timer { Interval = 2000 };
-                done.Tick += (s2, e2) => { Console.WriteLine("Pop-up closed: " + (notification.Form == null || notification.Form.IsClosed)); form.Close(); };
+                done.Tick += (s2, e2) => { Console.WriteLine("Pop-up closed: " + (notification.Form == null || notification.Form.IsClosed)); form.NotifyIcon.Dispose(); form.Close(); };
                 done.Start();
             };
             timer.Start();

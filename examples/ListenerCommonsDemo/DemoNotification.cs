@@ -34,7 +34,8 @@ namespace ListenerCommonsDemo
         {
             Controls.Add(new Label { Text = ((DemoNotification)notification).Text, Left = 10, Top = 10, Width = 260 });
             Controls.Add(CloseButton);
-            CloseButton.Click += (s, e) => doClose(FormResult.Closed);
+            // Processed, as the listener's pop-ups mark theirs, so the notifier drops it and stops blinking.
+            CloseButton.Click += (s, e) => { Notification.IsProcessed = true; doClose(FormResult.Closed); };
         }
     }
 
