@@ -11,6 +11,18 @@ namespace Commons
     {
         private const int TCM_ADJUSTRECT = 0x1328;
 
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            // Mono sends no TCM_ADJUSTRECT and draws the headers, whose strip would push a page's
+            // last rows out of sight; at one pixel high they take no room there.
+            if (!DesignMode)
+            {
+                SizeMode = TabSizeMode.Fixed;
+                ItemSize = new System.Drawing.Size(0, 1);
+            }
+        }
+
         protected override void WndProc(ref Message m)
         {
             // hide the tab headers at run time
