@@ -44,6 +44,14 @@ namespace GarteTor
             updateStateInfo();
         }
 
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            // Under Mono's font scaling the phone label reaches under the duration label, and
+            // Mono may stack the label's window below it; it is raised once all windows exist.
+            m_DurationLabel.BringToFront();
+        }
+
         protected override void terminate()
         {
             // terminate may run without initialize having run, in which case m_Call is still null.
