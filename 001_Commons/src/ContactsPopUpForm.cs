@@ -108,6 +108,9 @@ namespace Commons
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
+            // Mono leaves an owned form open when its owner closes.
+            if (Owner != null)
+                Owner.FormClosed += (sender, args) => Close();
             BeginInvoke((Action)returnFocus);
         }
 
