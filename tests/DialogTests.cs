@@ -21,11 +21,6 @@ namespace Tests
             m_Pbx = pbx;
         }
 
-        private static T find<T>(Control parent, string name) where T : Control
-        {
-            return (T)parent.Controls.Find(name, true).Single();
-        }
-
         /// <summary>
         /// Shows the form, runs the action on it and pumps messages until done says so.
         /// </summary>
@@ -47,7 +42,7 @@ namespace Tests
             var context = TestContext.DemoAccount(m_Pbx.Url);
             var contact = new Contact { EntryId = "c1", Name = "Jane Sample", Phones = { new Contact.Phone("5555550161", Contact.Phone.PhoneType.MOBILE) } };
             var form = new CallSmsForm(context, contact, 0, false);
-            use(form, () => find<Button>(form, "m_CallButton").PerformClick(), () => form.IsDisposed);
+            use(form, () => ListenerHarness.Find<Button>(form, "m_CallButton").PerformClick(), () => form.IsDisposed);
             Assert.True(form.IsDisposed);
             Assert.Contains("callednumber=5555550161", m_Pbx.Control("calls"));
             Assert.Equal("5555550161", context.GetLastNumbers()[0]);
@@ -58,15 +53,15 @@ namespace Tests
         {
             var context = TestContext.DemoAccount(m_Pbx.Url);
             var form = new CallSmsForm(context, null, -1, true);
-            var sms = find<TextBox>(form, "m_SmsTextBox");
+            var sms = ListenerHarness.Find<TextBox>(form, "m_SmsTextBox");
             use(form, () =>
             {
-                find<ContactsCombo>(form, "m_ContactsCombo").SetPhoneNumber("5555550162");
+                ListenerHarness.Find<ContactsCombo>(form, "m_ContactsCombo").SetPhoneNumber("5555550162");
                 typeIn(form, "5555550162");
                 sms.Text = new string('x', 170);
                 Assert.Equal(160, sms.Text.Length);
                 sms.Text = "Hi from the dialog";
-                find<Button>(form, "m_SendButton").PerformClick();
+                ListenerHarness.Find<Button>(form, "m_SendButton").PerformClick();
             }, () => form.IsDisposed);
             Assert.True(form.IsDisposed);
             Assert.Contains(new SmsProcessor(context).GetSMSMessages(0), m => m.Text == "Hi from the dialog" && m.ReceiverPhone == "5555550162");
@@ -79,15 +74,15 @@ namespace Tests
             var context = TestContext.DemoAccount(m_Pbx.Url);
             var form = new CallSmsForm(context, null, -1, true);
             use(form, () => typeIn(form, "5555550163"), () => true);
-            Assert.False(find<Button>(form, "m_SendButton").Enabled);
+            Assert.False(ListenerHarness.Find<Button>(form, "m_SendButton").Enabled);
 
             context.SetSmsLine(null);
-            find<TextBox>(form, "m_SmsTextBox").Text = "No line";
-            find<Button>(form, "m_SendButton").PerformClick();
-            use(form, () => { }, () => context.Errors.Count == 1 && find<Button>(form, "m_CallButton").Enabled);
+            ListenerHarness.Find<TextBox>(form, "m_SmsTextBox").Text = "No line";
+            ListenerHarness.Find<Button>(form, "m_SendButton").PerformClick();
+            use(form, () => { }, () => context.Errors.Count == 1 && ListenerHarness.Find<Button>(form, "m_CallButton").Enabled);
             context.SetPhoneLine(null);
-            find<Button>(form, "m_CallTabButton").PerformClick();
-            find<Button>(form, "m_CallButton").PerformClick();
+            ListenerHarness.Find<Button>(form, "m_CallTabButton").PerformClick();
+            ListenerHarness.Find<Button>(form, "m_CallButton").PerformClick();
             use(form, () => { }, () => context.Errors.Count == 2);
             Assert.Equal(new[] { "Please, configure the SMS line.", "Please, configure the Phone line." }, context.Errors.OrderByDescending(e => e));
             Assert.False(form.IsDisposed);
@@ -103,14 +98,14 @@ namespace Tests
             bool accountChanged = false;
             context.AccountChanged += (s, e) => accountChanged = true;
             var form = new SettingsForm(context, null, false);
-            var phoneLines = find<ComboBox>(form, "m_PhoneLineComboBox");
+            var phoneLines = ListenerHarness.Find<ComboBox>(form, "m_PhoneLineComboBox");
             use(form, () => { }, () => phoneLines.Items.Count == 2);
             Assert.Equal(2, phoneLines.Items.Count);
             phoneLines.SelectedIndex = 1;
-            find<CheckBox>(form, "m_AutoAnswerCheckBox").Checked = true;
-            find<NumericUpDown>(form, "m_SmsPeriod").Value = 7;
-            find<TextBox>(form, "m_UserTextBox").Text = "demo";
-            find<Button>(form, "m_OKButton").PerformClick();
+            ListenerHarness.Find<CheckBox>(form, "m_AutoAnswerCheckBox").Checked = true;
+            ListenerHarness.Find<NumericUpDown>(form, "m_SmsPeriod").Value = 7;
+            ListenerHarness.Find<TextBox>(form, "m_UserTextBox").Text = "demo";
+            ListenerHarness.Find<Button>(form, "m_OKButton").PerformClick();
             Assert.Equal(DialogResult.OK, form.DialogResult);
             Assert.Equal("SIP/102", context.GetPhoneLine().Name);
             Assert.Equal("5555550199", context.GetSmsLine());
@@ -129,7 +124,7 @@ namespace Tests
             using (context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                 use(form, () => { }, () => context.OpenedForms.Count > 0);
             Assert.Equal("Settings:Authentication Failed.", context.OpenedForms.Single());
-            find<Button>(form, "m_CancelButton").PerformClick();
+            ListenerHarness.Find<Button>(form, "m_CancelButton").PerformClick();
             Assert.Equal("wrong", context.GetPassword());
         }
 
@@ -140,7 +135,7 @@ namespace Tests
             context.SetLastNumber("5555550164");
             context.MapiHelper = new ContactBook(new Contact { EntryId = "c2", Name = "John Doe", Phones = { new Contact.Phone("5555550165", Contact.Phone.PhoneType.HOME) } });
             var form = new CallSmsForm(context, null, -1, false);
-            var combo = find<ContactsCombo>(form, "m_ContactsCombo");
+            var combo = ListenerHarness.Find<ContactsCombo>(form, "m_ContactsCombo");
             use(form, () => combo.OpenContactsDropDown(), () => Application.OpenForms.OfType<ContactsPopUpForm>().Any());
             var popUp = Application.OpenForms.OfType<ContactsPopUpForm>().Single();
             popUp.SelectCurrentItem();
@@ -152,8 +147,8 @@ namespace Tests
 
         private static void typeIn(Form form, string number)
         {
-            find<ContactsCombo>(form, "m_ContactsCombo").SetPhoneNumber(number);
-            find<PhoneTextBox>(form, "m_TextBox").Text = number;
+            ListenerHarness.Find<ContactsCombo>(form, "m_ContactsCombo").SetPhoneNumber(number);
+            ListenerHarness.Find<PhoneTextBox>(form, "m_TextBox").Text = number;
         }
     }
 }

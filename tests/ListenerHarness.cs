@@ -132,6 +132,14 @@ namespace Tests
         }
 
         /// <summary>
+        /// The control of that name anywhere within the parent.
+        /// </summary>
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>
         /// Closes the message box that the code shows, as its user would.
         /// </summary>
         public static void CloseMessageBox(DialogResult answer = DialogResult.OK)

@@ -122,7 +122,7 @@ namespace Tests
                     string values = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/dorvilor/outlookplugin/values.xml");
                     Assert.True(ListenerHarness.WaitUntil(() => File.ReadAllText(values).Contains(listener.AppFolder)));
                     var form = notices.Single().Form;
-                    form.Invoke((Action)((System.Windows.Forms.Button)form.Controls.Find("m_InstallButton", true).Single()).PerformClick);
+                    form.Invoke((Action)ListenerHarness.Find<System.Windows.Forms.Button>(form, "m_InstallButton").PerformClick);
                     string log = Path.Combine(listener.Settings.GetLogFolder(), "SoftwareUpdater.log");
                     Assert.True(ListenerHarness.WaitUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("Asked to install")));
                 }
@@ -188,7 +188,7 @@ namespace Tests
                 {
                     NotificationForm popUp = null;
                     Assert.True(ListenerHarness.WaitUntil(() => (popUp = notification.Form) != null && popUp.Visible));
-                    popUp.Invoke((Action)(() => ((System.Windows.Forms.Button)popUp.Controls.Find(button, true).Single()).PerformClick()));
+                    popUp.Invoke((Action)(() => ListenerHarness.Find<System.Windows.Forms.Button>(popUp, button).PerformClick()));
                     return popUp;
                 };
 
@@ -233,8 +233,8 @@ namespace Tests
                 var form = open();
                 form.Invoke((Action)(() =>
                 {
-                    form.Controls.Find("m_AnswerTextBox", true).Single().Text = "Pong";
-                    ((System.Windows.Forms.Button)form.Controls.Find("m_AnswerButton", true).Single()).PerformClick();
+                    ListenerHarness.Find<System.Windows.Forms.Control>(form, "m_AnswerTextBox").Text = "Pong";
+                    ListenerHarness.Find<System.Windows.Forms.Button>(form, "m_AnswerButton").PerformClick();
                 }));
                 ListenerHarness.CloseMessageBox();
                 Assert.Contains(new SmsProcessor(listener.Context).GetSMSMessages(0), m => m.Text == "Pong" && m.ReceiverPhone == "5555550149");
@@ -245,11 +245,11 @@ namespace Tests
                 File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" > \"$0.url\"\n");
                 Environment.SetEnvironmentVariable("BROWSER", "sh " + browser);
                 form = open();
-                form.Invoke((Action)(() => ((System.Windows.Forms.Button)form.Controls.Find("m_OpenListButton", true).Single()).PerformClick()));
+                form.Invoke((Action)(() => ListenerHarness.Find<System.Windows.Forms.Button>(form, "m_OpenListButton").PerformClick()));
                 Assert.True(ListenerHarness.WaitUntil(() => File.Exists(opened)));
                 Assert.Equal(m_Pbx.Url + "messages/index/5555550199/5555550149", File.ReadAllText(opened).Trim());
 
-                form.BeginInvoke((Action)(() => ((System.Windows.Forms.Button)form.Controls.Find("m_DeleteButton", true).Single()).PerformClick()));
+                form.BeginInvoke((Action)(() => ListenerHarness.Find<System.Windows.Forms.Button>(form, "m_DeleteButton").PerformClick()));
                 ListenerHarness.CloseMessageBox(System.Windows.Forms.DialogResult.Yes);
                 ListenerHarness.CloseMessageBox();
                 Assert.DoesNotContain(new SmsProcessor(listener.Context).GetSMSMessages(0), m => m.Id == message.Id);
@@ -296,7 +296,7 @@ namespace Tests
                 listener.Poll<PhoneCallsListener>();
                 Assert.Equal(PhoneCall.EState.Missed, notification.Call.State);
 
-                var callBack = (System.Windows.Forms.Button)notification.Form.Controls.Find("m_CallBackButton", true).Single();
+                var callBack = ListenerHarness.Find<System.Windows.Forms.Button>(notification.Form, "m_CallBackButton");
                 notification.Form.Invoke((Action)(() => callBack.PerformClick()));
                 Assert.True(ListenerHarness.WaitUntil(() => m_Pbx.Control("calls").Contains("callednumber=5555550148"), 5000));
             }
@@ -321,7 +321,7 @@ namespace Tests
                 listener.Form.Invoke((Action)(() => click.Invoke(listener.Notifier, new object[] { null, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 0, 0, 0) })));
                 var list = ListenerHarness.WaitForForm(f => f is NotificationsListForm);
                 Assert.NotNull(list);
-                var dismiss = (System.Windows.Forms.Button)list.Controls.Find("m_DismissAllButton", true).Single();
+                var dismiss = ListenerHarness.Find<System.Windows.Forms.Button>(list, "m_DismissAllButton");
                 list.Invoke((Action)dismiss.PerformClick);
                 Assert.All(pending, n => Assert.True(n.IsProcessed));
             }
@@ -340,13 +340,13 @@ namespace Tests
                     var form = ListenerHarness.WaitForForm(f => f is ContactForm && f.Visible);
                     form.BeginInvoke((Action)(() =>
                     {
-                        var grid = (System.Windows.Forms.DataGridView)form.Controls.Find("m_PhonesDataGridView", true).Single();
+                        var grid = ListenerHarness.Find<System.Windows.Forms.DataGridView>(form, "m_PhonesDataGridView");
                         if (number != null)
                         {
                             grid.EditingControl.Focus();
                             grid.EditingControl.Text = number;
                         }
-                        var click = (System.Windows.Forms.Button)form.Controls.Find(button, true).Single();
+                        var click = ListenerHarness.Find<System.Windows.Forms.Button>(form, button);
                         // Leaving the grid for the button ends its edit, as a click does.
                         click.Focus();
                         click.PerformClick();
