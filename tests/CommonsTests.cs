@@ -38,6 +38,10 @@ namespace Tests
             Assert.Equal("101", line.CallerInternalId);
             context.SetPhoneLine(null);
             Assert.Null(context.GetPhoneLine());
+            context.SetPhoneLine(line);
+            context.Reset();
+            context.Reset();
+            Assert.Null(context.GetPhoneLine());
         }
 
         [Fact]
@@ -98,6 +102,18 @@ namespace Tests
                 Assert.Equal("Hi & <bye>", readSms.Text);
                 Assert.Equal(EDirection.Incoming, readSms.Direction);
                 Assert.Equal("5555550199", readSms.Line);
+                // A contact element, as ResolveContactsInFile appends it, reaches ContactChanged
+                // read in full, and the same contact read again raises nothing.
+                var doc = new System.Xml.XmlDocument();
+                var item = doc.CreateElement("item");
+                sms.Serialize(item);
+                item.AppendChild(doc.CreateElement("contact"));
+                contact.Serialize((System.Xml.XmlElement)item.LastChild);
+                var changes = new List<string>();
+                readSms.ContactChanged += (sender, args) => changes.Add(readSms.Contact.EntryId);
+                readSms.Deserialize(item);
+                readSms.Deserialize(item);
+                Assert.Equal(new[] { "c1" }, changes);
 
                 XmlUtils.SerializeList(new List<Contact> { contact }, "Contacts", file);
                 var readContact = XmlUtils.DeserializeList<Contact>(file)[0];

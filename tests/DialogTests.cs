@@ -145,6 +145,41 @@ namespace Tests
             form.Close();
         }
 
+        /// <summary>
+        /// FormatPhone lays out an 11-digit number with a leading 1 as its ten digits, so a match
+        /// there must be drawn bold on the same characters as the same digits of the 10-digit
+        /// number: here the last digit of the area code and of the middle group.
+        /// </summary>
+        [Fact]
+        public void MatchedDigitsOfElevenDigitNumbersAreBoldAsInTenDigitOnes()
+        {
+            var eleven = new Contact { Name = "Jane", Phones = { new Contact.Phone("15555550100", Contact.Phone.PhoneType.HOME) } };
+            var ten = new Contact { Name = "Jane", Phones = { new Contact.Phone("5555550100", Contact.Phone.PhoneType.HOME) } };
+            foreach (int digit in new[] { 2, 5 })
+            {
+                Assert.Equal(render(new ContactsPopUpForm.ListItem("5555550100", false), digit), render(new ContactsPopUpForm.ListItem("15555550100", false), digit + 1));
+                Assert.Equal(render(new ContactsPopUpForm.ListItem(ten, 0, false), digit), render(new ContactsPopUpForm.ListItem(eleven, 0, false), digit + 1));
+            }
+        }
+
+        /// <summary>The pixels of the pop-up's list showing the item with a one-digit match at the index.</summary>
+        private static int[] render(ContactsPopUpForm.ListItem item, int numberIdx)
+        {
+            item.SetLookUpResult(numberIdx, -1, 1);
+            using (var popUp = new ContactsPopUpForm(ContactsPopUpForm.OpenMode.Autocomplete, null))
+            {
+                popUp.SetData(new System.Collections.Generic.List<ContactsPopUpForm.ListItem> { item });
+                popUp.Show();
+                Application.DoEvents();
+                var grid = popUp.Controls.OfType<DataGridView>().Single();
+                using (var bitmap = new System.Drawing.Bitmap(grid.Width, grid.Height))
+                {
+                    grid.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, grid.Width, grid.Height));
+                    return Enumerable.Range(0, grid.Width * grid.Height).Select(i => bitmap.GetPixel(i % grid.Width, i / grid.Width).ToArgb()).ToArray();
+                }
+            }
+        }
+
         private static void typeIn(Form form, string number)
         {
             ListenerHarness.Find<ContactsCombo>(form, "m_ContactsCombo").SetPhoneNumber(number);

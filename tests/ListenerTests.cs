@@ -124,7 +124,7 @@ namespace Tests
                     var form = notices.Single().Form;
                     form.Invoke((Action)ListenerHarness.Find<System.Windows.Forms.Button>(form, "m_InstallButton").PerformClick);
                     string log = Path.Combine(listener.Settings.GetLogFolder(), "SoftwareUpdater.log");
-                    Assert.True(ListenerHarness.WaitUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("Asked to install")));
+                    Assert.True(ListenerHarness.WaitUntil(() => File.Exists(log) && File.ReadAllText(log).Contains("Asked to install OutlookPlugin 1.3.0 from")));
                 }
                 finally
                 {

@@ -40,22 +40,25 @@ namespace Tests
             return context;
         }
 
-        /// <summary>The exceptions that SendErrorReport logged.</summary>
+        /// <summary>The exceptions that SendErrorReport logged; it must say sent exactly when there are none.</summary>
         static Exception[] sendReport(TestContext context)
         {
+            bool sent;
             var log = new MemoryAppender();
             var hierarchy = (Hierarchy)log4net.LogManager.GetRepository();
             hierarchy.Root.AddAppender(log);
             hierarchy.Configured = true;
             try
             {
-                ReportUtils.SendErrorReport(context);
+                sent = ReportUtils.SendErrorReport(context);
             }
             finally
             {
                 hierarchy.Root.RemoveAppender(log);
             }
-            return log.GetEvents().Where(e => e.RenderedMessage == "SendErrorReport failed").Select(e => e.ExceptionObject).ToArray();
+            var logged = log.GetEvents().Where(e => e.RenderedMessage == "SendErrorReport failed").Select(e => e.ExceptionObject).ToArray();
+            Assert.Equal(logged.Length == 0, sent);
+            return logged;
         }
 
         [Fact]

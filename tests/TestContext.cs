@@ -16,7 +16,6 @@ namespace Tests
 
         public TestContext(string apiUrl = null) : base("Tests")
         {
-            writeCommonValue("Reset", 1);
             Reset();
             writeGlobalValue("ApiUrl", apiUrl ?? "http://127.0.0.1:1/");
             writeGlobalValue("User", null);

@@ -81,11 +81,13 @@ namespace Commons
                 try
                 {
                     if (!IsCancelled())
+                    {
                         result = apiMethod();
 
-                    // After an earlier failure, a success clears the pending networking error.
-                    if (hadError)
-                        m_Context.GetErrorProcessor().ClearError(typeof(NetworkingError));
+                        // After an earlier failure, a success clears the pending networking error.
+                        if (hadError)
+                            m_Context.GetErrorProcessor().ClearError(typeof(NetworkingError));
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -101,13 +103,15 @@ namespace Commons
         }
 
         /// <summary>
-        /// The provider is read without the lock, so it may be detached concurrently.
+        /// The provider is read once into a local, so a concurrent detach cannot null it between
+        /// the check and the call.
         /// </summary>
         protected void changeUIState(string newState)
         {
-            if (m_OperationProgressUIProvider != null)
+            var provider = m_OperationProgressUIProvider;
+            if (provider != null)
             {
-                m_OperationProgressUIProvider.OnChangeState(newState);
+                provider.OnChangeState(newState);
             }
         }
     }

@@ -100,7 +100,7 @@ namespace Commons
     {
       using (RegistryKey root = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32))
       {
-        root.DeleteSubKeyTree(m_ProductKeyName);
+        root.DeleteSubKeyTree(m_ProductKeyName, false);
       }
     }
 
@@ -350,6 +350,10 @@ namespace Commons
         return (T)Convert.ChangeType(value, typeof(T));
       }
       catch (InvalidCastException)
+      {
+        return default(T);
+      }
+      catch (FormatException)
       {
         return default(T);
       }

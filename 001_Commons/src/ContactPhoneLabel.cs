@@ -78,6 +78,7 @@ namespace Commons
       m_StringFormat.SetMeasurableCharacterRanges(ranges);
       var regions = grp.MeasureCharacterRanges(text, font, bounds, m_StringFormat);
       var rect = regions[0].GetBounds(grp);
+      regions[0].Dispose();
       // Rounded to the nearest pixel, so 41.6 becomes 42.
       return (int)(rect.Width + 0.5f);
     }

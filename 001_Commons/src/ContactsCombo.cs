@@ -398,7 +398,9 @@ namespace Commons
                         {
                             case Keys.Down:
                             {
-                                openPopUp(ContactsPopUpForm.OpenMode.History);
+                                // The history list opens only where its button may open it.
+                                if(m_HistoryButton.Enabled)
+                                    openPopUp(ContactsPopUpForm.OpenMode.History);
                                 return true;
                             }
                         }

@@ -62,14 +62,15 @@ namespace Commons
                     int nidx = item.GetNumberIdx();
                     int patlen = item.GetPatternLen();
 
+                    // Moves the match from trimmed-digit positions to formatted positions. The
+                    // leading 1 of an 11-digit number is dropped first, so the thresholds count
+                    // the ten digits that FormatPhone lays out. The start shifts past the
+                    // separators before it, and the length grows by the separators inside it.
+                    // With nidx 1 and patlen 4 in an 11-digit number, nidx becomes 2 and patlen 6.
+                    if (tnum.Length == 11 && tnum[0] == '1') nidx--;
+
                     int _nidx = nidx;
                     int _patlen = patlen;
-
-                    // Moves the match from trimmed-digit positions to formatted positions. The
-                    // start shifts past the separators before it, and the length grows by the
-                    // separators inside it. With _nidx 1 and _patlen 4, nidx becomes 2 and patlen
-                    // 6.
-                    if (tnum.Length == 11 && tnum[0] == '1') nidx--;
 
                     if (fnum.StartsWith("1("))
                     {
@@ -107,10 +108,10 @@ namespace Commons
                     string tnum = StringUtils.TrimPhone(item.GetPhoneNumber());
                     string fnum = StringUtils.FormatPhone(tnum);
 
+                    if (tnum.Length == 11 && tnum[0] == '1') nidx--;
+
                     int _nidx = nidx;
                     int _patlen = patlen;
-
-                    if (tnum.Length == 11 && tnum[0] == '1') nidx--;
 
                     if (fnum.StartsWith("1("))
                     {
@@ -157,6 +158,7 @@ namespace Commons
             Region[] regions = grp.MeasureCharacterRanges(text, font, bounds, m_StringFormat);
 
             RectangleF rect = regions[0].GetBounds(grp);
+            regions[0].Dispose();
             // Rounds the width of the whole text to the nearest pixel.
             return (int)(rect.Width + 0.5f);
         }

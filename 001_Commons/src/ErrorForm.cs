@@ -48,13 +48,13 @@ namespace Commons
         private void sendReport()
         {
             // The report is sent on a long-running task so the dialog stays responsive. The
-            // message appears only if SendErrorReport returns without throwing.
+            // message tells whether SendErrorReport sent it.
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                ReportUtils.SendErrorReport(m_Context);
+                bool sent = ReportUtils.SendErrorReport(m_Context);
                 FormUtils.InvokeIfRequired(this, (ErrorForm f) =>
                     {
-                        MessageBox.Show("Error Report has been successfully sent");
+                        MessageBox.Show(sent ? "Error Report has been successfully sent" : "Error Report could not be sent");
                     }
                 );
             }, System.Threading.Tasks.TaskCreationOptions.LongRunning);

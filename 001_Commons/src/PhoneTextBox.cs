@@ -138,6 +138,7 @@ namespace Commons
             m_StringFormat.SetMeasurableCharacterRanges (stringRanges);
             Region[] stringRegions = grp.MeasureCharacterRanges (text, font, bounds, m_StringFormat);
             RectangleF measuredWidth = stringRegions [0].GetBounds (grp);
+            stringRegions [0].Dispose ();
 
             // For example, 41.6 becomes 42.
             return (int)(measuredWidth.Width + 0.5f);      // round to nearest

@@ -9,10 +9,10 @@ namespace Commons
     public class ReportUtils
     {
         /// <summary>
-        /// Zips the log folder and mails it over SMTP. Any failure is logged and never thrown, so
-        /// the caller cannot tell whether the report was sent.
+        /// Zips the log folder and mails it over SMTP. Any failure is logged and never thrown; the
+        /// result tells the caller whether the report was sent.
         /// </summary>
-        public static void SendErrorReport(AppContext context)
+        public static bool SendErrorReport(AppContext context)
         {
             try
             {
@@ -30,18 +30,22 @@ namespace Commons
                     client.EnableSsl = true;
                     client.Credentials = new NetworkCredential(context.GetReportSmtpUser(), context.GetReportSmtpPassword());
 
-                    MailMessage message = new MailMessage(context.GetReportSmtpFrom(), context.GetReportSmtpTo());
-                    message.Subject = "Outlook Plug-in Error Log from " + context.GetUserName();
-                    // An empty body, as .NET reads an unset one; Mono's SmtpClient refuses a null body.
-                    message.Body = string.Empty;
-                    message.Attachments.Add(new Attachment(zipFileName, "application/zip"));
-                    client.Send(message);
+                    using (MailMessage message = new MailMessage(context.GetReportSmtpFrom(), context.GetReportSmtpTo()))
+                    {
+                        message.Subject = "Outlook Plug-in Error Log from " + context.GetUserName();
+                        // An empty body, as .NET reads an unset one; Mono's SmtpClient refuses a null body.
+                        message.Body = string.Empty;
+                        message.Attachments.Add(new Attachment(zipFileName, "application/zip"));
+                        client.Send(message);
+                    }
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 LogManager.GetLogger(typeof(ReportUtils)).Error("SendErrorReport failed", ex);
             }
+            return false;
         }
     }
 }

@@ -185,12 +185,14 @@ namespace Commons
         {
             m_DeleteButton.Enabled = false;
             m_AnswerButton.Enabled = false;
+            m_AnswerTextBox.ReadOnly = true;
         }
 
         private void unlockForm()
         {
             m_DeleteButton.Enabled = true;
             m_AnswerButton.Enabled = true;
+            m_AnswerTextBox.ReadOnly = false;
         }
 
         private void doAnswerMessage()

@@ -124,9 +124,11 @@ namespace Commons
       XmlNodeList lst = elem.GetElementsByTagName("contact");
       if (lst != null && lst.Count > 0)
       {
-        // Assigning through the property raises ContactChanged.
-        Contact = new Contact();
-        Contact.Deserialize((XmlElement)lst[0]);
+        // The contact is read in full before it is assigned, so ContactChanged sees it and fires
+        // only for another EntryId.
+        var contact = new Contact();
+        contact.Deserialize((XmlElement)lst[0]);
+        Contact = contact;
       }
     }
   }

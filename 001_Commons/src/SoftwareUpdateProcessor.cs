@@ -71,8 +71,10 @@ namespace Commons
                     // The path is quoted so spaces in the temp folder do not split it into several
                     // arguments.
                     process.StartInfo.Arguments = "\"" + infoFileName + "\"";
-                    // Process.Start returns without waiting for the updater to finish.
+                    // Process.Start returns without waiting for the updater to finish; from then
+                    // on the file is the updater's to read, so it is not deleted here.
                     process.Start();
+                    infoFileName = null;
                 }
                 catch (Exception ex)
                 {
@@ -81,8 +83,8 @@ namespace Commons
             }
             finally
             {
-                // The temp file is deleted whether or not the start succeeded. This check skips
-                // deletion when creating the file name failed.
+                // The temp file is deleted when the updater could not be started. This check
+                // skips deletion when creating the file name failed or the updater has the file.
                 if (!string.IsNullOrWhiteSpace(infoFileName))
                 {
                     File.Delete(infoFileName);

@@ -91,9 +91,9 @@ namespace GarteTor
             // message box is shown from that task.
             Task.Factory.StartNew(() =>
             {
-                ReportUtils.SendErrorReport(Context);
+                bool sent = ReportUtils.SendErrorReport(Context);
 
-                MessageBox.Show("Error Report has been successfully sent");
+                MessageBox.Show(sent ? "Error Report has been successfully sent" : "Error Report could not be sent");
 
             }, TaskCreationOptions.LongRunning);
         }

@@ -1,8 +1,7 @@
 // Stand-in for SoftwareUpdater.exe, which SoftwareUpdateProcessor.InstallUpdates starts with the
 // XML file that SoftwareUpdateInfo.writeToXml wrote. It reads the file at once and logs what it
-// was asked to install, in the log folder of the settings (SoftwareUpdater.log); it installs
-// nothing. The caller deletes the file right after the start, and under Mono that is before this
-// program runs: then only the file's name is logged.
+// was asked to install, in the log folder of the settings (SoftwareUpdater.log), then deletes the
+// file, which the caller leaves to it; it installs nothing.
 using System;
 using System.IO;
 using System.Xml;
@@ -27,7 +26,7 @@ namespace SoftwareUpdater
             var log = log4net.LogManager.GetLogger(typeof(Program));
             if (!File.Exists(args[0]))
             {
-                log.Info("Asked to install the update described in " + args[0] + ", which the caller had already removed");
+                log.Info("Asked to install the update described in " + args[0] + ", which does not exist");
                 return 0;
             }
             var doc = new XmlDocument();
@@ -35,6 +34,7 @@ namespace SoftwareUpdater
             string product = doc.DocumentElement["product"].InnerText, version = doc.DocumentElement["version"].InnerText;
             log.Info("Asked to install " + product + " " + version + " from " + doc.DocumentElement["download_url"].InnerText
                 + " (" + doc.DocumentElement["file_name"].InnerText + ", " + doc.DocumentElement["file_size"].InnerText + " bytes)");
+            File.Delete(args[0]);
             return 0;
         }
     }
