@@ -349,17 +349,21 @@ namespace OutlookAddin
 		private string getProcessOwner(int processId)
 		{
 			string query = "Select * From Win32_Process Where ProcessID = " + processId;
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-			ManagementObjectCollection processList = searcher.Get();
-
-			foreach (ManagementObject obj in processList)
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+			using (ManagementObjectCollection processList = searcher.Get())
 			{
-				string[] argList = new string[] { string.Empty, string.Empty };
-				int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList));
-				if (returnVal == 0)
+				foreach (ManagementObject obj in processList)
 				{
-					// return DOMAIN\user
-					return argList[1] + "\\" + argList[0];
+					using (obj)
+					{
+						string[] argList = new string[] { string.Empty, string.Empty };
+						int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList));
+						if (returnVal == 0)
+						{
+							// return DOMAIN\user
+							return argList[1] + "\\" + argList[0];
+						}
+					}
 				}
 			}
 
@@ -378,9 +382,12 @@ namespace OutlookAddin
 							IDictionary pro = new Hashtable();
 							pro.Add("portName", "dorvilor:9091"); // explicit port name for seesion isolation
 							pro.Add("exclusiveAddressUse", false);
-							pro.Add("typeFilterLevel", TypeFilterLevel.Full);
+							// Only this user's processes may call, and only with plain serializable
+							// values, as the listener's channel takes them.
+							pro.Add("authorizedGroup", System.Security.Principal.WindowsIdentity.GetCurrent().Name);
+							pro.Add("typeFilterLevel", TypeFilterLevel.Low);
 							BinaryServerFormatterSinkProvider binFormatter = new BinaryServerFormatterSinkProvider();
-							binFormatter.TypeFilterLevel = TypeFilterLevel.Full;
+							binFormatter.TypeFilterLevel = TypeFilterLevel.Low;
 
 							m_IpcChannel = new IpcServerChannel(pro, binFormatter);
 							ChannelServices.RegisterChannel(m_IpcChannel, false);
@@ -630,7 +637,12 @@ namespace OutlookAddin
 				try
 				{
 					Contact contact = (m_Context.GetMapiHelper() as MapiHelper).CreateContactFromOutlookContact(outlookContact);
-					Task.Factory.StartNew(() => m_FormsProvider.GetFormsUIProvider().OpenCallSmsForm(contact, phoneIdx, true), TaskCreationOptions.LongRunning);
+					Task.Factory.StartNew(() =>
+					{
+						// Failures here, such as a forms service not yet started, reach the user.
+						try { m_FormsProvider.GetFormsUIProvider().OpenCallSmsForm(contact, phoneIdx, true); }
+						catch (System.Exception ex) { m_Context.GetErrorProcessor().ProcessError(ex); }
+					}, TaskCreationOptions.LongRunning);
 				}
 				catch (System.Exception ex)
 				{
@@ -654,7 +666,11 @@ namespace OutlookAddin
 					contact = (m_Context.GetMapiHelper() as MapiHelper).CreateContactFromOutlookContact(item);
 				}
 
-				Task.Factory.StartNew(() => m_FormsProvider.GetFormsUIProvider().OpenCallSmsForm(contact, -1, false), TaskCreationOptions.LongRunning);
+				Task.Factory.StartNew(() =>
+				{
+					try { m_FormsProvider.GetFormsUIProvider().OpenCallSmsForm(contact, -1, false); }
+					catch (System.Exception ex) { m_Context.GetErrorProcessor().ProcessError(ex); }
+				}, TaskCreationOptions.LongRunning);
 			}
 			catch (System.Exception ex)
 			{

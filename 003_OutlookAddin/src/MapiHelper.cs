@@ -60,7 +60,8 @@ namespace OutlookAddin {
                 List<Contact> list = new List<Contact>();
                 Outlook.Items items = cf.Items;
                 if (items != null) {
-                    foreach (Outlook.ContactItem contactItem in items) {
+                    // Only contacts: the folder may also hold distribution lists.
+                    foreach (Outlook.ContactItem contactItem in items.OfType<Outlook.ContactItem>()) {
                         Contact lvi = createContactListItemFromContact(contactItem);
 
                         list.Add(lvi);
@@ -252,7 +253,7 @@ namespace OutlookAddin {
                         if (!cache.TryGetValue(cpn,out contact)) {
                             // Linear scan of the whole folder; the first contact with the number
                             // in any of its nine phone fields wins.
-                            foreach (Outlook.ContactItem ci in items) {
+                            foreach (Outlook.ContactItem ci in items.OfType<Outlook.ContactItem>()) {
                                 if (checkIfOutlookContactHasPhone(ci,cpn)) {
                                     contact = ci;
                                     break;
@@ -287,15 +288,16 @@ namespace OutlookAddin {
 
                     // Cached contacts are still read inside the node loop, so releases wait until
                     // every node is done.
-                    foreach (Outlook.ContactItem ci in items) {
+                    foreach (Outlook.ContactItem ci in items.OfType<Outlook.ContactItem>()) {
                         Marshal.ReleaseComObject(ci);   
                     }
-                    Marshal.ReleaseComObject(items);
 
                     if (changed) {
                         doc.Save(fileName);
                     }
                 }
+                if (items != null)
+                    Marshal.ReleaseComObject(items);
 
                 Marshal.ReleaseComObject(cf);
 
@@ -429,7 +431,7 @@ namespace OutlookAddin {
 
                 Outlook.Items items = cf.Items;
                 if (items != null) {
-                    foreach (Outlook.ContactItem contactItem in items) {
+                    foreach (Outlook.ContactItem contactItem in items.OfType<Outlook.ContactItem>()) {
                         if (string.Compare(contactItem.EntryID,entryId,true) == 0) {
                             result = contactItem;
                             break;

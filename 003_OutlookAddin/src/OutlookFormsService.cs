@@ -22,15 +22,18 @@ namespace OutlookAddin
         public OutlookFormsService(AddInContext context)
         {
             m_Context = context;
-            // The main form gets its own thread with a message loop so the remoting thread that
-            // builds this service is never blocked; until that thread runs, m_MainForm is still
-            // null.
-            Task.Factory.StartNew(() => 
+            // The main form gets its own single-threaded apartment thread with a message loop so
+            // the remoting thread that builds this service is never blocked; until that thread
+            // runs, m_MainForm is still null.
+            Thread thread = new Thread(() => 
             {
                 m_Logger.Info("Run main form");
                 m_MainForm = new MainForm();
                 Application.Run(m_MainForm);
             });
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         public Form GetMainForm()
@@ -95,15 +98,21 @@ namespace OutlookAddin
             {
                 if (m_SettingsForm == null)
                 {
-                    // The field is set before the modal call and cleared after it, so a second
-                    // request while the dialog is open reaches the else branch and no second
-                    // dialog is created.
+                    // The field is set before the modal call and cleared after it, even when the
+                    // dialog throws, so a second request while the dialog is open reaches the else
+                    // branch and no second dialog is created.
                     using (var hold = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                     {
                         m_SettingsForm = new SettingsForm(m_Service.GetContext(), errorMessage, openNotifications);
-                        var res = m_SettingsForm.ShowDialog();
-                        m_SettingsForm = null;
-                        return res == DialogResult.OK;
+                        try
+                        {
+                            var res = m_SettingsForm.ShowDialog();
+                            return res == DialogResult.OK;
+                        }
+                        finally
+                        {
+                            m_SettingsForm = null;
+                        }
                     }
                 }
                 else
@@ -120,9 +129,15 @@ namespace OutlookAddin
                 if (m_ErrorForm == null)
                 {
                     m_ErrorForm = new ErrorForm(m_Service.GetContext(), errorMessage, buttons);
-                    var res = m_ErrorForm.ShowDialog() == DialogResult.OK;
-                    m_ErrorForm = null;
-                    return res;
+                    try
+                    {
+                        var res = m_ErrorForm.ShowDialog() == DialogResult.OK;
+                        return res;
+                    }
+                    finally
+                    {
+                        m_ErrorForm = null;
+                    }
                 }
                 // While an error dialog is already open, a new error is dropped and reported as
                 // not confirmed.
@@ -162,8 +177,14 @@ namespace OutlookAddin
                             m_Service.GetMainForm().InvokeIfRequired(f =>
                             {
                                 m_CallSmsForm = new CallSmsForm(m_Service.GetContext(), contact, phoneIdx, forSms);
-                                m_CallSmsForm.ShowDialog();
-                                m_CallSmsForm = null;
+                                try
+                                {
+                                    m_CallSmsForm.ShowDialog();
+                                }
+                                finally
+                                {
+                                    m_CallSmsForm = null;
+                                }
                             });
                         }
                     }
@@ -223,8 +244,14 @@ namespace OutlookAddin
                         {
                             m_Logger.Info("OpenSmsMessageForm open");
                             m_SmsForm = new SmsForm(m_Service.GetContext(), message);
-                            m_SmsForm.ShowDialog();
-                            m_SmsForm = null;
+                            try
+                            {
+                                m_SmsForm.ShowDialog();
+                            }
+                            finally
+                            {
+                                m_SmsForm = null;
+                            }
                             m_Logger.Info("OpenSmsMessageForm shown");
                         });
                     }
