@@ -39,6 +39,32 @@ namespace Tests
             }
         }
 
+        private class ShortNotification : DemoNotification
+        {
+            public ShortNotification() : base("Short") { AutoClosePeriod = 1; }
+        }
+
+        /// <summary>
+        /// A pop-up closes itself after its notification's own period, and a notification still
+        /// queued behind an opening pop-up can be closed before it is shown.
+        /// </summary>
+        [Fact]
+        public void PopUpsCloseAfterTheirPeriodAndQueuedOnesCanBeClosed()
+        {
+            using (var form = new DemoForm())
+            {
+                form.Show();
+                var shown = new ShortNotification();
+                var queued = new DemoNotification("Queued");
+                form.Notifier.AddNotification(shown);
+                form.Notifier.AddNotification(queued);
+                form.Notifier.CloseNotifications(n => n == queued);
+                pump(() => shown.Form != null && shown.Form.IsClosed);
+                Assert.True(shown.Form.IsClosed);
+                Assert.Null(queued.Form);
+            }
+        }
+
         [Fact]
         public void PeriodOfZeroOrLessStopsPolling()
         {

@@ -145,7 +145,7 @@ namespace ListenerCommons
 			{
 				// Elapsed runs on a thread-pool thread; disabling first keeps a slow doListen from
 				// overlapping the next tick. The finally block re-enables the timer even when the
-				// poll throws.
+				// poll throws, unless it was stopped meanwhile.
 				m_Timer.Enabled = false;
 				Invoke();
 			}
@@ -155,7 +155,13 @@ namespace ListenerCommons
 			}
 			finally
 			{
-				m_Timer.Enabled = true;
+				// Only the timer still in use restarts: StopListening or a period of zero may have
+				// stopped and dropped this one meanwhile.
+				Timer timer = m_Timer;
+				if(timer == sender)
+				{
+					timer.Enabled = true;
+				}
 			}
 		}
 		#endregion

@@ -276,15 +276,17 @@ namespace ListenerCommons
 							m_BlinkingNotification = null;
 						}
 						n.IsProcessed = true;
-						// An emptied Open entry must leave the queue. CompareTo reads
-						// m_Notifications[0], so an entry with no notices cannot be ordered.
+						// The Open entry leaves the queue while its notices change, and an emptied
+						// one stays out. CompareTo reads m_Notifications[0], so the set finds an
+						// entry only by the key it was added with, and cannot order an empty one.
 						PopUpOperation op = m_PopUpQueue.FirstOrDefault(po => po.m_Notifications.Contains(n) && po.m_Type == PopUpOperation.Type.Open);
 						if( op != null )
 						{
+							m_PopUpQueue.Remove(op);
 							op.m_Notifications.Remove(n);
-							if( op.m_Notifications.Count == 0 )
+							if( op.m_Notifications.Count > 0 )
 							{
-								m_PopUpQueue.Remove(op);
+								m_PopUpQueue.Add(op);
 							}
 						}
 					}
@@ -357,6 +359,9 @@ namespace ListenerCommons
 											Type moreNotificationsNotificationType = popUpOp.m_Notifications[0].MoreNotificationsNotificationType;
 											if( moreNotificationsNotificationType != null )
 											{
+												// The entry leaves the queue before its first notice, its sort key,
+												// changes.
+												m_PopUpQueue.Remove(popUpOp);
 												// берем все, что можно показать, в очищаем список от них
 												List<Notification> notificationsToShow = popUpOp.m_Notifications.GetRange(0, count - 1);
 												popUpOp.m_Notifications.RemoveRange(0, count - 1);
@@ -371,16 +376,17 @@ namespace ListenerCommons
 													m_Notifications.RemoveAll(n => popUpOp.m_Notifications.Contains(n));
 													m_Notifications.Insert(0, moreNotification);
 												}
-												m_PopUpQueue.Remove(popUpOp);
 												openPopUp(notificationsToShow);
 												return;
 											}
 										}
 										// Partial fit without a summary type: the shown part
-										// leaves the entry and the rest stays queued for the next
-										// pass.
+										// leaves the entry and the rest is queued again, under its
+										// new first notice, for the next pass.
+										m_PopUpQueue.Remove(popUpOp);
 										openPopUp(popUpOp.m_Notifications.GetRange(0, count));
 										popUpOp.m_Notifications.RemoveRange(0, count);
+										m_PopUpQueue.Add(popUpOp);
 									}
 								}
 								break;
@@ -679,8 +685,12 @@ namespace ListenerCommons
 							{
 								try
 								{
-									// Each play gets a new MCI alias, so overlapping mp3 sounds do
-									// not collide on one name.
+									// Each play gets a new MCI alias, and the previous play's device
+									// is closed first, so no device stays open past the next sound.
+									if( m_Mp3AliasNo > 0 )
+									{
+										Win32Utils.MciSendString("close MediaFile" + (m_Mp3AliasNo - 1), null, 0, IntPtr.Zero);
+									}
 									String alias = "MediaFile" + (m_Mp3AliasNo++);
 									int status;
 									status = Win32Utils.MciSendString("open \"" + soundFilePath + "\" type mpegvideo" +
@@ -819,7 +829,7 @@ namespace ListenerCommons
 				ComponentResourceManager resources = new ComponentResourceManager(m_MainForm.GetType());
 				Icon result = (Icon)resources.GetObject(name);
 				m_Icons.Add(name, new Icon(result, 16, 16));
-				return result;
+				return m_Icons[name];
 			}
 		}
 

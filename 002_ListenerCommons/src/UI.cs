@@ -243,7 +243,7 @@ namespace ListenerCommons
 			if(autoClosePeriod > 0)
 			{
 				m_AutoCloseTimer = new Timer();
-				m_AutoCloseTimer.Interval = 10 * 1000;
+				m_AutoCloseTimer.Interval = autoClosePeriod * 1000;
 				// A Windows Forms timer ticks on the UI thread. doClose disables the timer first,
 				// so at most one tick raises WantsToClose.
 				m_AutoCloseTimer.Tick += (sender, e)=> doClose(FormResult.AutoClosed);
