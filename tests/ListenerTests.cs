@@ -150,7 +150,17 @@ namespace Tests
                 listener.Context.NotifyError("Networking Error.", ErrorProcessor.Buttons.Report);
                 listener.Context.ClearError("Networking Error.");
                 Assert.DoesNotContain(listener.All(n => n is ErrorNotification), n => ((ErrorNotification)n).ErrorMessage == "Networking Error.");
+
+                // A pop-up closes itself after its notification's own period.
+                var shortError = new ShortError();
+                listener.Notifier.AddNotification(shortError);
+                Assert.True(ListenerHarness.WaitUntil(() => shortError.Form != null && shortError.Form.IsClosed, 6000));
             }
+        }
+
+        private class ShortError : ErrorNotification
+        {
+            public ShortError() : base("Short", ErrorProcessor.Buttons.NoButtons) { AutoClosePeriod = 2; }
         }
 
         [Fact]
@@ -356,11 +366,33 @@ namespace Tests
                     Assert.True(task.Wait(10000));
                     return task.Result;
                 };
+                // A contacts file that cannot be read is not overwritten by a new contact.
+                string file = Path.Combine(listener.DataFolder, "contacts_" + System.Security.Principal.WindowsIdentity.GetCurrent().Name.Replace('\\', '_') + ".xml");
+                File.WriteAllText(file, "<Contacts><item");
+                book.LoadContacts();
+                Assert.Null(edit(() => book.CreateContact("5555550169", "Lost Example"), null, "m_SaveButton"));
+                Assert.Equal("<Contacts><item", File.ReadAllText(file));
+                File.Delete(file);
+                book.LoadContacts();
+
                 string id = edit(() => book.CreateContact("5555550170", "Ann Example"), null, "m_SaveButton").EntryId;
                 Assert.Equal("5555550170", book.LoadContacts().Single(c => c.EntryId == id).Phones.Single().Number);
 
                 edit(() => book.OpenContact(id), "5555550171", "m_SaveButton");
                 Assert.Equal("5555550171", book.LoadContacts().Single(c => c.EntryId == id).Phones.Single().Number);
+                book.AddPhoneToContact(id, "5555550172", Contact.Phone.PhoneType.HOME);
+                Assert.Contains(book.LoadContacts().Single(c => c.EntryId == id).Phones, p => p.Number == "5555550172");
+
+                // A call's pop-up opens the contact, and its button serves again once the form is cancelled.
+                string callId = m_Pbx.Control("call?line=SIP/101&from=5555550171");
+                listener.Poll<PhoneCallsListener>();
+                var popUp = ((PhoneCallNotification)listener.WaitFor(n => n is PhoneCallNotification)).Form;
+                var contactButton = ListenerHarness.Find<System.Windows.Forms.Button>(popUp, "m_ContactButton");
+                popUp.Invoke((Action)contactButton.PerformClick);
+                var contactForm = ListenerHarness.WaitForForm(f => f is ContactForm && f.Visible);
+                contactForm.Invoke((Action)ListenerHarness.Find<System.Windows.Forms.Button>(contactForm, "m_CancelButton").PerformClick);
+                Assert.True(ListenerHarness.WaitUntil(() => contactButton.Enabled));
+                m_Pbx.Control("hangup?callid=" + callId);
 
                 edit(() => book.OpenContact(id), null, "m_DeleteButton");
                 Assert.Empty(book.LoadContacts());

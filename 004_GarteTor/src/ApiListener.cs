@@ -109,7 +109,7 @@ namespace GarteTor
             try
             {
                 // Disabled while the work runs so a slow poll cannot overlap the next tick; the
-                // finally block always restarts it.
+                // finally block restarts it unless it was stopped meanwhile.
                 m_Timer.Enabled = false;
                 Invoke();
             }
@@ -119,7 +119,13 @@ namespace GarteTor
             }
             finally
             {
-                m_Timer.Enabled = true;
+                // Only the timer still in use restarts: StopListening or a period of zero may
+                // have stopped and dropped this one meanwhile.
+                var timer = m_Timer;
+                if (timer == sender)
+                {
+                    timer.Enabled = true;
+                }
             }
         }
     }

@@ -100,8 +100,9 @@ namespace GarteTor
 
         private void doEditSettings()
         {
-            // The error text is read on the background task, not on the UI thread.
-            Task.Factory.StartNew<bool>(() => Context.GetFormsUIProvider().OpenSettingsForm(m_ErrorTextBox.Text, false), TaskCreationOptions.LongRunning);
+            // The error text is read on the UI thread; the settings dialog opens on a background task.
+            string errorText = m_ErrorTextBox.Text;
+            Task.Factory.StartNew<bool>(() => Context.GetFormsUIProvider().OpenSettingsForm(errorText, false), TaskCreationOptions.LongRunning);
         }
 
         private void InitializeComponent()

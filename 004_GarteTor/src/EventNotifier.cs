@@ -399,6 +399,9 @@ namespace GarteTor
                                             var moreNotifType = popUpOp.m_Notifications[0].MoreNotificationsNotificationType;
                                             if (moreNotifType != null)
                                             {
+                                                // The operation leaves the queue before its
+                                                // first notification, its sort key, changes.
+                                                m_PopUpQueue.Remove(popUpOp);
                                                 var toShow = popUpOp.m_Notifications.GetRange(0, canBeShown - 1);
                                                 // This follows the same grouping rule as
                                                 // AddNotifications, applied to a queued Open
@@ -411,7 +414,6 @@ namespace GarteTor
                                                     m_Notifications.RemoveAll(n => popUpOp.m_Notifications.Contains(n));
                                                     m_Notifications.Insert(0, moreNotification);
                                                 }
-                                                m_PopUpQueue.Remove(popUpOp);
                                                 openPopUp(toShow);
 
                                                 return;
@@ -419,10 +421,13 @@ namespace GarteTor
                                         }
 
                                         // just show a part of notifications
+                                        m_PopUpQueue.Remove(popUpOp);
                                         openPopUp(popUpOp.m_Notifications.GetRange(0, canBeShown));
-                                        // The operation stays in the queue with its remaining
-                                        // notifications, to be shown once space frees up.
+                                        // The operation goes back to the queue with its
+                                        // remaining notifications, under its new first one,
+                                        // to be shown once space frees up.
                                         popUpOp.m_Notifications.RemoveRange(0, canBeShown);
+                                        m_PopUpQueue.Add(popUpOp);
                                     }
                                 }
                                 // If nothing fits, the Open operation is left in the queue. It is
@@ -727,9 +732,9 @@ namespace GarteTor
             if (m_CloseFormTimer == null)
             {
                 m_CloseFormTimer = new Timer(onCloseFormTimer);
-                // The first request arms the timer for cCloseTimeout (700 ms). Later requests
+                // The first request arms the timer once for cCloseTimeout (700 ms). Later requests
                 // within that window join the same batch.
-                m_CloseFormTimer.Change(cCloseTimeout, cCloseTimeout);
+                m_CloseFormTimer.Change(cCloseTimeout, Timeout.Infinite);
             }
         }
 
@@ -760,8 +765,13 @@ namespace GarteTor
                             {
                                 try
                                 {
-                                    // Each MP3 play opens under a new alias, so a sound still
-                                    // playing does not clash with the next one.
+                                    // Each MP3 play opens under a new alias, and the
+                                    // previous play's device is closed first, so no
+                                    // device stays open past the next sound.
+                                    if (m_Mp3AliasNo > 0)
+                                    {
+                                        Win32Utils.MciSendString("close MediaFile" + (m_Mp3AliasNo - 1), (StringBuilder)null, 0, IntPtr.Zero);
+                                    }
                                     string alias = "MediaFile" + (m_Mp3AliasNo++);
                                     int error = Win32Utils.MciSendString("open \"" + soundFilePath + "\" type mpegvideo alias " + alias, (StringBuilder)null, 0, IntPtr.Zero);
                                     if (error != 0)
@@ -894,7 +904,7 @@ namespace GarteTor
                 System.ComponentModel.ComponentResourceManager rm = new System.ComponentModel.ComponentResourceManager(typeof(ListenerForm));
                 Icon icon = (Icon)rm.GetObject(name);
                 m_Icons.Add(name, new Icon(icon, 16, 16));
-                return icon;
+                return m_Icons[name];
             }
         }
 
@@ -905,10 +915,13 @@ namespace GarteTor
         /// </summary>
         private void setupIconBlinking()
         {
-            var prioritizedNotification = m_Notifications.OrderByDescending(n => n.PriorityLevel).FirstOrDefault(n => !String.IsNullOrWhiteSpace(n.IconName));
+            Notification prioritizedNotification;
+            lock (m_Notifications)
+            {
+                prioritizedNotification = m_Notifications.OrderByDescending(n => n.PriorityLevel).FirstOrDefault(n => !String.IsNullOrWhiteSpace(n.IconName));
+            }
             if (prioritizedNotification != null)
             {
-                // The active list is read here without taking its lock.
                 if (prioritizedNotification != m_BlinkingNotification)
                 {
                     if ((m_BlinkingNotification == null) || (m_BlinkingNotification.PriorityLevel < prioritizedNotification.PriorityLevel))

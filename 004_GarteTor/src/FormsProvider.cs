@@ -39,12 +39,20 @@ namespace GarteTor
         // windows on top of it.
         using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
         {
-          m_SettingsForm = new SettingsForm(m_Context, errorMessage, openNotifications);
-          // ShowDialog blocks until the user closes the form; the field is cleared afterwards so
-          // the next call opens a fresh one.
-          DialogResult res = m_SettingsForm.ShowDialog();
-          m_SettingsForm = null;
-          return res == DialogResult.OK;
+          // ShowDialog blocks until the user closes the form; the field is cleared afterwards,
+          // even when the dialog throws, and the form disposed, so the next call opens a fresh one.
+          using (m_SettingsForm = new SettingsForm(m_Context, errorMessage, openNotifications))
+          {
+            try
+            {
+              DialogResult res = m_SettingsForm.ShowDialog();
+              return res == DialogResult.OK;
+            }
+            finally
+            {
+              m_SettingsForm = null;
+            }
+          }
         }
       }
       else
@@ -60,10 +68,18 @@ namespace GarteTor
       // (false).
       if (m_ErrorForm == null)
       {
-        m_ErrorForm = new ErrorForm(m_Context, errorMessage, buttons);
-        bool result = (m_ErrorForm.ShowDialog() == DialogResult.OK);
-        m_ErrorForm = null;
-        return result;
+        using (m_ErrorForm = new ErrorForm(m_Context, errorMessage, buttons))
+        {
+          try
+          {
+            bool result = (m_ErrorForm.ShowDialog() == DialogResult.OK);
+            return result;
+          }
+          finally
+          {
+            m_ErrorForm = null;
+          }
+        }
       }
       else
         return false;
@@ -155,9 +171,17 @@ namespace GarteTor
         using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
         {
           m_Logger.Info("Open local CallSmsForm");
-          m_CallSmsForm = new CallSmsForm(m_Context, contact, phoneIdx, forSms);
-          m_CallSmsForm.ShowDialog();
-          m_CallSmsForm = null;
+          using (m_CallSmsForm = new CallSmsForm(m_Context, contact, phoneIdx, forSms))
+          {
+            try
+            {
+              m_CallSmsForm.ShowDialog();
+            }
+            finally
+            {
+              m_CallSmsForm = null;
+            }
+          }
         }
       }
     }
@@ -207,10 +231,18 @@ namespace GarteTor
         {
           using (m_Context.GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
           {
-            m_SmsForm = new SmsForm(m_Context, message);
-            m_Logger.Info("Open local SmsForm");
-            m_SmsForm.ShowDialog();
-            m_SmsForm = null;
+            using (m_SmsForm = new SmsForm(m_Context, message))
+            {
+              m_Logger.Info("Open local SmsForm");
+              try
+              {
+                m_SmsForm.ShowDialog();
+              }
+              finally
+              {
+                m_SmsForm = null;
+              }
+            }
           }
         }
       }
@@ -220,9 +252,17 @@ namespace GarteTor
     {
       if (m_AboutForm == null)
       {
-        m_AboutForm = new AboutForm(m_Context);
-        m_AboutForm.ShowDialog();
-        m_AboutForm = null;
+        using (m_AboutForm = new AboutForm(m_Context))
+        {
+          try
+          {
+            m_AboutForm.ShowDialog();
+          }
+          finally
+          {
+            m_AboutForm = null;
+          }
+        }
       }
     }
 

@@ -17,6 +17,10 @@ namespace GarteTor
     {
         private AppContext m_Context = null;
         private List<Contact> m_Contacts = null;
+        /// <summary>
+        /// Set while the contacts file exists but could not be read, so that no save overwrites it.
+        /// </summary>
+        private bool m_LoadFailed = false;
         private ILog m_Logger = LogManager.GetLogger(typeof(InternalContactsProvider));
 
         /// <summary>
@@ -65,6 +69,7 @@ namespace GarteTor
                 // Reset first, so a missing file or a failed read leaves the provider with no
                 // contacts (null) rather than the previous list.
                 m_Contacts = null;
+                m_LoadFailed = false;
 
                 string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
                 string f = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
@@ -88,6 +93,7 @@ namespace GarteTor
             catch (Exception ex)
             {
                 m_Logger.Error("LoadContacts() failed.", ex);
+                m_LoadFailed = true;
                 return null;
             }
         }
@@ -177,9 +183,11 @@ namespace GarteTor
                     ContactForm cf = new ContactForm(this.m_Context, contact);
                     if (cf.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
                     {
-                        // No contacts file existed at load time.
+                        // No contacts file existed at load time; one that could not be read is kept as it is.
                         if (this.m_Contacts == null)
                         {
+                            if (m_LoadFailed)
+                                throw new IOException("The contacts file could not be loaded and is not overwritten.");
                             this.m_Contacts = new List<Contact>();
                         }
 
@@ -245,8 +253,11 @@ namespace GarteTor
                         p.Number = phone;
                         p.Type = type;
 
-                        // This changes memory only; nothing is written to disk here.
+                        // The list is saved to the per-user file, as every other change is.
                         contact.Phones.Add(p);
+                        string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
+                        string f = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
+                        XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", f);
                     }
                 }
             }
@@ -419,6 +430,10 @@ namespace GarteTor
                 }
 
                 bool updated = false;
+
+                // A contacts file that could not be loaded is not overwritten.
+                if (m_LoadFailed)
+                    throw new IOException("The contacts file could not be loaded and is not overwritten.");
 
                 if ((m_Contacts == null) || (m_Contacts.Count == 0))
                 {

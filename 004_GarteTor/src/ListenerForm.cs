@@ -285,8 +285,10 @@ namespace GarteTor
                             MessageBox.Show("There are no updates available.", "Dorvilor: Software Updates");
                         }
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    {
+                        m_Logger.Error("Check for updates failed.", ex);
+                    }
                 }, System.Threading.Tasks.TaskCreationOptions.LongRunning);
 
             }

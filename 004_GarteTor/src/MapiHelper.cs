@@ -320,10 +320,11 @@ namespace GarteTor
             var process = new Process();
             process.StartInfo.FileName = m_Context.GetAppFolder() + "\\MapiUtils.exe";
             process.StartInfo.CreateNoWindow = true;
-            // Stream redirection requires UseShellExecute to be false.
             process.StartInfo.UseShellExecute = false;
-            process.StartInfo.RedirectStandardError = true;
-            process.StartInfo.RedirectStandardOutput = true;
+            // The helper's output is not redirected: nothing reads it, and a full pipe would block the
+            // helper while the caller waits for it to exit.
+            process.StartInfo.RedirectStandardError = false;
+            process.StartInfo.RedirectStandardOutput = false;
             process.StartInfo.Arguments = cmdLine;
 
             // The full command line is logged, including the contact names and phone numbers in

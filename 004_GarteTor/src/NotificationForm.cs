@@ -95,12 +95,12 @@ namespace GarteTor
         public void ShowUp(Transition transition, int startY)
         {
             this.Opacity = 0;
-            
-            this.Show();
 
-            // m_StartY must be set before Top and before OnLoad runs, because OnLoad places the
-            // window at m_StartY - 1.
+            // m_StartY must be set before Top and before OnLoad runs, because OnLoad, which the first
+            // Show raises, places the window at m_StartY - 1.
             m_StartY = startY;
+
+            this.Show();
             // Starts one window height above startY so the window's bottom edge sits at startY
             // until OnLoad repositions it.
             this.Top = startY - this.Height;
@@ -219,9 +219,8 @@ namespace GarteTor
             if (closeIntervalSec > 0)
             {
                 m_AutoCloseTimer = new System.Windows.Forms.Timer();
-                // The interval is fixed at 10000 ms; AutoClosePeriod only decides whether the
-                // timer is started at all, so any positive value closes after 10 seconds.
-                m_AutoCloseTimer.Interval = 10000;
+                // AutoClosePeriod is in seconds; the default of 10 closes after 10000 ms.
+                m_AutoCloseTimer.Interval = closeIntervalSec * 1000;
                 m_AutoCloseTimer.Tick += (sender, e) => doClose(FormResult.AutoClosed);
                 m_AutoCloseTimer.Start();
             }

@@ -151,6 +151,8 @@ namespace GarteTor
                     m_Call.Contact = contact;
                     this.InvokeIfRequired(ctrl => updateContactInfo());
                 }
+                // The button serves again once the contact form is closed, whatever its outcome.
+                this.InvokeIfRequired(ctrl => m_ContactButton.Enabled = true);
                 
             }, TaskCreationOptions.LongRunning); 
         }

@@ -40,7 +40,7 @@ namespace GarteTor
         {
             try
             {
-                SoftwareUpdateInfo updatesInfo = m_Processor.CheckForUpdates();
+                SoftwareUpdateInfo updatesInfo = CheckForUpdates();
                 // An event is raised only when an update is available. A failure is logged and
                 // then rethrown to the base listener.
                 if (updatesInfo != null)
