@@ -130,6 +130,14 @@ namespace Tests
                 Assert.Equal(2.9, readCall.DurationMinutes);
                 Assert.Equal("j1", readCall.JournalEntryId);
                 Assert.Equal("5555550100", readCall.PeerPhone);
+                item = doc.CreateElement("item");
+                call.Serialize(item);
+                item.AppendChild(doc.CreateElement("contact"));
+                contact.Serialize((System.Xml.XmlElement)item.LastChild);
+                readCall.ContactChanged += (sender, args) => changes.Add(readCall.Contact.Name);
+                readCall.Deserialize(item);
+                readCall.Deserialize(item);
+                Assert.Equal(new[] { "c1", "Jane Sample" }, changes);
             }
             finally
             {

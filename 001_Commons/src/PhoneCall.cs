@@ -209,8 +209,11 @@ namespace Commons {
             JournalEntryId = get("journal_entry_id", JournalEntryId);
             XmlNodeList lst = elem.GetElementsByTagName("contact");
             if (lst.Count > 0) {
-                Contact = new Contact();
-                Contact.Deserialize((XmlElement)lst[0]);
+                // Read in full before it is assigned, as SmsMessage does, so ContactChanged sees
+                // the contact and fires only for another EntryId.
+                var contact = new Contact();
+                contact.Deserialize((XmlElement)lst[0]);
+                Contact = contact;
             }
         }
     }

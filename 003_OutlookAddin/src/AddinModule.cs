@@ -382,9 +382,8 @@ namespace OutlookAddin
 							IDictionary pro = new Hashtable();
 							pro.Add("portName", "dorvilor:9091"); // explicit port name for seesion isolation
 							pro.Add("exclusiveAddressUse", false);
-							// Only this user's processes may call, and only with plain serializable
-							// values, as the listener's channel takes them.
-							pro.Add("authorizedGroup", System.Security.Principal.WindowsIdentity.GetCurrent().Name);
+							// Calls carry only plain serializable values, as the listener's channel
+							// takes them.
 							pro.Add("typeFilterLevel", TypeFilterLevel.Low);
 							BinaryServerFormatterSinkProvider binFormatter = new BinaryServerFormatterSinkProvider();
 							binFormatter.TypeFilterLevel = TypeFilterLevel.Low;

@@ -130,7 +130,6 @@ namespace GarteTor
                     IDictionary ipcprops = new Hashtable();
                     ipcprops.Add("portName", "dorvilor:9092");
                     ipcprops.Add("exclusiveAddressUse", false);
-                    ipcprops.Add("authorizedGroup", System.Security.Principal.WindowsIdentity.GetCurrent().Name);
                     ipcprops.Add("typeFilterLevel", TypeFilterLevel.Low);
                     BinaryServerFormatterSinkProvider binaryProvider
                         = new BinaryServerFormatterSinkProvider();

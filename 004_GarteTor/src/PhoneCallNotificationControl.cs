@@ -133,27 +133,33 @@ namespace GarteTor
             // thread. The result is marshalled back before any labels are touched.
             Task.Factory.StartNew(() =>
             {
-                Contact contact = null;
+                try
+                {
+                    Contact contact = null;
 
-                if (m_Call.Contact != null)
-                {
-                    contact = Context.GetFormsUIProvider().OpenContactForm(m_Call.Contact.EntryId);                        
-                }
-                else
-                {
-                    contact = Context.GetFormsUIProvider().OpenCreateContactForm(m_Call.PeerPhone, null);
-                }
+                    if (m_Call.Contact != null)
+                    {
+                        contact = Context.GetFormsUIProvider().OpenContactForm(m_Call.Contact.EntryId);                        
+                    }
+                    else
+                    {
+                        contact = Context.GetFormsUIProvider().OpenCreateContactForm(m_Call.PeerPhone, null);
+                    }
 
-                // A null result means no contact was chosen or created, and the current display is
-                // kept.
-                if (contact != null)
-                {
-                    m_Call.Contact = contact;
-                    this.InvokeIfRequired(ctrl => updateContactInfo());
+                    // A null result means no contact was chosen or created, and the current display is
+                    // kept.
+                    if (contact != null)
+                    {
+                        m_Call.Contact = contact;
+                        this.InvokeIfRequired(ctrl => updateContactInfo());
+                    }
                 }
-                // The button serves again once the contact form is closed, whatever its outcome.
-                this.InvokeIfRequired(ctrl => m_ContactButton.Enabled = true);
-                
+                finally
+                {
+                    // The button serves again once the contact form is done with, whatever its
+                    // outcome.
+                    this.InvokeIfRequired(ctrl => m_ContactButton.Enabled = true);
+                }
             }, TaskCreationOptions.LongRunning); 
         }
 
