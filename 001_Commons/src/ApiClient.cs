@@ -111,7 +111,7 @@ namespace Commons {
 			});
 		}
 
-		public System.Tuple<string, string> MakeCall(string username, string password, string sNumber, string callerIdS, string dNumber, string callerIdD, bool answer1, bool answer2) {
+		public Tuple<string, string> MakeCall(string username, string password, string sNumber, string callerIdS, string dNumber, string callerIdD, bool answer1, bool answer2) {
 			return wrapApiMethod<Tuple<string, string>>(delegate() {
 				HttpWebRequest request = createRequest("#do_send_call");
 
@@ -150,13 +150,13 @@ namespace Commons {
 			wrapApiMethod<bool>(delegate() {
 				HttpWebRequest request = createRequest("#do_hangup_call");
 
-				string stuff = string.Format(@"<?xml version=""1.0"" encoding=""UTF-8""?>
+				string body = string.Format(@"<?xml version=""1.0"" encoding=""UTF-8""?>
 <soapenv:Envelope xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns:soapenv=""http://schemas.xmlsoap.org/soap/envelope/"" xmlns:api=""http://127.0.0.1/xxxxxx/xxxxx/API""><soapenv:Header/><soapenv:Body><api:do_hangup_call soapenv:encodingStyle=""http://schemas.xmlsoap.org/soap/encoding/""><username xsi:type=""xsd:string"">{0}</username><password xsi:type=""xsd:string"">{1}</password><callid xsi:type=""xsd:string"">{2}</callid><uniqueid xsi:type=""xsd:string"">{3}</uniqueid></api:do_hangup_call></soapenv:Body></soapenv:Envelope>", encode(username), encode(password), encode(callId), encode(uniqueid));
-				byte[] buffer = Encoding.UTF8.GetBytes(stuff);
+				byte[] buffer = Encoding.UTF8.GetBytes(body);
 
 				// The encoded password is masked before logging. If the password's encoded text
 				// also occurs elsewhere in the body, that text is masked too.
-				m_Logger.Info("AbortCall request: " + (string.IsNullOrEmpty(password) ? stuff : stuff.Replace(encode(password), "***")));
+				m_Logger.Info("AbortCall request: " + (string.IsNullOrEmpty(password) ? body : body.Replace(encode(password), "***")));
 
 				using (Stream stream = request.GetRequestStream()) {
 					stream.Write(buffer, 0, buffer.Length);
@@ -180,12 +180,12 @@ namespace Commons {
 			wrapApiMethod<bool>(delegate() {
 				HttpWebRequest request = createRequest("#do_pickup_call");
 
-				string stuff = string.Format(@"<?xml version=""1.0"" encoding=""UTF-8""?>
+				string body = string.Format(@"<?xml version=""1.0"" encoding=""UTF-8""?>
 <soapenv:Envelope xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns:soapenv=""http://schemas.xmlsoap.org/soap/envelope/"" xmlns:api=""http://127.0.0.1/xxxxxx/xxxxx/API""><soapenv:Header/><soapenv:Body><api:do_pickup_call soapenv:encodingStyle=""http://schemas.xmlsoap.org/soap/encoding/""><username xsi:type=""xsd:string"">{0}</username><password xsi:type=""xsd:string"">{1}</password><callid xsi:type=""xsd:string"">{2}</callid><dnumber xsi:type=""xsd:string"">{3}</dnumber></api:do_pickup_call></soapenv:Body></soapenv:Envelope>", encode(username), encode(password), encode(callId), encode(dnumber));
-				byte[] buffer = Encoding.UTF8.GetBytes(stuff);
+				byte[] buffer = Encoding.UTF8.GetBytes(body);
 
 				// The password is masked the same way as in AbortCall.
-				m_Logger.Info("PickUpCall request: " + (string.IsNullOrEmpty(password) ? stuff : stuff.Replace(encode(password), "***")));
+				m_Logger.Info("PickUpCall request: " + (string.IsNullOrEmpty(password) ? body : body.Replace(encode(password), "***")));
 
 				using (Stream stream = request.GetRequestStream()) {
 					stream.Write(buffer, 0, buffer.Length);

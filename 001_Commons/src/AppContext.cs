@@ -18,8 +18,8 @@ namespace Commons
     /// Both events start with an empty handler, so they can be raised without a null check even
     /// when nobody has subscribed.
     /// </summary>
-    public event EventHandler<NewPlacedCallEventArgs> NewCallPlaced = (EventHandler<NewPlacedCallEventArgs>)((object c, NewPlacedCallEventArgs e) => { });
-    public event EventHandler<EventArgs> AccountChanged = (EventHandler<EventArgs>)((object c, EventArgs e) => { });
+    public event EventHandler<NewPlacedCallEventArgs> NewCallPlaced = (object c, NewPlacedCallEventArgs e) => { };
+    public event EventHandler<EventArgs> AccountChanged = (object c, EventArgs e) => { };
     public abstract IMapiHelper GetMapiHelper();
     public abstract IFormsUIProvider GetFormsUIProvider();
     public abstract void NotifyError(string message, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.NoButtons);

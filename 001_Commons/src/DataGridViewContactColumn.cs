@@ -171,12 +171,12 @@ namespace Commons
                 // Converts the cell ascent from design units to pixels. At 9 pt, em 2048, ascent
                 // 1854 and 96 dpi, that is 9/2048*1854 = 8.15 pt, or 10.9 px, which rounds to 11.
                 // Segments in different sizes then share one baseline.
-                float temp = font.SizeInPoints / font.FontFamily.GetEmHeight(font.Style) * font.FontFamily.GetCellAscent(font.Style);
-                float ascentPix = (grp.DpiY / 72) * temp;
+                float ascentPoints = font.SizeInPoints / font.FontFamily.GetEmHeight(font.Style) * font.FontFamily.GetCellAscent(font.Style);
+                float ascentPix = (grp.DpiY / 72) * ascentPoints;
 
                 grp.DrawString(text, font, Brushes.Black, new Point(bounds.Left, bounds.Bottom - (int)(ascentPix + 0.5f)), m_StringFormat);
                 if (measure)
-                bounds.X += measureString(grp, font, bounds, text);
+                    bounds.X += measureString(grp, font, bounds, text);
             }
 
         }

@@ -85,10 +85,8 @@ namespace Commons
 
             if (m.Msg == WM_PAINT && m_ReadOnly)
             {
-                IntPtr hDC = IntPtr.Zero;
+                IntPtr hDC = GetWindowDC(Handle);
                 Rectangle rc;
-
-                hDC = GetWindowDC(Handle);
 
                 using (Graphics grp = Graphics.FromHdc(hDC))
                 {
@@ -98,22 +96,18 @@ namespace Commons
                     // Shared baseline, 5 pixels above the bottom of the client area; the X
                     // coordinate advances after each part.
                     Point ptDraw = new Point(rc.Left, rc.Bottom - 5);
-                    Font font;
 
                     if (m_Contact != null)
                     {
                         drawString(grp, Font, ref ptDraw, ref rc, m_Contact.Name + ", ");
 
                         // Font.Size must exceed 2.1, because Font rejects a size of zero or less.
-                        font = new Font(Font.FontFamily, Font.Size - 1.2f);
-                        using (font)
+                        using (Font font = new Font(Font.FontFamily, Font.Size - 1.2f))
                         {
                             drawString(grp, font, ref ptDraw, ref rc, m_PhoneNumber + " - ");
                         }
 
-                        font = new Font(Font.FontFamily, Font.Size - 2.1f, FontStyle.Italic);
-
-                        using (font)
+                        using (Font font = new Font(Font.FontFamily, Font.Size - 2.1f, FontStyle.Italic))
                         {
                             drawString(grp, font, ref ptDraw, ref rc, m_Contact.Phones[m_ContactPhoneIdx].TypeName, false);
                         }
@@ -152,16 +146,15 @@ namespace Commons
                 // Ascent of the font in pixels, so text can be placed by its baseline. For
                 // example, a 10 pt font whose ascent is 0.9 of its em height, at 96 dpi, gives 9 *
                 // 96 / 72 = 12 pixels.
-                float emHeight = font.SizeInPoints * (float)font.FontFamily.GetCellAscent(font.Style) / (float)font.FontFamily.GetEmHeight(font.Style);
-                float emPixels = (grp.DpiY * emHeight) / 72.0f;
+                float ascentPoints = font.SizeInPoints * font.FontFamily.GetCellAscent(font.Style) / font.FontFamily.GetEmHeight(font.Style);
+                float ascentPixels = (grp.DpiY * ascentPoints) / 72.0f;
 
                 // The text's top is moved up by the ascent, so parts drawn in different sizes
                 // share one baseline.
-                grp.DrawString(text, font, Brushes.Black, new PointF(pt.X, pt.Y - (int)(emPixels + 0.5f)), m_StringFormat);
+                grp.DrawString(text, font, Brushes.Black, new PointF(pt.X, pt.Y - (int)(ascentPixels + 0.5f)), m_StringFormat);
 
                 if (measure)
                 {
-                    int width = measureString(grp, font, bounds, text);
                     pt.X += measureString(grp, font, bounds, text);
                 }
             }

@@ -1,7 +1,5 @@
 using System;
 using System.Xml;
-using System.Xml.Schema;
-using System.Xml.Serialization;
 
 namespace Commons
 {
@@ -29,8 +27,8 @@ namespace Commons
         m_Contact = value;
         // Fires only when the contact really changes: null to set, set to null, or a different
         // EntryId. Another object with the same EntryId raises nothing.
-        if (((m_Contact != null || oldContact != null)
-          && (m_Contact == null || oldContact == null || m_Contact.EntryId != oldContact.EntryId)))
+        if ((m_Contact != null || oldContact != null)
+          && (m_Contact == null || oldContact == null || m_Contact.EntryId != oldContact.EntryId))
           ContactChanged(this, null);
       }
     }

@@ -78,7 +78,7 @@ namespace Commons
                 }
                 catch (Exception ex)
                 {
-                    m_Logger.Error("doInstallNewSoftware failed", ex);
+                    m_Logger.Error("InstallUpdates failed", ex);
                 }
             }
             finally
