@@ -1,6 +1,5 @@
 using System;
 using System.Timers;
-using System.Threading;
 using log4net;
 using Commons;
 using Timer = System.Timers.Timer;
@@ -16,7 +15,7 @@ namespace ListenerCommons
 		/// <summary>
 		/// 
 		/// </summary>
-		private EventHandler<ListenerEventArgs> m_Accepted = (e, f) => { };
+		public event EventHandler<ListenerEventArgs> Accepted = (sender, e) => { };
 		#endregion
 
 		#region Members
@@ -122,16 +121,16 @@ namespace ListenerCommons
 		/// <summary>
 		/// 
 		/// </summary>
-		/// <param name="eventAgrs"></param>
-		protected void fireAccepted(ListenerEventArgs eventAgrs)
+		/// <param name="eventArgs"></param>
+		protected void fireAccepted(ListenerEventArgs eventArgs)
 		{
 			// Stamps the listener on the args so handlers shared by several listeners can tell
 			// which one fired.
-			eventAgrs.Sender = this;
+			eventArgs.Sender = this;
 
-			// m_Accepted starts as a no-op lambda that callers cannot remove, so raising the event
+			// Accepted starts as a no-op lambda that callers cannot remove, so raising the event
 			// with no subscribers never hits a null delegate.
-			m_Accepted(this, eventAgrs);
+			Accepted(this, eventArgs);
 		}
 
 		/// <summary>
@@ -208,46 +207,6 @@ namespace ListenerCommons
 			{
 			}
 			#endregion
-		}
-		#endregion
-
-		#region Events
-		/// <summary>
-		/// 
-		/// </summary>
-		public event EventHandler<ListenerEventArgs> Accepted
-		{
-			add
-			{
-				EventHandler<ListenerEventArgs> old;
-				EventHandler<ListenerEventArgs> cur = m_Accepted;
-				
-				// Lock-free add: if another add or remove swapped the delegate between the read
-				// and the exchange, retry with the newer value.
-				do
-				{
-					old = cur;
-					
-					EventHandler<ListenerEventArgs> n = (EventHandler<ListenerEventArgs>)Delegate.Combine(old, value);
-					cur = Interlocked.CompareExchange(ref m_Accepted, n, old);
-				}
-				while(cur != old);
-			}
-			remove
-			{
-				EventHandler<ListenerEventArgs> old;
-				EventHandler<ListenerEventArgs> cur = m_Accepted;
-				
-				// Same retry loop as add, using Delegate.Remove.
-				do
-				{
-					old = cur;
-					
-					EventHandler<ListenerEventArgs> n = (EventHandler<ListenerEventArgs>)Delegate.Remove(old, value);
-					cur = Interlocked.CompareExchange(ref m_Accepted, n, old);
-				}
-				while(cur != old);
-			}
 		}
 		#endregion
 	}

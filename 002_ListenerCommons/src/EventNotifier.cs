@@ -523,7 +523,7 @@ namespace ListenerCommons
 					// listed for the tray icon.
 					if( form.Notification.IsProcessed )
 					{
-						Notification notification = form.Notification;    
+						Notification notification = form.Notification;
 						notification.ReleaseForm();
 						lock( m_Notifications )
 						{
@@ -692,8 +692,7 @@ namespace ListenerCommons
 										Win32Utils.MciSendString("close MediaFile" + (m_Mp3AliasNo - 1), null, 0, IntPtr.Zero);
 									}
 									String alias = "MediaFile" + (m_Mp3AliasNo++);
-									int status;
-									status = Win32Utils.MciSendString("open \"" + soundFilePath + "\" type mpegvideo" +
+									int status = Win32Utils.MciSendString("open \"" + soundFilePath + "\" type mpegvideo" +
 	                                          " alias " + alias, null, 0, IntPtr.Zero);
 									if( status != 0 )
 									{
@@ -875,7 +874,7 @@ namespace ListenerCommons
 				m_BlinkTimer = new Timer(new TimerCallback(onBlinkTimer));
 				// Due time 0 makes the first toggle happen at once. The icon then flips every 300
 				// ms.
-				m_BlinkTimer.Change(0, cBlinkngPeriod);
+				m_BlinkTimer.Change(0, cBlinkingPeriod);
 				m_BlinkFlag = false;
 			}
 		}
@@ -903,7 +902,7 @@ namespace ListenerCommons
 		}
 
 		private const int cNotificationsGap = 4;
-		private const int cBlinkngPeriod = 300;
+		private const int cBlinkingPeriod = 300;
 		private const int cFadeTransitionTime = 700;
 		private const int cSlideTransitionTime = 700;
 		private const int cCloseTimeout = 700;

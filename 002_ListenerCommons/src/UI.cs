@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using System.Windows.Forms;
 using System.Drawing;
 using Transitions;
@@ -19,7 +18,7 @@ namespace ListenerCommons
 		/// <summary>
 		/// 
 		/// </summary>
-		private EventHandler<CloseEventArgs> m_WantsToClose = (e, f) => { };
+		public event EventHandler<CloseEventArgs> WantsToClose = (sender, e) => { };
 		#endregion
 
 		#region Members
@@ -283,12 +282,12 @@ namespace ListenerCommons
 
 				eventArgs.Result = result;
 
-				m_WantsToClose(this, eventArgs);
+				WantsToClose(this, eventArgs);
 			}
 		}
 		#endregion
 
-		#region Code styling and formatting support
+		#region Component initialization
 		/// <summary>
 		/// 
 		/// </summary>
@@ -339,42 +338,6 @@ namespace ListenerCommons
                set => m_Result = value;
             }
 		}
-
-		/// <summary>
-		/// 
-		/// </summary>
-		public event EventHandler<CloseEventArgs> WantsToClose
-		{
-			add
-			{
-				EventHandler<CloseEventArgs> old;
-				EventHandler<CloseEventArgs> cur = m_WantsToClose;
-				
-				do
-				{
-					old = cur;
-					
-					// Same lock-free retry pattern as the listener's Accepted event.
-					EventHandler<CloseEventArgs> n = (EventHandler<CloseEventArgs>)Delegate.Combine(old, value);
-					cur = Interlocked.CompareExchange(ref m_WantsToClose, n, old);
-				}
-				while(cur != old);
-			}
-			remove
-			{
-				EventHandler<CloseEventArgs> old;
-				EventHandler<CloseEventArgs> cur = m_WantsToClose;
-				
-				do
-				{
-					old = cur;
-					
-					EventHandler<CloseEventArgs> n = (EventHandler<CloseEventArgs>)Delegate.Remove(old, value);
-					cur = Interlocked.CompareExchange(ref m_WantsToClose, n, old);
-				}
-				while(cur != old);
-			}
-		}
 		#endregion
 	}
 	#endregion
@@ -389,7 +352,7 @@ namespace ListenerCommons
 		/// <summary>
 		/// 
 		/// </summary>
-		private EventHandler<CloseEventArgs> m_Close = (e, f) => { };
+		public event EventHandler<CloseEventArgs> Close = (sender, e) => { };
 		#endregion
 
 		#region Members
@@ -485,8 +448,8 @@ namespace ListenerCommons
 
 			eventArgs.Result = result;
 
-			// m_Close starts as a no-op, so a control with no subscribers can still raise Close.
-			m_Close(this, eventArgs);
+			// Close starts as a no-op, so a control with no subscribers can still raise it.
+			Close(this, eventArgs);
 		}
 		#endregion
 
@@ -508,44 +471,9 @@ namespace ListenerCommons
 		{
 			public NotificationForm.FormResult Result;
 		}
-
-		/// <summary>
-		/// 
-		/// </summary>
-		public event EventHandler<CloseEventArgs> Close
-		{
-			add
-			{
-				EventHandler<CloseEventArgs> old;
-				EventHandler<CloseEventArgs> cur = m_Close;
-				
-				do
-				{
-					old = cur;
-					
-					EventHandler<CloseEventArgs> n = (EventHandler<CloseEventArgs>)Delegate.Combine(old, value);
-					cur = Interlocked.CompareExchange(ref m_Close, n, old);
-				}
-				while(cur != old);
-			}
-			remove
-			{
-				EventHandler<CloseEventArgs> old;
-				EventHandler<CloseEventArgs> cur = m_Close;
-				
-				do
-				{
-					old = cur;
-					
-					EventHandler<CloseEventArgs> n = (EventHandler<CloseEventArgs>)Delegate.Remove(old, value);
-					cur = Interlocked.CompareExchange(ref m_Close, n, old);
-				}
-				while(cur != old);
-			}
-		}
 		#endregion
 
-		#region Code styling and formatting support
+		#region Component initialization
 		/// <summary>
 		/// 
 		/// </summary>
