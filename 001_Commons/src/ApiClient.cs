@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.IO;
-using System.IO.Compression;
 using System.Xml;
 using System.Text;
 using System.Threading;

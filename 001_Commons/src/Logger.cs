@@ -1,5 +1,3 @@
-using log4net;
-using System;
 using System.IO;
 
 namespace Commons
