@@ -1,7 +1,6 @@
 using System;
 using System.Timers;
 using log4net;
-using Commons;
 using Timer = System.Timers.Timer;
 
 namespace ListenerCommons

@@ -1,6 +1,4 @@
 using System;
-using log4net;
-using Commons;
 
 namespace ListenerCommons
 {

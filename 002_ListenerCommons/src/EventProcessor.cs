@@ -1,6 +1,5 @@
 using System;
 using log4net;
-using Commons;
 
 namespace ListenerCommons
 {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using Transitions;
 using log4net;
-using Commons;
 using Timer = System.Windows.Forms.Timer;
 
 namespace ListenerCommons
