@@ -32,7 +32,7 @@ namespace OutlookAddin
         /// Errors are forwarded to the listener process only; when no listener is reachable the
         /// message is dropped.
         /// </summary>
-        public override void NotifyError(String message, ErrorProcessor.Buttons buttons = 0)
+        public override void NotifyError(String message, ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.NoButtons)
         {
             IRemoteListenerService listenerService = this.GetListenerService();
             if (listenerService != null)

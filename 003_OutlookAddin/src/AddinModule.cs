@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
-using System.Drawing;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
@@ -95,14 +92,14 @@ namespace OutlookAddin
 		private AddinExpress.MSO.ADXCommandBarPopup m_MakeCallSubmenu;
 		private AddinExpress.MSO.ADXCommandBarPopup m_SendSmsSubmenu;
 		private AddinExpress.MSO.ADXOlInspectorCommandBar m_ContactCommandBar;
-		private AddinExpress.MSO.ADXCommandBarButton adxCommandBarButton3;
+		private AddinExpress.MSO.ADXCommandBarButton m_ContactCommandBarButton;
 		private ImageList m_RibbonIcons;
 		private AddinExpress.MSO.ADXRibbonTab m_MainRibbon;
-		private AddinExpress.MSO.ADXRibbonGroup adxRibbonGroup1;
-		private AddinExpress.MSO.ADXRibbonButton m_SendSmsContatsRibbonButton;
+		private AddinExpress.MSO.ADXRibbonGroup m_MainRibbonGroup;
+		private AddinExpress.MSO.ADXRibbonButton m_MainRibbonButton;
 		private AddinExpress.MSO.ADXRibbonTab m_ContactsRibbon;
-		private AddinExpress.MSO.ADXRibbonGroup adxRibbonGroup2;
-		private AddinExpress.MSO.ADXRibbonButton adxRibbonButton1;
+		private AddinExpress.MSO.ADXRibbonGroup m_ContactsRibbonGroup;
+		private AddinExpress.MSO.ADXRibbonButton m_ContactsRibbonButton;
 		private AddinExpress.MSO.ADXOutlookAppEvents m_OutlookEvents;
 		private AddinExpress.MSO.ADXContextMenu m_ContactContextMenu;
 		private System.ComponentModel.IContainer components;
@@ -124,13 +121,13 @@ namespace OutlookAddin
 			this.m_MakeCallRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
 			this.m_RibbonIcons = new System.Windows.Forms.ImageList(this.components);
 			this.m_ContactCommandBar = new AddinExpress.MSO.ADXOlInspectorCommandBar(this.components);
-			this.adxCommandBarButton3 = new AddinExpress.MSO.ADXCommandBarButton(this.components);
+			this.m_ContactCommandBarButton = new AddinExpress.MSO.ADXCommandBarButton(this.components);
 			this.m_MainRibbon = new AddinExpress.MSO.ADXRibbonTab(this.components);
-			this.adxRibbonGroup1 = new AddinExpress.MSO.ADXRibbonGroup(this.components);
-			this.m_SendSmsContatsRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
+			this.m_MainRibbonGroup = new AddinExpress.MSO.ADXRibbonGroup(this.components);
+			this.m_MainRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
 			this.m_ContactsRibbon = new AddinExpress.MSO.ADXRibbonTab(this.components);
-			this.adxRibbonGroup2 = new AddinExpress.MSO.ADXRibbonGroup(this.components);
-			this.adxRibbonButton1 = new AddinExpress.MSO.ADXRibbonButton(this.components);
+			this.m_ContactsRibbonGroup = new AddinExpress.MSO.ADXRibbonGroup(this.components);
+			this.m_ContactsRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
 			// 
 			// m_MainCommandBar
 			// 
@@ -246,77 +243,77 @@ namespace OutlookAddin
 			// 
 			this.m_ContactCommandBar.CommandBarName = "Dorvilor";
 			this.m_ContactCommandBar.CommandBarTag = "1efc9bd4-2475-4283-b91a-b08354391b9e";
-			this.m_ContactCommandBar.Controls.Add(this.adxCommandBarButton3);
+			this.m_ContactCommandBar.Controls.Add(this.m_ContactCommandBarButton);
 			this.m_ContactCommandBar.ItemTypes = AddinExpress.MSO.ADXOlInspectorItemTypes.oliTypeContactItem;
 			this.m_ContactCommandBar.Temporary = true;
 			this.m_ContactCommandBar.UpdateCounter = 17;
 			// 
-			// adxCommandBarButton3
+			// m_ContactCommandBarButton
 			// 
-			this.adxCommandBarButton3.Caption = "Call | Text";
-			this.adxCommandBarButton3.ControlTag = "f36d2fd9-9018-4f8e-830f-41685c5f7731";
-			this.adxCommandBarButton3.Image = 0;
-			this.adxCommandBarButton3.ImageList = this.m_CommandBarIcons;
-			this.adxCommandBarButton3.ImageTransparentColor = System.Drawing.Color.White;
-			this.adxCommandBarButton3.Style = AddinExpress.MSO.ADXMsoButtonStyle.adxMsoButtonIconAndCaption;
-			this.adxCommandBarButton3.Tag = "MakeCallOrSendSMS";
-			this.adxCommandBarButton3.Temporary = true;
-			this.adxCommandBarButton3.UpdateCounter = 15;
-			this.adxCommandBarButton3.Click += new AddinExpress.MSO.ADXClick_EventHandler(this.onCommandBarButtonClick);
+			this.m_ContactCommandBarButton.Caption = "Call | Text";
+			this.m_ContactCommandBarButton.ControlTag = "f36d2fd9-9018-4f8e-830f-41685c5f7731";
+			this.m_ContactCommandBarButton.Image = 0;
+			this.m_ContactCommandBarButton.ImageList = this.m_CommandBarIcons;
+			this.m_ContactCommandBarButton.ImageTransparentColor = System.Drawing.Color.White;
+			this.m_ContactCommandBarButton.Style = AddinExpress.MSO.ADXMsoButtonStyle.adxMsoButtonIconAndCaption;
+			this.m_ContactCommandBarButton.Tag = "MakeCallOrSendSMS";
+			this.m_ContactCommandBarButton.Temporary = true;
+			this.m_ContactCommandBarButton.UpdateCounter = 15;
+			this.m_ContactCommandBarButton.Click += new AddinExpress.MSO.ADXClick_EventHandler(this.onCommandBarButtonClick);
 			// 
 			// m_MainRibbon
 			// 
 			this.m_MainRibbon.Caption = "Dorvilor Outlook Plug-in";
-			this.m_MainRibbon.Controls.Add(this.adxRibbonGroup1);
+			this.m_MainRibbon.Controls.Add(this.m_MainRibbonGroup);
 			this.m_MainRibbon.Id = "adxRibbonTab_60e7b29498d6422f84339e1db63d02a7";
 			this.m_MainRibbon.IdMso = "TabMail";
 			this.m_MainRibbon.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
 			// 
-			// adxRibbonGroup1
+			// m_MainRibbonGroup
 			// 
-			this.adxRibbonGroup1.Caption = "Dorvilor";
-			this.adxRibbonGroup1.Controls.Add(this.m_SendSmsContatsRibbonButton);
-			this.adxRibbonGroup1.Id = "adxRibbonGroup_55a213295b754587a3cbb42009acae02";
-			this.adxRibbonGroup1.ImageTransparentColor = System.Drawing.Color.Transparent;
-			this.adxRibbonGroup1.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
+			this.m_MainRibbonGroup.Caption = "Dorvilor";
+			this.m_MainRibbonGroup.Controls.Add(this.m_MainRibbonButton);
+			this.m_MainRibbonGroup.Id = "adxRibbonGroup_55a213295b754587a3cbb42009acae02";
+			this.m_MainRibbonGroup.ImageTransparentColor = System.Drawing.Color.Transparent;
+			this.m_MainRibbonGroup.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
 			// 
-			// m_SendSmsContatsRibbonButton
+			// m_MainRibbonButton
 			// 
-			this.m_SendSmsContatsRibbonButton.Caption = "Call Text";
-			this.m_SendSmsContatsRibbonButton.Id = "adxRibbonButton_88e758dde8084dae913e72851489ae90";
-			this.m_SendSmsContatsRibbonButton.Image = 1;
-			this.m_SendSmsContatsRibbonButton.ImageList = this.m_RibbonIcons;
-			this.m_SendSmsContatsRibbonButton.ImageTransparentColor = System.Drawing.Color.Transparent;
-			this.m_SendSmsContatsRibbonButton.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
-			this.m_SendSmsContatsRibbonButton.Size = AddinExpress.MSO.ADXRibbonXControlSize.RibbonControlSizeLarge;
-			this.m_SendSmsContatsRibbonButton.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.onRibbonButtonClick);
+			this.m_MainRibbonButton.Caption = "Call Text";
+			this.m_MainRibbonButton.Id = "adxRibbonButton_88e758dde8084dae913e72851489ae90";
+			this.m_MainRibbonButton.Image = 1;
+			this.m_MainRibbonButton.ImageList = this.m_RibbonIcons;
+			this.m_MainRibbonButton.ImageTransparentColor = System.Drawing.Color.Transparent;
+			this.m_MainRibbonButton.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
+			this.m_MainRibbonButton.Size = AddinExpress.MSO.ADXRibbonXControlSize.RibbonControlSizeLarge;
+			this.m_MainRibbonButton.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.onRibbonButtonClick);
 			// 
 			// m_ContactsRibbon
 			// 
 			this.m_ContactsRibbon.Caption = "Dorvilor Outlook Plug-in";
-			this.m_ContactsRibbon.Controls.Add(this.adxRibbonGroup2);
+			this.m_ContactsRibbon.Controls.Add(this.m_ContactsRibbonGroup);
 			this.m_ContactsRibbon.Id = "adxRibbonTab_eed3f3d8e46446479da820a155833b9f";
 			this.m_ContactsRibbon.IdMso = "TabContacts";
 			this.m_ContactsRibbon.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
 			// 
-			// adxRibbonGroup2
+			// m_ContactsRibbonGroup
 			// 
-			this.adxRibbonGroup2.Caption = "Dorvilor";
-			this.adxRibbonGroup2.Controls.Add(this.adxRibbonButton1);
-			this.adxRibbonGroup2.Id = "adxRibbonGroup_46a25f7055044202b0f0383e45df6922";
-			this.adxRibbonGroup2.ImageTransparentColor = System.Drawing.Color.Transparent;
-			this.adxRibbonGroup2.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
+			this.m_ContactsRibbonGroup.Caption = "Dorvilor";
+			this.m_ContactsRibbonGroup.Controls.Add(this.m_ContactsRibbonButton);
+			this.m_ContactsRibbonGroup.Id = "adxRibbonGroup_46a25f7055044202b0f0383e45df6922";
+			this.m_ContactsRibbonGroup.ImageTransparentColor = System.Drawing.Color.Transparent;
+			this.m_ContactsRibbonGroup.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
 			// 
-			// adxRibbonButton1
+			// m_ContactsRibbonButton
 			// 
-			this.adxRibbonButton1.Caption = "Call Text";
-			this.adxRibbonButton1.Id = "adxRibbonButton_a6938e83caf840f3bb42de8b2057cd0e";
-			this.adxRibbonButton1.Image = 1;
-			this.adxRibbonButton1.ImageList = this.m_RibbonIcons;
-			this.adxRibbonButton1.ImageTransparentColor = System.Drawing.Color.Transparent;
-			this.adxRibbonButton1.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
-			this.adxRibbonButton1.Size = AddinExpress.MSO.ADXRibbonXControlSize.RibbonControlSizeLarge;
-			this.adxRibbonButton1.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.onRibbonButtonClick);
+			this.m_ContactsRibbonButton.Caption = "Call Text";
+			this.m_ContactsRibbonButton.Id = "adxRibbonButton_a6938e83caf840f3bb42de8b2057cd0e";
+			this.m_ContactsRibbonButton.Image = 1;
+			this.m_ContactsRibbonButton.ImageList = this.m_RibbonIcons;
+			this.m_ContactsRibbonButton.ImageTransparentColor = System.Drawing.Color.Transparent;
+			this.m_ContactsRibbonButton.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer | AddinExpress.MSO.ADXRibbons.msrOutlookContact;
+			this.m_ContactsRibbonButton.Size = AddinExpress.MSO.ADXRibbonXControlSize.RibbonControlSizeLarge;
+			this.m_ContactsRibbonButton.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.onRibbonButtonClick);
 			// 
 			// AddinModule
 			// 
@@ -379,16 +376,16 @@ namespace OutlookAddin
 						try
 						{
 							// Register server channel
-							IDictionary pro = new Hashtable();
-							pro.Add("portName", "dorvilor:9091"); // explicit port name for seesion isolation
-							pro.Add("exclusiveAddressUse", false);
+							IDictionary properties = new Hashtable();
+							properties.Add("portName", "dorvilor:9091"); // explicit port name for session isolation
+							properties.Add("exclusiveAddressUse", false);
 							// Calls carry only plain serializable values, as the listener's channel
 							// takes them.
-							pro.Add("typeFilterLevel", TypeFilterLevel.Low);
+							properties.Add("typeFilterLevel", TypeFilterLevel.Low);
 							BinaryServerFormatterSinkProvider binFormatter = new BinaryServerFormatterSinkProvider();
 							binFormatter.TypeFilterLevel = TypeFilterLevel.Low;
 
-							m_IpcChannel = new IpcServerChannel(pro, binFormatter);
+							m_IpcChannel = new IpcServerChannel(properties, binFormatter);
 							ChannelServices.RegisterChannel(m_IpcChannel, false);
 
 							// Create service
@@ -439,7 +436,7 @@ namespace OutlookAddin
 						}
 						finally
 						{
-							// publish to to context
+							// publish to context
 							m_Context.SetFormsService(m_FormsProvider);
 						}
 					});
@@ -613,7 +610,7 @@ namespace OutlookAddin
 					{
 						using (ErrorProcessor.ErrorMode mode = m_Context.GetErrorProcessor().EnterMode(Commons.ErrorProcessor.EMode.Operation, "Call to '" + contact.Name + " " + contact.Phones[phoneIdx] + "'"))
 						{
-							(new Commons.PhoneCallProcessor(m_Context)).PlaceCall(contact, contact.Phones[phoneIdx].Number);
+							new PhoneCallProcessor(m_Context).PlaceCall(contact, contact.Phones[phoneIdx].Number);
 						}
 					}, TaskCreationOptions.LongRunning);
 				}
@@ -658,11 +655,10 @@ namespace OutlookAddin
 		{
 			try
 			{
-				ContactItem item = outlookContact;
 				Contact contact = null;
-				if (item != null)
+				if (outlookContact != null)
 				{
-					contact = (m_Context.GetMapiHelper() as MapiHelper).CreateContactFromOutlookContact(item);
+					contact = (m_Context.GetMapiHelper() as MapiHelper).CreateContactFromOutlookContact(outlookContact);
 				}
 
 				Task.Factory.StartNew(() =>
@@ -719,7 +715,7 @@ namespace OutlookAddin
 			}
 			catch (System.Exception ex)
 			{
-				m_Logger.Error("onContactsCommandBarButtonClick failed.", ex);
+				m_Logger.Error("onCommandBarButtonClick failed.", ex);
 			}
 		}
 

@@ -49,8 +49,8 @@ namespace OutlookAddin {
                 if (mapiNamespace == null)
                     throw new Exception("LoadContacts() failed. Can't find MAPI.");
 
-                Outlook.MAPIFolder cf = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                if (cf == null) {
+                Outlook.MAPIFolder contactsFolder = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
+                if (contactsFolder == null) {
                     // The namespace is released here because the exception leaves before the
                     // release at the end of the method.
                     Marshal.ReleaseComObject(mapiNamespace);
@@ -58,20 +58,20 @@ namespace OutlookAddin {
                 }
 
                 List<Contact> list = new List<Contact>();
-                Outlook.Items items = cf.Items;
+                Outlook.Items items = contactsFolder.Items;
                 if (items != null) {
                     // Only contacts: the folder may also hold distribution lists.
                     foreach (Outlook.ContactItem contactItem in items.OfType<Outlook.ContactItem>()) {
-                        Contact lvi = createContactListItemFromContact(contactItem);
+                        Contact contact = createContactListItemFromContact(contactItem);
 
-                        list.Add(lvi);
+                        list.Add(contact);
                         Marshal.ReleaseComObject(contactItem);
                     }
 
                     Marshal.ReleaseComObject(items);
                 }
 
-                Marshal.ReleaseComObject(cf);
+                Marshal.ReleaseComObject(contactsFolder);
                 Marshal.ReleaseComObject(mapiNamespace);
 
                 return list;
@@ -218,18 +218,18 @@ namespace OutlookAddin {
                 if (mapiNamespace == null)
                     throw new Exception("ResolveContactsInFile() failed. Can't find MAPI.");
 
-                Outlook.MAPIFolder cf = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                if (cf == null) {
+                Outlook.MAPIFolder contactsFolder = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
+                if (contactsFolder == null) {
                     Marshal.ReleaseComObject(mapiNamespace);
                     throw new Exception("ResolveContactsInFile() failed. Can't find Contacts folder.");
                 }
 
-                Outlook.Items items = cf.Items;
+                Outlook.Items items = contactsFolder.Items;
 
                 if (items != null && items.Count > 0) {
                     // Numbers already known to have no contact, so each missing number scans the
                     // folder only once.
-                    HashSet<string> hips = new HashSet<string>();
+                    HashSet<string> numbersWithoutContact = new HashSet<string>();
                     // Matched numbers, so repeated numbers reuse the first contact found instead
                     // of scanning again.
                     Dictionary<string,Outlook.ContactItem> cache = new Dictionary<string, Outlook.ContactItem>();
@@ -243,45 +243,45 @@ namespace OutlookAddin {
                         if (!itemNode.HasAttribute("contact_phone"))
                             continue;
 
-                        string cpn = StringUtils.TrimPhone(itemNode.GetAttribute("contact_phone"));
+                        string phone = StringUtils.TrimPhone(itemNode.GetAttribute("contact_phone"));
 
-                        if (hips.Contains(cpn)) {
+                        if (numbersWithoutContact.Contains(phone)) {
                             continue;
                         }
 
                         Outlook.ContactItem contact = null;
-                        if (!cache.TryGetValue(cpn,out contact)) {
+                        if (!cache.TryGetValue(phone,out contact)) {
                             // Linear scan of the whole folder; the first contact with the number
                             // in any of its nine phone fields wins.
                             foreach (Outlook.ContactItem ci in items.OfType<Outlook.ContactItem>()) {
-                                if (checkIfOutlookContactHasPhone(ci,cpn)) {
+                                if (checkIfOutlookContactHasPhone(ci,phone)) {
                                     contact = ci;
                                     break;
                                 }
                             }
 
                             if (contact != null) {
-                                cache.Add(cpn,contact);
+                                cache.Add(phone,contact);
                             }
                             else {
-                                hips.Add(cpn);
+                                numbersWithoutContact.Add(phone);
                             }
                         }
 
                         if (contact != null) {
                             itemNode.SetAttribute("contact_entryid",contact.EntryID);
-                            string sp = contact.FullName;
+                            string name = contact.FullName;
                             // Same fallback order as createContactListItemFromContact, but this
                             // checks IsNullOrEmpty, so a whitespace-only FullName is written as
                             // is.
-                            if (string.IsNullOrEmpty(sp)) {
-                                sp = contact.CompanyName;
-                                if (string.IsNullOrEmpty(sp)) {
-                                    sp = "<NoName>";
+                            if (string.IsNullOrEmpty(name)) {
+                                name = contact.CompanyName;
+                                if (string.IsNullOrEmpty(name)) {
+                                    name = "<NoName>";
                                 }
                             }
 
-                            itemNode.SetAttribute("contact_name",sp);
+                            itemNode.SetAttribute("contact_name",name);
                             changed = true;
                         }
                     }
@@ -299,7 +299,7 @@ namespace OutlookAddin {
                 if (items != null)
                     Marshal.ReleaseComObject(items);
 
-                Marshal.ReleaseComObject(cf);
+                Marshal.ReleaseComObject(contactsFolder);
 
                 Marshal.ReleaseComObject(mapiNamespace);
             }
@@ -320,9 +320,7 @@ namespace OutlookAddin {
                 tmpXmlFile = m_Context.CreateTempFileName("xml");
                 XmlUtils.SerializeList<T>(list,"items",tmpXmlFile);
                 this.ResolveContactsInFile(tmpXmlFile);
-                List<T> resolved = XmlUtils.DeserializeList<T>(tmpXmlFile);
-                
-                return resolved;
+                return XmlUtils.DeserializeList<T>(tmpXmlFile);
             }
             catch (Exception e) {
                 m_Logger.Error("ResolveContacts failed.",e);
@@ -361,7 +359,7 @@ namespace OutlookAddin {
                     contact = this.findOutlookContact(callInfo.Contact.EntryId);
                 }
 
-                Outlook.JournalItem journalItem = (Outlook.JournalItem)m_OutlookApp.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olJournalItem);
+                Outlook.JournalItem journalItem = (Outlook.JournalItem)m_OutlookApp.CreateItem(Outlook.OlItemType.olJournalItem);
                 journalItem.Type = "Phone call";
                 if (callInfo.Direction == EDirection.Incoming) {
                     journalItem.Subject = "Call from " + callInfo.PeerInfo;
@@ -422,14 +420,14 @@ namespace OutlookAddin {
                 if (mapiNamespace == null)
                     throw new Exception("findOutlookContact() failed. Can't find MAPI.");
 
-                Outlook.MAPIFolder cf = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
-                if (cf == null) {
+                Outlook.MAPIFolder contactsFolder = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
+                if (contactsFolder == null) {
                     Marshal.ReleaseComObject(mapiNamespace);
                     throw new Exception("findOutlookContact() failed. Can't find Contacts folder.");
                 }
 
 
-                Outlook.Items items = cf.Items;
+                Outlook.Items items = contactsFolder.Items;
                 if (items != null) {
                     foreach (Outlook.ContactItem contactItem in items.OfType<Outlook.ContactItem>()) {
                         if (string.Compare(contactItem.EntryID,entryId,true) == 0) {
@@ -442,7 +440,7 @@ namespace OutlookAddin {
 
                     Marshal.ReleaseComObject(items);
                 }
-                Marshal.ReleaseComObject(cf);
+                Marshal.ReleaseComObject(contactsFolder);
 
                 Marshal.ReleaseComObject(mapiNamespace);
             }
@@ -463,26 +461,26 @@ namespace OutlookAddin {
                 if (mapiNamespace == null)
                     throw new Exception("findOutlookJournalItem() failed. Can't find MAPI.");
 
-                Outlook.MAPIFolder cf = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderJournal);
-                if (cf == null) {
+                Outlook.MAPIFolder journalFolder = mapiNamespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderJournal);
+                if (journalFolder == null) {
                     Marshal.ReleaseComObject(mapiNamespace);
-                    throw new Exception("findOutlookJournalItem() failed. Can't find Contacts folder.");
+                    throw new Exception("findOutlookJournalItem() failed. Can't find Journal folder.");
                 }
 
-                Outlook.Items items = cf.Items;
+                Outlook.Items items = journalFolder.Items;
                 if (items != null) {
-                    foreach (Outlook.JournalItem contactItem in items) {
-                        if (string.Compare(contactItem.EntryID,entryId,true) == 0) {
-                            result = contactItem;
+                    foreach (Outlook.JournalItem journalItem in items) {
+                        if (string.Compare(journalItem.EntryID,entryId,true) == 0) {
+                            result = journalItem;
                             break;
                         }
 
-                        Marshal.ReleaseComObject(contactItem);
+                        Marshal.ReleaseComObject(journalItem);
                     }
 
                     Marshal.ReleaseComObject(items);
                 }
-                Marshal.ReleaseComObject(cf);
+                Marshal.ReleaseComObject(journalFolder);
 
                 Marshal.ReleaseComObject(mapiNamespace);
             }

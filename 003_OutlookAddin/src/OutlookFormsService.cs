@@ -1,14 +1,10 @@
 using Commons;
 using log4net;
-using Exception = System.Exception;
 using System;
-using SecurityException = System.Security.SecurityException;
 using System.Windows.Forms;
 using Thread = System.Threading.Thread;
 using System.Threading.Tasks;
-using System.Diagnostics;
 using System.Security.Permissions;
-using ThreadState = System.Threading.ThreadState;
 namespace OutlookAddin
 {
     [SecurityPermission(SecurityAction.Demand)]
@@ -101,13 +97,12 @@ namespace OutlookAddin
                     // The field is set before the modal call and cleared after it, even when the
                     // dialog throws, so a second request while the dialog is open reaches the else
                     // branch and no second dialog is created.
-                    using (var hold = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
+                    using (var mode = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                     {
                         m_SettingsForm = new SettingsForm(m_Service.GetContext(), errorMessage, openNotifications);
                         try
                         {
-                            var res = m_SettingsForm.ShowDialog();
-                            return res == DialogResult.OK;
+                            return m_SettingsForm.ShowDialog() == DialogResult.OK;
                         }
                         finally
                         {
@@ -131,8 +126,7 @@ namespace OutlookAddin
                     m_ErrorForm = new ErrorForm(m_Service.GetContext(), errorMessage, buttons);
                     try
                     {
-                        var res = m_ErrorForm.ShowDialog() == DialogResult.OK;
-                        return res;
+                        return m_ErrorForm.ShowDialog() == DialogResult.OK;
                     }
                     finally
                     {
@@ -166,10 +160,10 @@ namespace OutlookAddin
                     m_Logger.Info("OpenCallSmsForm");
                     if (m_CallSmsForm == null)
                     {
-                        // While the dialog is open, the error processor runs in RETHROW mode; the
+                        // While the dialog is open, the error processor runs in Form mode; the
                         // using block restores the earlier mode when the call returns, even on an
                         // exception.
-                        using (var draw = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
+                        using (var mode = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                         {
                             // The dialog is built and shown on the main form's UI thread, so the
                             // form gets a message loop and owner thread instead of living on the
@@ -228,7 +222,7 @@ namespace OutlookAddin
                     }
                     catch (Exception e)
                     {
-                        m_Logger.Error("OpenSmsHistoryForm failed", e);
+                        m_Logger.Error("OpenHistoryForm failed", e);
                     }
                 }, TaskCreationOptions.LongRunning);
             }
@@ -238,7 +232,7 @@ namespace OutlookAddin
                 m_Logger.Info("OpenSmsMessageForm");
                 if (m_SmsForm == null)
                 {
-                    using (var draw = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
+                    using (var mode = m_Service.GetContext().GetErrorProcessor().EnterMode(ErrorProcessor.EMode.Form))
                     {
                         m_Service.GetMainForm().InvokeIfRequired(f =>
                         {
