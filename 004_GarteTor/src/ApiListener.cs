@@ -98,10 +98,10 @@ namespace GarteTor
             }
         }
 
-        protected void fireAccepted(ListenerEventArgs eventAgrs)
+        protected void fireAccepted(ListenerEventArgs eventArgs)
         {
-            eventAgrs.Sender = this;
-            Accepted(this, eventAgrs);
+            eventArgs.Sender = this;
+            Accepted(this, eventArgs);
         }
 
         private void onTimer(object sender, ElapsedEventArgs e)

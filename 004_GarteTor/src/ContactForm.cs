@@ -2,7 +2,6 @@ using Commons;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 using log4net;
 

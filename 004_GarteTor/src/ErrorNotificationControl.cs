@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Commons;
 using log4net;
 using System.Threading.Tasks;
-using Commons;
 
 namespace GarteTor
 {

@@ -9,7 +9,6 @@ using System.Media;
 using log4net;
 using System.Linq;
 using System.IO;
-using System.Text;
 using Commons;
 using Timer = System.Threading.Timer;
 
@@ -97,7 +96,7 @@ namespace GarteTor
             private static int _nextId = 0;
 
             #endregion private data members
-        };
+        }
 
         public class MoreNotificationsNotification : Notification
         {
@@ -126,17 +125,10 @@ namespace GarteTor
 
         #region public events
 
-        public event EventHandler ContextMenuPopup
-        {
-            add
-            {
-                ContextMenuPopupEvent += value;
-            }
-            remove
-            {
-                ContextMenuPopupEvent -= value;
-            }
-        }
+        /// <summary>
+        /// It starts with an empty handler, so raising the event needs no null check.
+        /// </summary>
+        public event EventHandler ContextMenuPopup = delegate { };
 
         #endregion public events
 
@@ -770,17 +762,17 @@ namespace GarteTor
                                     // device stays open past the next sound.
                                     if (m_Mp3AliasNo > 0)
                                     {
-                                        Win32Utils.MciSendString("close MediaFile" + (m_Mp3AliasNo - 1), (StringBuilder)null, 0, IntPtr.Zero);
+                                        Win32Utils.MciSendString("close MediaFile" + (m_Mp3AliasNo - 1), null, 0, IntPtr.Zero);
                                     }
                                     string alias = "MediaFile" + (m_Mp3AliasNo++);
-                                    int error = Win32Utils.MciSendString("open \"" + soundFilePath + "\" type mpegvideo alias " + alias, (StringBuilder)null, 0, IntPtr.Zero);
+                                    int error = Win32Utils.MciSendString("open \"" + soundFilePath + "\" type mpegvideo alias " + alias, null, 0, IntPtr.Zero);
                                     if (error != 0)
                                     {
                                         m_Logger.Error("mciSendString open failed. Error " + error);
                                         return;
                                     }
 
-                                    error = Win32Utils.MciSendString("play " + alias, (StringBuilder)null, 0, IntPtr.Zero);
+                                    error = Win32Utils.MciSendString("play " + alias, null, 0, IntPtr.Zero);
                                     if (error != 0)
                                     {
                                         m_Logger.Error("mciSendString play failed. Error " + error);
@@ -808,7 +800,7 @@ namespace GarteTor
 
         private void onContextMenuPopup(Object sender, EventArgs e)
         {
-            ContextMenuPopupEvent(this, null);
+            ContextMenuPopup(this, null);
         }
 
         #region Notifications List Form showing
@@ -947,7 +939,7 @@ namespace GarteTor
             if (m_BlinkTimer == null)
             {
                 m_BlinkTimer = new Timer(onBlinkTimer);
-                m_BlinkTimer.Change(0, cBlinkngPeriod);
+                m_BlinkTimer.Change(0, cBlinkingPeriod);
                 m_BlinkFlag = false;
             }
         }
@@ -972,7 +964,7 @@ namespace GarteTor
 
         private void onBlinkTimer(Object state)
         {
-            // Each tick of cBlinkngPeriod (300 ms) alternates between the main icon and the blink
+            // Each tick of cBlinkingPeriod (300 ms) alternates between the main icon and the blink
             // icon, so one full blink takes 600 ms.
             m_NotifyIcon.Icon = (m_BlinkFlag) ? m_MainIcon : m_BlinkIcon;
             m_BlinkFlag = !m_BlinkFlag;
@@ -987,21 +979,12 @@ namespace GarteTor
         #region constants
 
         private const int cNotificationsGap = 4;
-        private const int cBlinkngPeriod = 300;
+        private const int cBlinkingPeriod = 300;
         private const int cFadeTransitionTime = 700;
         private const int cSlideTransitionTime = 700;
         private const int cCloseTimeout = 700;
 
         #endregion constants
-
-        #region events
-
-        /// <summary>
-        /// It starts with an empty handler, so raising the event needs no null check.
-        /// </summary>
-        private event EventHandler ContextMenuPopupEvent = delegate { };
-
-        #endregion events
 
         #region elements of constructor
 

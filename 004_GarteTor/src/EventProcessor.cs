@@ -1,5 +1,4 @@
 using System;
-using Commons;
 
 namespace GarteTor
 {

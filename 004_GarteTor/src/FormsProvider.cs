@@ -3,7 +3,6 @@ using System.Security.Permissions;
 using System.Windows.Forms;
 using log4net;
 using Commons;
-using GarteTor;
 using System.Threading.Tasks;
 
 
@@ -45,8 +44,7 @@ namespace GarteTor
           {
             try
             {
-              DialogResult res = m_SettingsForm.ShowDialog();
-              return res == DialogResult.OK;
+              return m_SettingsForm.ShowDialog() == DialogResult.OK;
             }
             finally
             {
@@ -72,8 +70,7 @@ namespace GarteTor
         {
           try
           {
-            bool result = (m_ErrorForm.ShowDialog() == DialogResult.OK);
-            return result;
+            return m_ErrorForm.ShowDialog() == DialogResult.OK;
           }
           finally
           {
@@ -217,7 +214,7 @@ namespace GarteTor
           }
           catch (Exception ex)
           {
-            m_Logger.Error("OpenSmsHistoryForm failed", ex);
+            m_Logger.Error("OpenHistoryForm failed", ex);
           }
         }, TaskCreationOptions.LongRunning);
     }

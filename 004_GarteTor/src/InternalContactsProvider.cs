@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Commons;
 using System.IO;
 using log4net;
@@ -128,20 +127,20 @@ namespace GarteTor
                 {
                     ((ListenerContext)m_Context).GetMainForm().InvokeIfRequired(f =>
                     {
-                        ContactForm cf = new ContactForm(this.m_Context, contact);
-                        if (cf.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
+                        ContactForm form = new ContactForm(this.m_Context, contact);
+                        if (form.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
                         {
-                            if (cf.Deleted == true)
+                            if (form.Deleted == true)
                             {
                                 // A deleted contact is still returned, not null; the caller has to
                                 // check it against the list. The save below runs in both cases.
                                 this.m_Contacts.Remove(contact);
                             }
                             string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
-                            string f2 = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
+                            string fileName = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
                             // The form has already written the new name and phones into this same
                             // contact object, so serializing the list stores the edit.
-                            XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", f2);
+                            XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", fileName);
                         }
                         else
                         {
@@ -180,8 +179,8 @@ namespace GarteTor
 
                 ((ListenerContext)m_Context).GetMainForm().InvokeIfRequired(f =>
                 {
-                    ContactForm cf = new ContactForm(this.m_Context, contact);
-                    if (cf.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
+                    ContactForm form = new ContactForm(this.m_Context, contact);
+                    if (form.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
                     {
                         // No contacts file existed at load time; one that could not be read is kept as it is.
                         if (this.m_Contacts == null)
@@ -196,8 +195,8 @@ namespace GarteTor
                         this.m_Contacts.Add(contact);
 
                         string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
-                        string f2 = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
-                        XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", f2);
+                        string fileName = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
+                        XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", fileName);
                     }
                     else
                     {
@@ -287,7 +286,7 @@ namespace GarteTor
                     // the scan over all contacts.
                     HashSet<string> notUsedPhones = new HashSet<string>();
                     // Cache trimmed number to contact for numbers that did match.
-                    Dictionary<string, Contact> phoneContactDico = new Dictionary<string, Contact>();
+                    Dictionary<string, Contact> contactsByPhone = new Dictionary<string, Contact>();
 
                     bool xmlModified = false;
 
@@ -316,7 +315,7 @@ namespace GarteTor
                                 {
                                     Contact contact = null;
 
-                                    if (!phoneContactDico.TryGetValue(trimPhone, out contact))
+                                    if (!contactsByPhone.TryGetValue(trimPhone, out contact))
                                     {
                                         foreach (Contact candidate in m_Contacts)
                                         {
@@ -331,7 +330,7 @@ namespace GarteTor
 
                                         if (contact != null)
                                         {
-                                            phoneContactDico.Add(trimPhone, contact);
+                                            contactsByPhone.Add(trimPhone, contact);
                                         }
                                         else
                                         {
@@ -379,13 +378,11 @@ namespace GarteTor
         /// <returns>Return the list of items with their resolved contacts.</returns>
         public List<T> ResolveContacts<T>(List<T> list) where T : IXmlSerializable, new()
         {
-            string fileName = null;
-
             try
             {
                 // The items go through an XML file on disk, because the resolver works on XML
                 // files: write, resolve in place, read back.
-                fileName = m_Context.CreateTempFileName("xml");
+                string fileName = m_Context.CreateTempFileName("xml");
                 XmlUtils.SerializeList<T>(list, "items", fileName);
                 ResolveContactsInFile(fileName);
 

@@ -64,8 +64,7 @@ namespace GarteTor
         }
 
         public override void NotifyError(string message,
-            ErrorProcessor.Buttons buttons
-                = default(ErrorProcessor.Buttons))
+            ErrorProcessor.Buttons buttons = ErrorProcessor.Buttons.NoButtons)
         {
             m_ErrorEventProcessor.Process(new ErrorEventProcessor.ErrorEventArgs
             {
@@ -99,9 +98,7 @@ namespace GarteTor
 
                 if (m_OutlookService == null)
                 {
-                    var remoteServiceExists
-                        = SystemUtils.RemoteServiceExists("dorvilor:9091");
-                    if (remoteServiceExists)
+                    if (SystemUtils.RemoteServiceExists("dorvilor:9091"))
                     {
                         m_OutlookService = (IRemoteOutlookService)Activator.GetObject(
                             typeof(IRemoteOutlookService), "ipc://dorvilor:9091/OutlookFormsUIProvider");

@@ -1,6 +1,5 @@
 using System;
 using System.Security.Permissions;
-using System.Windows.Forms;
 using log4net;
 using Commons;
 

@@ -83,8 +83,7 @@ namespace GarteTor
                 {
                     process.Start();
                     process.WaitForExit();
-                    int exitCode = process.ExitCode;
-                    if (exitCode != 0)
+                    if (process.ExitCode != 0)
                     {
                         throw new InternalApplicationError("MapiUtils execution failed. Code=" + process.ExitCode);
                     }
@@ -288,7 +287,7 @@ namespace GarteTor
                         {
                             // Find takes the first call with a matching Id, so if Ids repeat, only
                             // the first one gets the entry id.
-                            var call = calls.Find(c => (c.Id == addedCall.Id));
+                            var call = calls.Find(c => c.Id == addedCall.Id);
                             if (call != null)
                             {
                                 call.JournalEntryId = addedCall.JournalEntryId;

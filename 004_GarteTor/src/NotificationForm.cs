@@ -1,16 +1,9 @@
-using Commons;
 using static GarteTor.EventNotifier;
 using log4net;
 using System;
 using System.ComponentModel.Design;
 using System.Drawing;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Activation;
-using System.Runtime.Remoting.Messaging;
-using System.Security.Cryptography;
-using System.Threading;
 using System.Windows.Forms;
-using Commons;
 using Transitions;
 
 namespace GarteTor
@@ -187,9 +180,7 @@ namespace GarteTor
             {
                 // Right-aligns the window to the working area of the screen that contains its
                 // current location, so it sits clear of the taskbar.
-                Point pos = new Point(System.Windows.Forms.Screen.FromPoint(this.Location).WorkingArea.Right - this.Width, m_StartY - 1);
-
-                Location = pos;
+                Location = new Point(Screen.FromPoint(this.Location).WorkingArea.Right - this.Width, m_StartY - 1);
             }
         }
 

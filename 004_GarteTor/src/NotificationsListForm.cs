@@ -248,42 +248,42 @@ namespace GarteTor
       Array.Sort (widths);
       Array.Reverse (widths);
 
-      // W is the form width minus a left inset on each side, the span the filter buttons must
-      // fill. Widths were sorted largest first, so each pass tries a common minimum width from
-      // widest down and the first that fits four times inside W wins. Example: widths 110, 93, 79,
-      // 71 with W 384: 110*4=440 fails, 93*4=372 fits, so every button is at least 93 wide.
-      int   W = Width - 2 * m_FlowLayoutPanel.Left;
+      // availableWidth is the form width minus a left inset on each side, the span the filter
+      // buttons must fill. Widths were sorted largest first, so each pass tries a common minimum
+      // width from widest down and the first that fits four times inside availableWidth wins.
+      // Example: widths 110, 93, 79, 71 with availableWidth 384: 110*4=440 fails, 93*4=372 fits,
+      // so every button is at least 93 wide.
+      int   availableWidth = Width - 2 * m_FlowLayoutPanel.Left;
 
       for (int i=0;  i < buttonCount;  i ++)
       {
-        if (widths [i] * buttonCount < W)
+        if (widths [i] * buttonCount < availableWidth)
         {
-          int    w = 0;
+          int    requiredWidth = 0;
 
           for (int j=0;  j < buttonCount; j ++)
           {
-            w += Math.Max (m_FilterButtons [j].Width, widths [i]);
+            requiredWidth += Math.Max (m_FilterButtons [j].Width, widths [i]);
           }
 
           // The leftover space is split evenly into the three gaps between four buttons, so the
           // last button ends near the right inset. If no candidate width fits, the loop never
           // breaks into this branch and the buttons keep their autosized widths and old positions.
-          int     d = (W - w) / (buttonCount - 1);
+          int     gap = (availableWidth - requiredWidth) / (buttonCount - 1);
 
-          int     x = m_FlowLayoutPanel.Left;
-          int     ww = 0;
+          int     left = m_FlowLayoutPanel.Left;
 
           for (int j=0;  j < buttonCount;  j ++)
           {
-            m_FilterButtons [j].Left     = x;
-            ww                           = Math.Max (m_FilterButtons [j].Width, widths [i]);
+            m_FilterButtons [j].Left     = left;
+            int width                    = Math.Max (m_FilterButtons [j].Width, widths [i]);
             // AutoSize must be turned off before setting Width, otherwise the width would snap
             // back to the text size. It is turned back on at the top of the next call so the
             // counts in the new text are measured afresh.
             m_FilterButtons [j].AutoSize = false;
-            m_FilterButtons [j].Width    = ww;
+            m_FilterButtons [j].Width    = width;
 
-            x += d + ww;
+            left += gap + width;
 
             m_FilterButtons [j].Visible = true;
           }

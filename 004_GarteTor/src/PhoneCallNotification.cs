@@ -1,11 +1,3 @@
-using System.Windows.Forms;
-using System.Media;
-using Commons;
-using Transitions;
-using Commons;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Activation;
-using System.Runtime.Remoting.Messaging;
 using static GarteTor.EventNotifier;
 
 namespace GarteTor

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -250,7 +249,7 @@ namespace GarteTor
                     {
                         layoutButtons(m_ContactButton, m_CallBackButton);
                     }
-                    // This is likewise raised on every update while the call is Ended.
+                    // This is likewise raised on every update while the call is Missed.
                     CallCompleted.Invoke(this, null);
                     break;
 
@@ -373,19 +372,18 @@ namespace GarteTor
                         // Since 85 * 3 = 255 < 338, minRequiredWidth is 255 and deltaX is (338 -
                         // 255) / 2 = 41.
                         int deltaX = (totalWidth - minRequiredWidth) / (nButtons - 1);
-                        int positonLeft = m_LeftButtonOffset;
+                        int positionLeft = m_LeftButtonOffset;
 
-                        int szUsed = 0;
                         for (int i = 0; i < nButtons; i++)
                         {
-                            buttons[i].Left = positonLeft;
-                            szUsed = Math.Max(buttons[i].Width, sizes[sz]);
+                            buttons[i].Left = positionLeft;
+                            int szUsed = Math.Max(buttons[i].Width, sizes[sz]);
                             // AutoSize is switched off so the widened width sticks. It was
                             // switched on above so that the natural width is re-measured after any
                             // text change.
                             buttons[i].AutoSize = false;
                             buttons[i].Width = szUsed;
-                            positonLeft += deltaX + szUsed;
+                            positionLeft += deltaX + szUsed;
                             buttons[i].Visible = true;
                         }
                         break;

@@ -35,13 +35,13 @@ namespace GarteTor
                                                        .Take(200)
                                                        .ToList<SmsMessage>();
 
-                    KeyValuePair<int, SmsNotification> procNotf;
+                    KeyValuePair<int, SmsNotification> processedNotification;
                     // The default KeyValuePair has a null Value, which ends the loop once no
                     // processed notification remains.
-                    while ((procNotf = m_ActiveNotifications.FirstOrDefault((p) => p.Value.IsProcessed)).Value != null)
+                    while ((processedNotification = m_ActiveNotifications.FirstOrDefault((p) => p.Value.IsProcessed)).Value != null)
                     {
-                        procNotf.Value.Message.ContactChanged -= onMessageContactChanged;
-                        m_ActiveNotifications.Remove(procNotf.Key);
+                        processedNotification.Value.Message.ContactChanged -= onMessageContactChanged;
+                        m_ActiveNotifications.Remove(processedNotification.Key);
                     }
 
                     // Evicts the lowest Serials until active plus new is at most 200. Example: 190

@@ -58,7 +58,7 @@ namespace GarteTor
     {
       // The logger is named after ErrorNotificationForm, so this form's entries appear under that
       // logger.
-      m_Logger = LogManager.GetLogger(typeof(ErrorNotificationForm));
+      m_Logger = LogManager.GetLogger(typeof(SmsNotificationForm));
       InitializeComponent();
       m_Control.Initialize(context, notification, true);
       m_Control.Close += onControlClose;

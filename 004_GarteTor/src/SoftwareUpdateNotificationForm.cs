@@ -1,10 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Drawing;
-using System.Windows.Forms;
-using Commons;
-using System.Runtime.Remoting;
-using Commons;
 using log4net;
 using static GarteTor.EventNotifier;
 

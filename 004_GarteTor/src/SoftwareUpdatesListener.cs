@@ -11,7 +11,7 @@ namespace GarteTor
             : base(context)
         {
             m_Processor = new SoftwareUpdateProcessor(context);
-            m_Logger = log4net.LogManager.GetLogger(typeof(SmsListener));
+            m_Logger = log4net.LogManager.GetLogger(typeof(SoftwareUpdatesListener));
         }
 
         public class SoftwareUpdatesAvailableEventArgs: ListenerEventArgs
