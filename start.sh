@@ -13,7 +13,7 @@ cd "$(dirname "$0")"
 root=$PWD
 port=${PBX_PORT:-8090}
 home=${DORVILOR_HOME:-/var/lib/dorvilor}
-app=$root/004_GarteTor/bin/Debug/net48/
+app=$root/GarteTor/bin/Debug/net48/
 dotnet build Dorvilor.slnx -nologo -v q > /dev/null
 mkdir -p "$home/log" "$home/tmp" "$home/data"
 cp "$root/stubs/SoftwareUpdater/bin/Debug/net48/SoftwareUpdater.exe" "$app"

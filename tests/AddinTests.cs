@@ -65,7 +65,7 @@ namespace Tests
             Func<Process[]> listeners = () => Process.GetProcesses().Where(p =>
                 System.IO.File.Exists("/proc/" + p.Id + "/cmdline") && System.IO.File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("DorvilorNotifications.exe")).ToArray();
             var settings = new TestContext(m_Pbx.Url);
-            settings.SetCommon("InstallDir", System.IO.Path.Combine(PbxFixture.RepoRoot, "004_GarteTor/bin/Debug/net48") + "/");
+            settings.SetCommon("InstallDir", System.IO.Path.Combine(PbxFixture.RepoRoot, "GarteTor/bin/Debug/net48") + "/");
             var addin = new AddinModule();
             addin.ConnectToHost(new Outlook.Application(), 15);
             var container = addin.GetContainer();

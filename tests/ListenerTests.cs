@@ -118,7 +118,7 @@ namespace Tests
                     // writes a few seconds after a change.
                     foreach (var file in Directory.GetFiles(Path.Combine(PbxFixture.RepoRoot, "stubs/SoftwareUpdater/bin/Debug/net48")))
                         File.Copy(file, listener.AppFolder + Path.GetFileName(file), true);
-                    File.Copy(Path.Combine(PbxFixture.RepoRoot, "004_GarteTor/bin/Debug/net48/log4net.xml"), listener.AppFolder + "log4net.xml", true);
+                    File.Copy(Path.Combine(PbxFixture.RepoRoot, "GarteTor/bin/Debug/net48/log4net.xml"), listener.AppFolder + "log4net.xml", true);
                     string values = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/dorvilor/outlookplugin/values.xml");
                     Assert.True(ListenerHarness.WaitUntil(() => File.ReadAllText(values).Contains(listener.AppFolder)));
                     var form = notices.Single().Form;
