@@ -42,7 +42,7 @@ namespace Commons
         private List<string> m_History = null;
         private List<LookUpItem> m_LookUpList = null;
         private ContactsPopUpForm m_PopUp = null;
-        private PrivateFontCollection m_PrivFntColl = null;
+        private PrivateFontCollection m_PrivateFonts = null;
 
         private Font m_ListFont = null;
         private bool m_ReadOnly = false;
@@ -101,11 +101,11 @@ namespace Commons
             {
                 m_Context = context;
 
-                if (m_PrivFntColl == null)
+                if (m_PrivateFonts == null)
                 {
-                    m_PrivFntColl = new PrivateFontCollection();
-                    m_PrivFntColl.AddFontFile(m_Context.GetAppFolder() + "\\fontawesome-webfont.ttf");
-                    m_ListFont = new Font(m_PrivFntColl.Families[0], 9, FontStyle.Regular);
+                    m_PrivateFonts = new PrivateFontCollection();
+                    m_PrivateFonts.AddFontFile(m_Context.GetAppFolder() + "\\fontawesome-webfont.ttf");
+                    m_ListFont = new Font(m_PrivateFonts.Families[0], 9, FontStyle.Regular);
                 }
             }
             catch(Exception e)
