@@ -397,12 +397,12 @@ namespace OutlookAddin
 
 							// run remote control executable
 							bool processFound = false;
-							Process[] all = Process.GetProcesses();
-							foreach (Process clsProcess in all)
+							Process[] processes = Process.GetProcesses();
+							foreach (Process process in processes)
 							{
-								if (clsProcess.ProcessName.ToLower().Contains("dorvilornotifications"))
+								if (process.ProcessName.ToLower().Contains("dorvilornotifications"))
 								{
-									m_Logger.Info("Found process: " + clsProcess.ProcessName + " pid=" + clsProcess.Id + " owner=" + getProcessOwner(clsProcess.Id));
+									m_Logger.Info("Found process: " + process.ProcessName + " pid=" + process.Id + " owner=" + getProcessOwner(process.Id));
 									processFound = true;
 								}
 							}

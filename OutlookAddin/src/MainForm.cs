@@ -49,10 +49,10 @@ namespace OutlookAddin {
 
         protected override CreateParams CreateParams {
             get {
-                CreateParams Params = base.CreateParams;
+                CreateParams createParams = base.CreateParams;
                 // OR-ing keeps every style bit the base class set and only adds this extended one.
-                Params.ExStyle |= 0x80;
-                return Params;
+                createParams.ExStyle |= 0x80;
+                return createParams;
             }
         }
 
