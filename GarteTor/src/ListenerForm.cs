@@ -56,14 +56,14 @@ namespace GarteTor
         {
             get
             {
-                CreateParams Params = base.CreateParams;
+                CreateParams createParams = base.CreateParams;
                 // The extra window style is applied only at run time, where no IDesignerHost
                 // service exists.
                 if (this.GetService(typeof(System.ComponentModel.Design.IDesignerHost)) == null)
                 {
-                    Params.ExStyle |= 0x80;
+                    createParams.ExStyle |= 0x80;
                 }
-                return Params;
+                return createParams;
             }
         }
 
