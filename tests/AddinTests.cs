@@ -63,7 +63,10 @@ namespace Tests
         {
             // Mono names every managed process mono-sgen: the listener is told by its command line.
             Func<Process[]> listeners = () => Process.GetProcesses().Where(p =>
-                System.IO.File.Exists("/proc/" + p.Id + "/cmdline") && System.IO.File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("DorvilorNotifications.exe")).ToArray();
+            {
+                try { return System.IO.File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("DorvilorNotifications.exe"); }
+                catch (System.IO.IOException) { return false; } // ended during the search
+            }).ToArray();
             var settings = new TestContext(m_Pbx.Url);
             settings.SetCommon("InstallDir", System.IO.Path.Combine(PbxFixture.RepoRoot, "GarteTor/bin/Debug/net48") + "/");
             var addin = new AddinModule();

@@ -400,7 +400,17 @@ namespace OutlookAddin
 							Process[] processes = Process.GetProcesses();
 							foreach (Process process in processes)
 							{
-								if (process.ProcessName.ToLower().Contains("dorvilornotifications"))
+								string processName;
+								try
+								{
+									processName = process.ProcessName;
+								}
+								catch (InvalidOperationException)
+								{
+									// The process ended after the list was taken; its name is gone with it.
+									continue;
+								}
+								if (processName.ToLower().Contains("dorvilornotifications"))
 								{
 									m_Logger.Info("Found process: " + process.ProcessName + " pid=" + process.Id + " owner=" + getProcessOwner(process.Id));
 									processFound = true;
