@@ -364,6 +364,8 @@ namespace Tests
                     if (button == "m_DeleteButton")
                         ListenerHarness.CloseMessageBox(System.Windows.Forms.DialogResult.Yes);
                     Assert.True(task.Wait(10000));
+                    // Disposed once its dialog has closed, not later by Mono's finalizer thread.
+                    Assert.True(form.IsDisposed);
                     return task.Result;
                 };
                 // A contacts file that cannot be read is not overwritten by a new contact.
@@ -392,6 +394,7 @@ namespace Tests
                 var contactForm = ListenerHarness.WaitForForm(f => f is ContactForm && f.Visible);
                 contactForm.Invoke((Action)ListenerHarness.Find<System.Windows.Forms.Button>(contactForm, "m_CancelButton").PerformClick);
                 Assert.True(ListenerHarness.WaitUntil(() => contactButton.Enabled));
+                Assert.True(contactForm.IsDisposed);
                 m_Pbx.Control("hangup?callid=" + callId);
 
                 edit(() => book.OpenContact(id), null, "m_DeleteButton");

@@ -127,24 +127,26 @@ namespace GarteTor
                 {
                     ((ListenerContext)m_Context).GetMainForm().InvokeIfRequired(f =>
                     {
-                        ContactForm form = new ContactForm(this.m_Context, contact);
-                        if (form.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
+                        using (ContactForm form = new ContactForm(this.m_Context, contact))
                         {
-                            if (form.Deleted == true)
+                            if (form.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
                             {
-                                // A deleted contact is still returned, not null; the caller has to
-                                // check it against the list. The save below runs in both cases.
-                                this.m_Contacts.Remove(contact);
+                                if (form.Deleted == true)
+                                {
+                                    // A deleted contact is still returned, not null; the caller has to
+                                    // check it against the list. The save below runs in both cases.
+                                    this.m_Contacts.Remove(contact);
+                                }
+                                string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
+                                string fileName = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
+                                // The form has already written the new name and phones into this same
+                                // contact object, so serializing the list stores the edit.
+                                XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", fileName);
                             }
-                            string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
-                            string fileName = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
-                            // The form has already written the new name and phones into this same
-                            // contact object, so serializing the list stores the edit.
-                            XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", fileName);
-                        }
-                        else
-                        {
-                            contact = null;
+                            else
+                            {
+                                contact = null;
+                            }
                         }
                     });
                 }
@@ -179,28 +181,30 @@ namespace GarteTor
 
                 ((ListenerContext)m_Context).GetMainForm().InvokeIfRequired(f =>
                 {
-                    ContactForm form = new ContactForm(this.m_Context, contact);
-                    if (form.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
+                    using (ContactForm form = new ContactForm(this.m_Context, contact))
                     {
-                        // No contacts file existed at load time; one that could not be read is kept as it is.
-                        if (this.m_Contacts == null)
+                        if (form.ShowDialog(((ListenerContext)m_Context).GetMainForm()) == DialogResult.OK)
                         {
-                            if (m_LoadFailed)
-                                throw new IOException("The contacts file could not be loaded and is not overwritten.");
-                            this.m_Contacts = new List<Contact>();
+                            // No contacts file existed at load time; one that could not be read is kept as it is.
+                            if (this.m_Contacts == null)
+                            {
+                                if (m_LoadFailed)
+                                    throw new IOException("The contacts file could not be loaded and is not overwritten.");
+                                this.m_Contacts = new List<Contact>();
+                            }
+
+                            // The contact joins the list and the file only on OK. On cancel nothing is
+                            // stored and null is returned.
+                            this.m_Contacts.Add(contact);
+
+                            string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
+                            string fileName = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
+                            XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", fileName);
                         }
-
-                        // The contact joins the list and the file only on OK. On cancel nothing is
-                        // stored and null is returned.
-                        this.m_Contacts.Add(contact);
-
-                        string windowsUser = WindowsIdentity.GetCurrent().Name.Replace('\\', '_');
-                        string fileName = m_Context.GetDataFolder() + "\\contacts_" + windowsUser + ".xml";
-                        XmlUtils.SerializeList<Contact>(m_Contacts, "Contacts", fileName);
-                    }
-                    else
-                    {
-                        contact = null;
+                        else
+                        {
+                            contact = null;
+                        }
                     }
                 });
 
