@@ -6,7 +6,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 conf=/etc/dorvilor/mail/exim.conf
-mkdir -p /etc/dorvilor/mail /var/spool/dorvilor-mail/log /var/mail/dorvilor-reports
+mkdir -p /etc/dorvilor/mail /var/spool/dorvilor-mail/log /var/mail/dorvilor-reports/{new,cur,tmp}
 install -m 0644 exim.conf "$conf"
 grep -qx "$conf" /etc/exim4/trusted_configs 2>/dev/null || echo "$conf" >> /etc/exim4/trusted_configs
 if [ ! -f /etc/dorvilor/mail/cert.pem ]; then
@@ -15,7 +15,7 @@ if [ ! -f /etc/dorvilor/mail/cert.pem ]; then
   cp /etc/dorvilor/mail/cert.pem /usr/local/share/ca-certificates/dorvilor-mail.crt
   update-ca-certificates > /dev/null 2>&1 # its mono-keystore hook (ca-certificates-mono) runs cert-sync
 fi
-chown Debian-exim:Debian-exim /etc/dorvilor/mail/key.pem /var/spool/dorvilor-mail /var/spool/dorvilor-mail/log /var/mail/dorvilor-reports
+chown Debian-exim:Debian-exim /etc/dorvilor/mail/key.pem /var/spool/dorvilor-mail /var/spool/dorvilor-mail/log /var/mail/dorvilor-reports /var/mail/dorvilor-reports/{new,cur,tmp}
 chmod 0600 /etc/dorvilor/mail/key.pem
 if [ -f /var/spool/dorvilor-mail/exim.pid ] && kill -0 "$(cat /var/spool/dorvilor-mail/exim.pid)" 2> /dev/null; then exit 0; fi
 exim4 -C "$conf" -bd -q1m
