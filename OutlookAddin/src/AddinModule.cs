@@ -412,7 +412,7 @@ namespace OutlookAddin
 								}
 								if (processName.ToLower().Contains("dorvilornotifications"))
 								{
-									m_Logger.Info("Found process: " + process.ProcessName + " pid=" + process.Id + " owner=" + getProcessOwner(process.Id));
+									m_Logger.Info("Found process: " + processName + " pid=" + process.Id + " owner=" + getProcessOwner(process.Id));
 									processFound = true;
 								}
 							}
